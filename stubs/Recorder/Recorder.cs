@@ -1,0 +1,86 @@
+// Stand-in for a recorder (NVR/DVR) on the network: a plain HTTP server on 127.0.0.1 that answers
+// the CGI requests that the CMS and the HealthCheck send to a device. It is started by the tests;
+// each kind of request is answered by a handler of the partial files beside this one.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Web;
+
+namespace StandIns
+{
+    public partial class Recorder : IDisposable
+    {
+        readonly TcpListener Listener;
+        readonly Dictionary<string, Func<NameValueCollection, string>> Handlers =
+            new Dictionary<string, Func<NameValueCollection, string>>(StringComparer.OrdinalIgnoreCase);
+
+        public int Port { get { return ((IPEndPoint)Listener.LocalEndpoint).Port; } }
+
+        // Every request that the recorder was asked, path and query
+        public List<string> ListRequest = new List<string>();
+
+        public Recorder()
+        {
+            Listener = new TcpListener(IPAddress.Loopback, 0);
+            RegisterHandlers();
+            Listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        partial void RegisterHandlers();
+
+        void Serve()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = Listener.AcceptTcpClient(); }
+                catch (SocketException) { return; }
+                catch (ObjectDisposedException) { return; }
+                new Thread(() => Answer(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        void Answer(TcpClient client)
+        {
+            using (client)
+            using (NetworkStream stream = client.GetStream())
+            {
+                StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                string[] requestLine = (reader.ReadLine() ?? "").Split(' ');
+                while (!string.IsNullOrEmpty(reader.ReadLine())) { } // headers
+                if (requestLine.Length < 2)
+                    return;
+
+                string[] target = requestLine[1].TrimStart('/').Split(new[] { '?' }, 2);
+                lock (ListRequest)
+                    ListRequest.Add(requestLine[1]);
+
+                Func<NameValueCollection, string> handler;
+                string strStatus = "200 OK", strBody;
+                if (Handlers.TryGetValue(target[0], out handler))
+                    strBody = handler(HttpUtility.ParseQueryString(target.Length > 1 ? target[1] : ""));
+                else
+                {
+                    strStatus = "404 Not Found";
+                    strBody = "";
+                }
+
+                byte[] body = Encoding.UTF8.GetBytes(strBody);
+                byte[] head = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 {0}\r\nContent-Type: text/plain\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", strStatus, body.Length));
+                stream.Write(head, 0, head.Length);
+                stream.Write(body, 0, body.Length);
+            }
+        }
+
+        public void Dispose()
+        {
+            Listener.Stop();
+        }
+    }
+}
