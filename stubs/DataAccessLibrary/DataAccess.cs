@@ -6,6 +6,8 @@ using System.Data;
 using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.Data.Sqlite;
@@ -16,6 +18,17 @@ namespace DataAccessLibrary
     public class DataAccess
     {
         public const string SQLITE_FILE = "avm600system.db3";
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
+        static extern bool SetDllDirectory(string path);
+
+        static DataAccess()
+        {
+            // On Windows the build lays the SQLite engine out per bitness under runtimes\
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                SetDllDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "runtimes", Environment.Is64BitProcess ? "win-x64" : "win-x86", "native"));
+            SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
+        }
 
         readonly bool IsMySQL;
         readonly string StrConnection;
@@ -28,14 +41,20 @@ namespace DataAccessLibrary
             IsMySQL = dbClass != null && dbClass.Contains("MySQL");
             if (IsMySQL)
             {
-                string strConfig = string.IsNullOrEmpty(connKey) ? AppDomain.CurrentDomain.SetupInformation.ConfigurationFile : connKey;
-                StrConnection = ReadConnectionString(strConfig);
+                StrConnection = ReadConnectionString(string.IsNullOrEmpty(connKey) ? ProgramConfigFile() : connKey);
             }
             else
             {
                 string strFile = string.IsNullOrEmpty(connKey) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SQLITE_FILE) : connKey;
                 StrConnection = new SqliteConnectionStringBuilder { DataSource = strFile }.ToString();
             }
+        }
+
+        // The running program's own config file (CMS.exe.config)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static string ProgramConfigFile()
+        {
+            return AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
         }
 
         // The first connection string of the config file's <connectionStrings>

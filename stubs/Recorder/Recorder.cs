@@ -27,12 +27,14 @@ namespace StandIns
         public Recorder()
         {
             Listener = new TcpListener(IPAddress.Loopback, 0);
-            RegisterHandlers();
+            RegisterHealthCheckHandlers();
+            RegisterCmsHandlers();
             Listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        partial void RegisterHandlers();
+        partial void RegisterHealthCheckHandlers();
+        partial void RegisterCmsHandlers();
 
         void Serve()
         {
