@@ -898,7 +898,7 @@ namespace HealthCheck
                     ListStatus.Add(new Status(status, 
                         dr["nvr_name"].ToString(), 
                         chName,
-                        Convert.ToInt32(chNum), 
+                        chNum, 
                         dr["nvr_ip"].ToString(),
                         Convert.ToInt32(dr["nvr_port"].ToString()),
                         dr["status_time"].ToString()
@@ -967,7 +967,7 @@ namespace HealthCheck
                 ListStatus.Insert(0, new Status(status,
                         dr["nvr_name"].ToString(),
                         chName,
-                        Convert.ToInt32(chNum),
+                        chNum,
                         dr["nvr_ip"].ToString(),
                         Convert.ToInt32(dr["nvr_port"].ToString()),
                         dr["status_time"].ToString()

@@ -132,6 +132,8 @@ namespace HealthCheck
 
                     // 滑鼠點選事件
                     p_innerBorder.MouseLeftButtonUp += Border_MouseLeftButtonUp;
+                    p_innerBorder.MouseEnter += Border_MouseEnter;
+                    p_innerBorder.MouseLeave += Border_MouseLeave;
                 }
 
                 // 放入額外資訊

@@ -250,6 +250,8 @@ namespace HealthCheck {
     private void LoadLogo() {
       if (Con.GetCompanyInfo()) {
         imgLogo.Source = Con.ImageLogo;
+      } else {
+        Con.CheckOEM();
       }
     }
 
