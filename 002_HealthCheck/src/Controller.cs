@@ -115,7 +115,7 @@ namespace HealthCheck
                 page = totalPages;
             }
 
-            double start = (limit * page) - limit;
+            double start = Math.Max(0, (limit * page) - limit);
 
             IBlockTotalPages = (int)totalPages;
 
