@@ -115,7 +115,7 @@ namespace HealthCheck
                 page = totalPages;
             }
 
-            double start = (limit * page) - limit;
+            double start = Math.Max(0, (limit * page) - limit);
 
             IBlockTotalPages = (int)totalPages;
 
@@ -898,7 +898,7 @@ namespace HealthCheck
                     ListStatus.Add(new Status(status, 
                         dr["nvr_name"].ToString(), 
                         chName,
-                        Convert.ToInt32(chNum), 
+                        chNum, 
                         dr["nvr_ip"].ToString(),
                         Convert.ToInt32(dr["nvr_port"].ToString()),
                         dr["status_time"].ToString()
@@ -967,7 +967,7 @@ namespace HealthCheck
                 ListStatus.Insert(0, new Status(status,
                         dr["nvr_name"].ToString(),
                         chName,
-                        Convert.ToInt32(chNum),
+                        chNum,
                         dr["nvr_ip"].ToString(),
                         Convert.ToInt32(dr["nvr_port"].ToString()),
                         dr["status_time"].ToString()
