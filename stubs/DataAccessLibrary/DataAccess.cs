@@ -52,13 +52,13 @@ namespace DataAccessLibrary
 
         // The running program's own config file (CMS.exe.config)
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static string ProgramConfigFile()
+        internal static string ProgramConfigFile()
         {
             return AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
         }
 
         // The first connection string of the config file's <connectionStrings>
-        static string ReadConnectionString(string strConfig)
+        internal static string ReadConnectionString(string strConfig)
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(strConfig);
