@@ -26,7 +26,6 @@ namespace VMS.CustomMessageBox.WPFControls
 
     public enum WPFMessageBoxResult
     {
-        None,
         OK,
         Ok = OK,
         Yes,
@@ -55,8 +54,10 @@ namespace VMS.CustomMessageBox.WPFControls
             btnOk.Visibility = isYesNo ? Visibility.Collapsed : Visibility.Visible;
             btnYes.Visibility = isYesNo ? Visibility.Visible : Visibility.Collapsed;
             btnNo.Visibility = btnYes.Visibility;
+            btnOk.IsDefault = !isYesNo;
+            btnYes.IsDefault = isYesNo;
 
-            // Closing the box without a button: OK, or No when it asks
+            // Closing the box without a button (Esc): OK, or No when it asks
             Result = isYesNo ? WPFMessageBoxResult.No : WPFMessageBoxResult.OK;
 
             imgIcon.Source = GetIcon(image);
@@ -128,6 +129,12 @@ namespace VMS.CustomMessageBox.WPFControls
         private void txtBlockTitle_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             DragMove();
+        }
+
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Escape)
+                Close();
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
