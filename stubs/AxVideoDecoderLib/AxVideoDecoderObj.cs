@@ -1,7 +1,6 @@
 // Stand-in for the maker's video decoder ActiveX (AxVideoDecoderLib, not served): a plain Windows Forms control
 // that Live hosts in its WindowsFormsHost. It connects to no device and draws nothing; it only passes the
 // mouse on the control to the decoder's events, as the ActiveX does.
-using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
