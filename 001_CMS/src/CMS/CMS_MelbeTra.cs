@@ -1,12 +1,6 @@
 using System;
-using System.Linq;
 using System.Data;
-using System.Windows;
-using System.Windows.Controls;
-using VMS;
 using System.Diagnostics;
-using System.IO.Compression;
-using Ionic.Zip;
 
 namespace VMS
 {

@@ -2,14 +2,9 @@ using System;
 using System.Net;
 using System.Diagnostics;
 using System.Threading;
-using System.IO;
 using System.Data;
-using System.Security;
-using System.Security.Principal;
-using System.Management;
 using System.Xml;
 
-using DataAccessLibrary;
 
 namespace VMS
 {
@@ -615,7 +610,7 @@ namespace VMS
             if (IsDVR == "1" || Version == "8516")
             {
                 string args = string.Format("num={0}&channel={1}", presetNum, channel);
-                string[] r = Controller.GetResultFromConfigCGILongTimeoutWithoutPort(ip, port, username, password, "cgi-bin/user/PTZ.cgi", "goto_preset", args).Split(new char[] { '\n' });
+                string[] r = GetResultFromConfigCGILongTimeoutWithoutPort(ip, port, username, password, "cgi-bin/user/PTZ.cgi", "goto_preset", args).Split(new char[] { '\n' });
                 Debug.WriteLine("[GOTO_NUM_PRESET]: " + r[1]);
             }
             // (1) others : Serial.cgi
@@ -645,9 +640,9 @@ namespace VMS
                 args = args = string.Format("operate=redirect&nvr_channel={0}&device=MASTER&channel={0}&data={1}&profile=2", channel, data);
 
                 if (IsNVR == "1")
-                    Controller.GetResultFromConfigCGILongTimeoutWithoutPort(ip, port, username, password, "cgi-bin/user/Serial.cgi", "write", args);
+                    GetResultFromConfigCGILongTimeoutWithoutPort(ip, port, username, password, "cgi-bin/user/Serial.cgi", "write", args);
                 else
-                    Controller.GetResultFromConfigCGILongTimeout(ip, port, username, password, "cgi-bin/user/Serial.cgi", "write", args);
+                    GetResultFromConfigCGILongTimeout(ip, port, username, password, "cgi-bin/user/Serial.cgi", "write", args);
             }
         }
 
@@ -661,13 +656,13 @@ namespace VMS
         public void SetAlarmOut(Device device, int onoff)
         {
             string args = "command=output&number=1&value=" + onoff;
-            Controller.GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/IO.cgi", "set", args, 2000);
+            GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/IO.cgi", "set", args, 2000);
         }
 
         public void ToggleAlarm(Device device)
         {
             string args = "command=status";
-            string[] result = Controller.GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/IO.cgi", "query", args, 2000).Split(new char[] { '\n' });
+            string[] result = GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/IO.cgi", "query", args, 2000).Split(new char[] { '\n' });
             if (result[0] == "0")
             {
                 foreach (string line in result)
@@ -676,7 +671,7 @@ namespace VMS
                     {
                         int mux = line.Contains("1") ? 0 : 1;
                         args = "command=output&number=1&value=" + mux;
-                        Controller.GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/IO.cgi", "set", args, 2000);
+                        GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/IO.cgi", "set", args, 2000);
                     }
                 }
             }
@@ -685,7 +680,7 @@ namespace VMS
         public void SetLedLight(Device device, string hex)
         {
             string args = "device=MASTER&data=" + hex;
-            Controller.GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/Serial.cgi", "write", args, 2000);
+            GetResultFromConfigCGI(device.DeviceIp, device.DevicePort, device.DeviceUsername, device.DevicePassword, "cgi-bin/user/Serial.cgi", "write", args, 2000);
         }
 
         // Sends an HTTP GET command to an IP Camera or an NVR.

@@ -1,6 +1,5 @@
 #define DEBUG
 
-using DataAccessLibrary;
 using System;
 using System.Collections.Generic;
 using System.Data;

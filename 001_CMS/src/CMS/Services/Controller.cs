@@ -1,14 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.ServiceModel;
-using VMS;
-using DataAccessLibrary;
 using System.Data;
 using System.Diagnostics;
 using System.Xml;
-using System.Net;
-using QAvtechFWUpdate;
 
 namespace VMS
 {

@@ -1,16 +1,8 @@
-using DataAccessLibrary;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
-using System.Linq;
-using System.Security.AccessControl;
-using System.Security.Cryptography;
-using System.Security.Principal;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
 using System.Xml.Serialization;
 
 namespace VMS
@@ -579,11 +571,6 @@ namespace VMS
             }
             String sql00 = string.Format("UPDATE device_group SET group_name = '{1}' WHERE group_id = {0}", strGroupId, EscapeSqlText(strNewGroupName));
             DA.UpdateInfoData(sql00);
-        }
-
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         #endregion

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using System.Data;
-using DataAccessLibrary;
 using System.Xml;
 using System.Net;
-using System.Net.Sockets;
 using System.Security;
-using System.Windows.Forms;
 
 namespace VMS
 {

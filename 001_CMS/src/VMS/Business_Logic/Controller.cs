@@ -1,11 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
-using System.Threading;
 using System.Xml;
-using DataAccessLibrary;
 using System.Data;
-using System.Windows.Forms;
 
 namespace VMS
 {

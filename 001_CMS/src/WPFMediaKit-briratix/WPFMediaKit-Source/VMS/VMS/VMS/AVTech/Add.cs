@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.Net;
-using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Xml;
 
 namespace VMS

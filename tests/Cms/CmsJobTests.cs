@@ -1,0 +1,330 @@
+// The CMS's data jobs through VMS.Controller, on a database made from the schema and a recorder stand-in on 127.0.0.1
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using StandIns;
+using VMS;
+using Xunit;
+
+public class CmsJobTests
+{
+    internal const string Admin = "1";
+
+    // A fresh database and the CMS's controller on it, the administrator's devices loaded
+    internal static Controller NewController()
+    {
+        TestDatabase.Create();
+        return new Controller("SQLite");
+    }
+
+    // A camera written as the add-device job writes it, with the user's permissions on it
+    internal static void InsertCamera(int id, string name, string live = "1", string userId = Admin)
+    {
+        TestDatabase.Execute($"INSERT INTO privilege_device (device_id, device_name, device_group_id, device_channels) VALUES ({id}, '{name}', 9, 1);" +
+            $"INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceUserId, SourceUserPw, SourceCh) VALUES ({id}, '192.0.2.{id}', 80, 'admin', 'admin', '/ch0');" +
+            $"INSERT INTO privilege_user_device_permission (userId, deviceId, live, playback, backup, record) VALUES ({userId}, {id}, {live}, 1, 1, 1);");
+    }
+
+    internal static string AddDevice(Controller controller, Recorder recorder, string name)
+    {
+        return controller.AddNewDevice_helper(name, "127.0.0.1", recorder.Port.ToString(), "admin", "admin", false, false, 256, false, "-1", true, "0")
+            .GetElementsByTagName("status")[0].InnerText;
+    }
+
+    [Fact]
+    public void LoginChecksThePasswordAndKeepsTheAutoLogin()
+    {
+        Controller controller = NewController();
+        Assert.Equal("", controller.Login("admin", "wrong", true).GetElementsByTagName("login")[0].InnerText);
+        Assert.Equal("", controller.GetAutoLogin()[0]);
+
+        var xml = controller.Login("admin", "admin", true);
+        Assert.Equal("admin", xml.GetElementsByTagName("login")[0].InnerText);
+        Assert.Equal("4", xml.GetElementsByTagName("userLv")[0].InnerText);
+        Assert.Equal("1", xml.GetElementsByTagName("addMember")[0].InnerText);
+        Assert.Equal(new[] { "admin", "admin" }, controller.GetAutoLogin());
+        Assert.Equal("admin", controller.GetDefaultLogin()[0]);
+
+        controller.UpdateUserPassword(Admin, "secret");
+        Assert.Equal("", controller.GetDefaultLogin()[0]);
+        Assert.Equal("", controller.Login("admin", "admin", false).GetElementsByTagName("login")[0].InnerText);
+        Assert.Equal("admin", controller.Login("admin", "secret", false).GetElementsByTagName("login")[0].InnerText);
+        Assert.Equal("", controller.GetAutoLogin()[0]);
+    }
+
+    [Fact]
+    public void WindowsUsersGetAnAccountThatNeedsTheirWindowsPassword()
+    {
+        Controller controller = NewController();
+        controller.SyncWindowsUsers();
+        controller.SyncWindowsUsers();
+
+        Assert.Equal("1", TestDatabase.Scalar($"SELECT COUNT(*) FROM privilege_controller_user WHERE clerk_card_id = '{Environment.UserName}' AND is_windows_account = 1"));
+        Assert.Equal("windows_blank_password", controller.Login(Environment.UserName, "", false).GetElementsByTagName("login")[0].InnerText);
+    }
+
+    [Fact]
+    public void AddedCameraIsListedSearchedRenamedAndDeleted()
+    {
+        Controller controller = NewController();
+        using (Recorder recorder = new Recorder())
+        {
+            Assert.Equal("1", AddDevice(controller, recorder, "Gate"));
+            Assert.False(controller.IsIPAddressUnique("127.0.0.1", recorder.Port.ToString()));
+            Assert.False(controller.IsDeviceNameUnique("Gate"));
+
+            controller.LoadDeviceList("", Admin);
+            Device gate = Assert.Single(controller.ListDevice);
+            Assert.Equal("AVM100", gate.DeviceModelName);
+            Assert.Equal("1", gate.IsLivePerm);
+            Assert.Equal("Stop", gate.DeviceRecStatus);   // recorded by the record server, not recording yet
+
+            InsertCamera(50, "Yard");
+            controller.LoadDeviceList("ar", Admin);
+            Assert.Equal("Yard", Assert.Single(controller.ListDevice).DeviceName);
+
+            controller.LoadDeviceList("", Admin);
+            controller.RenameDevice(gate.DeviceId, "Front gate");
+            controller.DA.UpdateBatchInfoData(controller.DeleteDevice(controller.ListDevice.Find(d => d.DeviceId == gate.DeviceId)));
+            controller.LoadDeviceList("", Admin);
+            Assert.Equal("Yard", Assert.Single(controller.ListDevice).DeviceName);
+            Assert.Equal("0", TestDatabase.Scalar("SELECT COUNT(*) FROM record_info WHERE device_id = " + gate.DeviceId));
+        }
+    }
+
+    [Fact]
+    public void AddedDvrListsItsChannelsUnderIt()
+    {
+        Controller controller = NewController();
+        using (Recorder recorder = new Recorder { DeviceType = "DVR", ProductName = "DVR 2CH", ProductId = "DVR200", Channels = 2 })
+        {
+            Assert.Equal("3", AddDevice(controller, recorder, "Shop"));
+
+            controller.LoadDeviceList("", Admin);
+            Assert.Equal(new[] { "Shop", "Shop_1", "Shop_2" }, controller.ListDevice.Select(d => d.DeviceName).OrderBy(n => n));
+            Device dvr = controller.ListDevice.Find(d => d.DeviceName == "Shop");
+            Assert.True(dvr.IsParent);
+            Assert.Equal("2", dvr.DeviceTotalChannels);
+            Assert.All(controller.ListDevice.Where(d => d != dvr), ch => Assert.Equal(dvr.DeviceId, ch.DeviceParentId));
+        }
+    }
+
+    [Fact]
+    public void ScannedDeviceGetsItsNewAddressThroughItsCgi()
+    {
+        Controller controller = NewController();
+        using (Recorder recorder = new Recorder())
+        {
+            controller.ScanDevice();
+            Assert.Empty(controller.ListScannedDevice);   // no device answers the LAN search here
+
+            string port = recorder.Port.ToString();
+            Assert.Equal("1", AddDevice(controller, recorder, "Gate"));
+            controller.ListScannedDevice.Add(new ScannedDevice { DeviceType = "IP Camera", DeviceIp = "127.0.0.1", DevicePort = port, DeviceMac = recorder.Mac, DeviceDns = "192.0.2.53" });
+            Assert.Null(controller.GetScannedDeviceByIpPort("127.0.0.1", "1"));
+            controller.LoadDeviceList("", Admin);
+
+            Assert.Equal(1, controller.EditDevice(controller.ListDevice[0], "127.0.0.1", "8081", "admin", "admin"));
+            Assert.Equal("8081", recorder.DictConfig["Network.HttpPort"]);
+            Assert.Equal("8081", controller.ListScannedDevice[0].DevicePort);
+            Assert.Equal("8081", TestDatabase.Scalar("SELECT SourcePort FROM avmediaserver"));
+        }
+    }
+
+    [Fact]
+    public void GroupsAreCreatedRenamedFilledAndDeleted()
+    {
+        Controller controller = NewController();
+        InsertCamera(1, "A");
+        InsertCamera(2, "B", live: "0");
+        InsertCamera(3, "C");
+        controller.LoadDeviceList("", Admin);
+
+        controller.AddDeviceGroup("Hall", 4, controller.ListDevice, new List<Device>(), new List<Device> { controller.ListDevice[2] });
+        controller.LoadGroupList();
+        Group hall = Assert.Single(controller.ListGroup);
+        Assert.Equal("1,2", hall.DeviceIds);
+        Assert.False(controller.IsGroupNameUnique("Hall"));
+
+        controller.RenameGroup(hall.GroupId, "Lobby");
+        controller.LoadGroupMembers(hall, Admin);
+        Assert.Equal("1", Assert.Single(controller.ListGroupMember).DeviceId);   // no live permission on 2
+
+        controller.DeleteGroupMember(hall, controller.ListDevice[0]);
+        controller.LoadGroupList();
+        Assert.Equal(("Lobby", "2"), (controller.ListGroup[0].GroupName, controller.ListGroup[0].DeviceIds));
+
+        controller.DeleteDeviceGroup(controller.ListGroup[0]);
+        controller.LoadGroupList();
+        Assert.Empty(controller.ListGroup);
+    }
+
+    [Fact]
+    public void FolderGroupsAreTheRecordFoldersBesideTheDefault()
+    {
+        Controller controller = NewController();
+        controller.GetRecDir();
+        TestDatabase.Execute($"INSERT INTO record_info (device_id, output_dir) VALUES (1, 'D:/Rec'), (2, 'D:/Rec'), (3, '{controller.StrRecDir}')");
+
+        controller.LoadFolderGroupList();
+        FolderGroup folder = Assert.Single(controller.ListFolderGroup);
+        Assert.Equal(("D:/Rec", 2), (folder.Path, folder.Count));
+        Assert.Equal(new[] { 1, 2 }, controller.GetDeviceIDByRecFolder("D:/Rec").OrderBy(id => id));
+    }
+
+    [Fact]
+    public void UsersAndUserGroupsAreAddedWithPermissionsAndDeleted()
+    {
+        Controller controller = NewController();
+        InsertCamera(1, "A");
+        controller.SaveUserGroupSettings("0", "Guards", false, false, false, true, true, false, false, false, false);
+        controller.LoadUserGroupList();
+        UserGroup guards = controller.ListUserGroup.Find(g => g.GroupName == "Guards");
+        Assert.Equal(("log,changePassword", "1000"), (guards.GroupAllowedModule, guards.CameraPermissions));
+
+        Assert.True(controller.SaveUserSettings(Admin, "0", "joe", "pw", guards.GroupId, "Joe", 0));
+        controller.LoadUserList(guards);
+        User joe = Assert.Single(controller.ListUser);
+        Assert.Equal("1", TestDatabase.Scalar($"SELECT live FROM privilege_user_device_permission WHERE userId = {joe.UserId} AND deviceId = 1"));
+        Assert.Equal("0", TestDatabase.Scalar($"SELECT playback FROM privilege_user_device_permission WHERE userId = {joe.UserId} AND deviceId = 1"));
+
+        controller.SetUserCameraPermission(joe.UserId, "1", "0", "192.0.2.1", "live", "0", "0");
+        controller.LoadDevicePermsList(joe.UserId);
+        Assert.Equal("0", Assert.Single(controller.ListDevicePerms).IsLivePerm);
+        Assert.Equal("1", controller.Login("joe", "pw", false).GetElementsByTagName("changePassword")[0].InnerText);
+
+        Assert.True(controller.DeleteUserGroup("4", guards));
+        Assert.Equal("0", TestDatabase.Scalar($"SELECT COUNT(*) FROM privilege_user_device_permission WHERE userId = {joe.UserId}"));
+        Assert.Equal("0", TestDatabase.Scalar($"SELECT COUNT(*) FROM device_live WHERE user_id = {joe.UserId}"));
+    }
+
+    [Fact]
+    public void LiveLayoutTakesDevicesInFreePositionsAndKeepsThem()
+    {
+        Controller controller = NewController();
+        for (int id = 1; id <= 3; id++)
+            InsertCamera(id, "Cam" + id);
+        controller.LoadDeviceList("", Admin);
+        Hashtable htMap = new Hashtable { { 0, "7" } };   // a map takes the first position
+
+        controller.UpdateSelectedLayout(4, Admin);
+        int layout = controller.LoadLiveList(0, 1, Admin);
+        Assert.Equal(4, layout);
+        controller.AddToLive(layout, 1, controller.ListDevice.Take(2).ToList(), new List<Device>(), new List<Device>(), Admin, htMap, new Hashtable(), -1);
+        Assert.Equal(new[] { "0", "1", "2", "0" }, controller.ListLiveId);
+        Assert.Equal(2, controller.ListLive.Count);
+        Assert.True(controller.IsDeviceInAnyLayout("2", Admin));
+        Assert.Equal(2, controller.GetLiveExistChannels());
+
+        controller.DeleteFromLive(layout, 1, controller.ListDevice[0], Admin);
+        Assert.Equal(new[] { "0", "0", "2", "0" }, controller.ListLiveId);
+        Assert.False(controller.IsDeviceInLayout("1", 4, Admin));
+
+        controller.DeleteAllFromLive(layout, Admin);
+        Assert.Empty(controller.ListLive);
+        Assert.False(controller.IsDeviceInAnyLayout("2", Admin));
+    }
+
+    [Fact]
+    public void NewEventsComeOnTopOfTheListOnce()
+    {
+        Controller controller = NewController();
+        InsertCamera(1, "Door");
+        TestDatabase.Execute("INSERT INTO event_log (device_id, event_name, event_time) VALUES (1, 'MOTION', '2024-05-01 10:00:00')");
+        controller.LoadEventList();
+        Assert.Equal("Door", Assert.Single(controller.ListEvent).DeviceName);
+        Assert.Equal(0, controller.GetNewEvents());
+
+        TestDatabase.Execute("INSERT INTO event_log (device_id, event_name, event_time) VALUES (1, 'ALARM', '2024-05-01 10:05:00')");
+        Assert.Equal(2, controller.GetNewEvents());
+        Assert.Equal("ALARM", controller.ListEvent[0].EventName);
+        Assert.Equal(0, controller.GetNewEvents());
+
+        controller.LoadDeviceList("", Admin);
+        Assert.Equal("eventTrigger_English", controller.GetCustomSound(controller.ListDevice[0], "English"));
+        TestDatabase.Execute("INSERT INTO event_sound (device_id, sound_name) VALUES (1, 'doorbell')");
+        Assert.Equal("doorbell", controller.GetCustomSound(controller.ListDevice[0], "English"));
+    }
+
+    [Fact]
+    public void MapPositionsInTheLiveViewAreKeptPerUser()
+    {
+        Controller controller = NewController();
+        TestDatabase.Execute("INSERT INTO privilege_building (building_name) VALUES ('Building 1');" +
+            "INSERT INTO privilege_floor (floor_name, building_id) VALUES ('Ground', 1);" +
+            "INSERT INTO privilege_area (area_name, area_path, floor_id) VALUES ('Ground', '0 0,0 10,10 10,10 0', 1)");
+
+        controller.SetMapPos(Admin, "1", 0, 3);
+        controller.SetMapPos(Admin, "1", 0, 5);
+        System.Data.DataTable positions = controller.GetMapPos(Admin);
+        Assert.Equal(1, positions.Rows.Count);
+        Assert.Equal(("1", "5"), (positions.Rows[0]["map_id"].ToString(), positions.Rows[0]["live_pos"].ToString()));
+
+        controller.ClearMapPos(Admin, "1", 0, 5);
+        Assert.Equal(0, controller.GetMapPos(Admin).Rows.Count);
+    }
+
+    [Fact]
+    public void SettingsAreSavedPerUserAndMachine()
+    {
+        Controller controller = NewController();
+        File.WriteAllText(Path.Combine(TestDatabase.Folder, "Language_Deutsch.csv"), "MW:btnLogin,Anmelden\n");
+        controller.GetAllLanguages();
+        File.Delete(Path.Combine(TestDatabase.Folder, "Language_Deutsch.csv"));
+        Assert.Contains("Deutsch", controller.vmsLang.LanguageList);
+        Assert.True(controller.SaveLanguage("Français"));
+        Assert.False(controller.SaveLanguage("Français"));
+
+        controller.SetLanguage("Français", Admin);
+        Assert.Equal("Français", controller.Login("admin", "admin", false).GetElementsByTagName("language")[0].InnerText);
+
+        controller.SetSnapshotDir("/tmp/shots");
+        controller.StrSnapshotDir = "";
+        controller.GetSnapshotDir();
+        Assert.Equal("/tmp/shots", controller.StrSnapshotDir);
+
+        Assert.Equal(new[] { 0, 0, 0 }, controller.GetVideoSetting());
+        Assert.Equal("", controller.GetMultiDisplay(Admin));
+        Assert.True(controller.GetTutorStatus(Admin));
+        controller.UpdateTutorStatus(0, Admin);
+        Assert.False(controller.GetTutorStatus(Admin));
+        controller.GetMaxRecord();
+        Assert.Equal(64, controller.IMaxRecord);
+    }
+
+    [Fact]
+    public void RecordingPresetsAndDeviceSettingsGoThroughTheDevice()
+    {
+        Controller controller = NewController();
+        using (Recorder recorder = new Recorder())
+        {
+            recorder.ListPreset.AddRange(new[] { "Door", "Window" });
+            AddDevice(controller, recorder, "Gate");
+            controller.LoadDeviceList("", Admin);
+            Device gate = controller.ListDevice[0];
+
+            Assert.Contains("<profileName>HD1080P</profileName>", TestDatabase.Scalar("SELECT profiles FROM record_info"));
+            controller.ToggleRecord(gate, 1);
+            Assert.Equal("1", TestDatabase.Scalar("SELECT is_recording FROM record_stream WHERE stream_id = (SELECT stream_id FROM record_info)"));
+
+            controller.LoadPresets(gate.DeviceIp, gate.DevicePort, "admin", "admin", "cgi-bin/supervisor/Preset.cgi", "list", "", "0");
+            Assert.Equal(new[] { "Door", "Window" }, controller.ListPresets);
+            controller.ExecNumPreset(gate, "2");
+            Assert.Contains(recorder.ListRequest, r => r.Contains("PTZ.cgi?action=goto_preset&num=2"));
+
+            controller.SetAlarmOut(gate, 1);
+            Assert.Equal(1, recorder.AlarmOut);
+            Assert.True(controller.UpdateLogin(gate, "admin", "admin2"));
+            Assert.Equal("admin2", TestDatabase.Scalar("SELECT SourceUserPw FROM avmediaserver"));
+
+            recorder.OemName = "AVM200";
+            Assert.Equal("AVM200", controller.UpdateDevice(gate, false));
+            Assert.Equal("AVM200", TestDatabase.Scalar("SELECT device_info FROM privilege_device"));
+
+            controller.SetDVRLiveMode(gate.DeviceId, true);
+            Assert.True(controller.GetDVRLiveMode(gate.DeviceId));
+        }
+    }
+}
