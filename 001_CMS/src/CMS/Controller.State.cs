@@ -74,7 +74,7 @@ namespace VMS
         public ImageSource ImageLogo;
         public ImageSource ImageAd;
         public int IMaxRecord = 64;
-        public int ISocketPort;
+        public int ISocketPort = 11000;        // the port the other CMS clients take pushed events on
         public bool IsAllInOne;
         public string EZUsername = "";
         public string EZPassword = "";
