@@ -39,11 +39,11 @@ public class HealthCheckTests
         foreach (var pair in push ?? new Dictionary<string, string>())
             status[pair.Key] = pair.Value;
 
-        string sql = "";
+        string sql = "INSERT OR IGNORE INTO privilege_device_group (device_group_id, device_group_name, is_NVR) VALUES (100, 'NVR', 1);";
         for (int ch = 0; ch <= chs; ch++)
         {
-            sql += $"INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceUserId, SourceUserPw, SourceCh, is_NVR) VALUES ({id + ch}, '{ip}', {port}, 'admin', 'pw', '/ch{ch}', {(ch == 0 ? 1 : 0)});";
-            sql += $"INSERT INTO privilege_device (device_id, device_name, device_channels, health_check) VALUES ({id + ch}, '{(ch == 0 ? name : name + " cam" + ch)}', {(ch == 0 ? chs : 1)}, {(ch == healthCheckOff ? 0 : 1)});";
+            sql += $"INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceUserId, SourceUserPw, SourceCh) VALUES ({id + ch}, '{ip}', {port}, 'admin', 'pw', '/ch{ch}');";
+            sql += $"INSERT INTO privilege_device (device_id, device_name, device_group_id, device_channels, health_check) VALUES ({id + ch}, '{(ch == 0 ? name : name + " cam" + ch)}', {(ch == 0 ? 100 : 9)}, {(ch == 0 ? chs : 1)}, {(ch == healthCheckOff ? 0 : 1)});";
         }
         sql += $"INSERT INTO nvr_push_status (nvr_id, {string.Join(", ", status.Keys)}) VALUES ({id}, {string.Join(", ", status.Values.Select(v => v == null ? "NULL" : "'" + v + "'"))});";
         TestDatabase.Execute(sql);
