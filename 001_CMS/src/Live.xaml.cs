@@ -1,23 +1,13 @@
 #define DEBUG
 
 using System;
-using System.Linq;
-using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
-using System.Timers;
-using System.Windows.Threading;
-using System.Windows.Forms.Integration;
-using System.Windows.Forms;
 using System.Diagnostics;
 using AxVideoDecoderLib;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System.IO;
 
 namespace VMS
