@@ -38,6 +38,7 @@ namespace StandIns
                 }
                 catch (SocketException) { return; }
                 catch (ObjectDisposedException) { return; }
+                catch (InvalidOperationException) { return; } // stopped
             }
         }
 

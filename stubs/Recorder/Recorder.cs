@@ -44,6 +44,7 @@ namespace StandIns
                 try { client = Listener.AcceptTcpClient(); }
                 catch (SocketException) { return; }
                 catch (ObjectDisposedException) { return; }
+                catch (InvalidOperationException) { return; } // stopped
                 new Thread(() => Answer(client)) { IsBackground = true }.Start();
             }
         }
