@@ -46,7 +46,7 @@ namespace DataAccessLibrary
             else
             {
                 string strFile = string.IsNullOrEmpty(connKey) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SQLITE_FILE) : connKey;
-                StrConnection = new SqliteConnectionStringBuilder { DataSource = strFile }.ToString();
+                StrConnection = new SqliteConnectionStringBuilder { DataSource = strFile, Pooling = false }.ToString();   // the file is free between calls (an import replaces it)
             }
         }
 

@@ -45,6 +45,10 @@ public class CmsJobTests
         Assert.Equal("4", xml.GetElementsByTagName("userLv")[0].InnerText);
         Assert.Equal("1", xml.GetElementsByTagName("addMember")[0].InnerText);
         Assert.Equal(new[] { "admin", "admin" }, controller.GetAutoLogin());
+        controller.SetAutoLogin(Admin, false);
+        Assert.False(controller.GetAutoLogin(Admin));
+        controller.SetAutoLogin(Admin, true);
+        Assert.True(controller.GetAutoLogin(Admin));
         Assert.Equal("admin", controller.GetDefaultLogin()[0]);
 
         controller.UpdateUserPassword(Admin, "secret");
@@ -286,12 +290,33 @@ public class CmsJobTests
         Assert.Equal("/tmp/shots", controller.StrSnapshotDir);
 
         Assert.Equal(new[] { 0, 0, 0 }, controller.GetVideoSetting());
+        controller.SetVideoSetting(new[] { 0, 1, 1 });
+        Assert.Equal(new[] { 0, 1, 1 }, controller.GetVideoSetting());
         Assert.Equal("", controller.GetMultiDisplay(Admin));
+        controller.SetMultiDisplay("1:Main Window,0:Playback", Admin);
+        Assert.Equal("1:Main Window,0:Playback", controller.GetMultiDisplay(Admin));
         Assert.True(controller.GetTutorStatus(Admin));
         controller.UpdateTutorStatus(0, Admin);
         Assert.False(controller.GetTutorStatus(Admin));
         controller.GetMaxRecord();
         Assert.Equal(64, controller.IMaxRecord);
+    }
+
+    [Fact]
+    public void ExportedSettingsAreImportedBack()
+    {
+        Controller controller = NewController();
+        string tpp = Path.Combine(TestDatabase.Folder, "tpp");
+        File.WriteAllText(tpp, "0|notepad.exe");
+        string zip = controller.ExportSettings(Directory.CreateDirectory(Path.Combine(TestDatabase.Folder, "export")).FullName);
+
+        controller.SetMultiDisplay("0:Main Window", Admin);
+        File.Delete(tpp);
+        controller.ImportSettings(zip);
+        Assert.Equal("", controller.GetMultiDisplay(Admin));
+        Assert.Equal("0|notepad.exe", File.ReadAllText(tpp));
+        File.Delete(tpp);
+        File.Delete(zip);
     }
 
     [Fact]

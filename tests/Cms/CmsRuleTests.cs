@@ -1,6 +1,8 @@
 // The rules and error paths that the CMS's data jobs rest on
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using StandIns;
 using VMS;
@@ -216,6 +218,29 @@ public class CmsRuleTests
             Assert.False(controller.SendOnlineStatus(true));
             Assert.Equal("cannot connect", controller.CompareCMSVersion());
         }
+    }
+
+    [Fact]
+    public void ImportBringsOnlySettingsAndLeavesThisMachinesLicenceState()
+    {
+        Controller controller = NewController();
+        string dir = Directory.CreateDirectory(Path.Combine(TestDatabase.Folder, "export")).FullName;
+        string zip = controller.ExportSettings(dir);
+        using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+        {
+            archive.CreateEntry("act");
+            archive.CreateEntry("../Language_X.csv");
+        }
+
+        controller.SetValidateDateTime();
+        string begin = TestDatabase.Scalar("SELECT validate_date FROM system_config");
+        TestDatabase.Execute("UPDATE system_config SET vendor_url = 'http://127.0.0.1:1'");
+        controller.ImportSettings(zip);
+        Assert.Equal(begin, TestDatabase.Scalar("SELECT validate_date FROM system_config"));
+        Assert.Equal("http://127.0.0.1:1", TestDatabase.Scalar("SELECT vendor_url FROM system_config"));
+        Assert.False(File.Exists(Path.Combine(TestDatabase.Folder, "act")));
+        Assert.False(File.Exists(Path.Combine(TestDatabase.Folder, "..", "Language_X.csv")));
+        File.Delete(zip);
     }
 
     [Fact]

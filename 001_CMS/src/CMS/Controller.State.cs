@@ -12,6 +12,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
 using DataAccessLibrary;
+using Ionic.Zip;
 
 namespace VMS
 {
@@ -222,6 +223,18 @@ namespace VMS
         }
 
         /// <summary>
+        /// The user's account logs in by itself at start (it alone), or no longer.
+        /// </summary>
+        public void SetAutoLogin(string userId, bool isAutoLogin)
+        {
+            List<string> listSql = new List<string>();
+            if (isAutoLogin)
+                listSql.Add("UPDATE privilege_controller_user SET auto_login = 0");
+            listSql.Add(string.Format("UPDATE privilege_controller_user SET auto_login = {0} WHERE user_controller_id = {1}", isAutoLogin ? 1 : 0, ToNumericLiteral(userId)));
+            DA.UpdateBatchInfoData(listSql);
+        }
+
+        /// <summary>
         /// The default administrator's login as long as its password was never changed ({"", ""} after that).
         /// </summary>
         public string[] GetDefaultLogin()
@@ -365,6 +378,14 @@ namespace VMS
             return arr;
         }
 
+        /// <summary>
+        /// The video setting that the CMS reads when it starts (see GetVideoSetting).
+        /// </summary>
+        public void SetVideoSetting(int[] arr)
+        {
+            DALite.UpdateInfoData(string.Format("UPDATE system_config SET video_mode = {0}, is_media_server = {1}, is_software_decoding = {2}", arr[0], arr[1], arr[2]));
+        }
+
         public void GetSnapshotDir()
         {
             DataTable dt = DA.GetInfoData("SELECT snapshot_path FROM av_recording_info").Tables[0];
@@ -387,6 +408,11 @@ namespace VMS
         {
             DataTable dt = DA.GetInfoData("SELECT content FROM display_config WHERE user_id = " + ToNumericLiteral(userId)).Tables[0];
             return dt.Rows.Count > 0 ? dt.Rows[0]["content"].ToString() : "";
+        }
+
+        public void SetMultiDisplay(string content, string userId)
+        {
+            DA.UpdateInfoData(string.Format("UPDATE display_config SET content = '{0}' WHERE user_id = {1}", EscapeSqlText(content), ToNumericLiteral(userId)));
         }
 
         public bool GetTutorStatus(string userId)
@@ -412,6 +438,14 @@ namespace VMS
             foreach (DataRow dr in dt.Rows)
                 dict[dr["plugin_name"].ToString()] = dr["is_installed"].ToString() == "1";
             return dict;
+        }
+
+        /// <summary>
+        /// Notes a plug-in as installed, once the vendor's server has activated it.
+        /// </summary>
+        public void InstallPlugin(string pluginName)
+        {
+            DA.UpdateInfoData(string.Format("UPDATE plugins SET is_installed = 1 WHERE plugin_name = '{0}'", EscapeSqlText(pluginName)));
         }
 
         public void SetEZAccount(string username, string password, string userId)
@@ -459,6 +493,51 @@ namespace VMS
                 }
             }
             List3rdPartyProcess.Clear();
+        }
+        #endregion
+
+        #region Export and import
+        // What an export holds: the program's database and the settings files beside it, and the language files
+        static readonly string[] ArrSettingFiles = { "avm600system.db3", "dbclass", "syncmode", "tpp", "tpl", "sampp", "evmon", "temp", "updateF.txt" };
+
+        static bool IsSettingFile(string fileName)
+        {
+            return ArrSettingFiles.Contains(fileName) || (fileName.StartsWith("Language_") && fileName.EndsWith(".csv") && Path.GetFileName(fileName) == fileName);
+        }
+
+        /// <summary>
+        /// Zips the settings into the folder; returns the zip file.
+        /// </summary>
+        public string ExportSettings(string dir)
+        {
+            string strZip = Path.Combine(dir, string.Format("CMS_{0}.zip", DateTime.Now.ToString("yyyyMMdd_HHmmss")));
+            using (ZipFile zip = new ZipFile())
+            {
+                foreach (string strFile in Directory.GetFiles(StrRootPath).Where(f => IsSettingFile(Path.GetFileName(f))))
+                    zip.AddFile(strFile, "");
+                zip.Save(strZip);
+            }
+            return strZip;
+        }
+
+        /// <summary>
+        /// Puts an export's settings files in place, and nothing else; the CMS reads them when it starts again.
+        /// This machine's licence state (the Plus preview date, the vendor's server) stays as it is.
+        /// </summary>
+        public void ImportSettings(string zipFile)
+        {
+            DataRow drLicense = DALite.GetInfoData("SELECT validate_date, vendor_url FROM system_config").Tables[0].Rows[0];
+            using (ZipFile zip = ZipFile.Read(zipFile))
+            {
+                foreach (ZipEntry entry in zip)
+                {
+                    if (IsSettingFile(entry.FileName))
+                        entry.Extract(StrRootPath, ExtractExistingFileAction.OverwriteSilently);
+                }
+            }
+            string strValidateDate = drLicense["validate_date"].ToString();
+            DALite.UpdateInfoData(string.Format("UPDATE system_config SET validate_date = {0}, vendor_url = '{1}'",
+                strValidateDate == "" ? "NULL" : "'" + EscapeSqlText(strValidateDate) + "'", EscapeSqlText(drLicense["vendor_url"].ToString())));
         }
         #endregion
     }
