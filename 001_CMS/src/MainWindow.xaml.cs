@@ -11,6 +11,7 @@ using System.IO;
 using DataAccessLibrary;
 using VMS.Helpers;
 using VMS.CustomMessageBox.WPFControls;
+using VisualTreeHelper = System.Windows.Media.VisualTreeHelper;
 using QDCCSLive_Interop;
 using System.Linq;
 using System.Web;
@@ -515,7 +516,7 @@ namespace VMS
                             }
                         }
                         DictMsgService[blockId].Callback.SendCallbackMessage(string.Format("OpenChannelByDeviceId={0},{1},{2}", deviceId, newCol, newRow));
-                        EnableDisablePTZControls(false);
+                        EnableDisablePTZControls(false, null, false);
                     }
                 }
                 else
@@ -532,7 +533,7 @@ namespace VMS
                         }
 
                         OpenChannelByDeviceId(deviceId, colIdx, rowIdx);
-                        EnableDisablePTZControls(false);
+                        EnableDisablePTZControls(false, null, false);
                     }
                 }
             }
@@ -632,7 +633,7 @@ namespace VMS
                 }
 
                 CloseLayoutLive();
-                EnableDisablePTZControls(false);
+                EnableDisablePTZControls(false, null, false);
                 txtBlockCurrentLive.Foreground = Brushes.DeepSkyBlue;
 
                 if (ListPanel == null) ListPanel = new List<System.Windows.Forms.Panel>();

@@ -18,24 +18,13 @@ namespace VMS
   using System.Windows.Media;
   using System.Windows.Media.Animation;
   using System.Windows.Media.Imaging;
-  using Microsoft.WindowsAPICodePack.Dialogs;
-  using Microsoft.WindowsAPICodePack.Shell;
-  using QAvtechFWUpdate;
   using VMS.CustomMessageBox.WPFControls;
-  using AVTech.Interop;
   using QAvtechDeviceSearch;
-  using IWshRuntimeLibrary;
   using WinForms = System.Windows.Forms;
-  using QSearch_RecordData;
   using System.ServiceModel;
-  using AdvancedOCXPlayer;
   using QDCCSLive_Interop;
-  using Utility;
-  using CMSCipher.Library;
   using Ionic.Zip;
   using Newtonsoft.Json.Linq;
-  using QJoystickProcess;
-  using QAvtechFWUpdate.classes;
   using AdornedControl;
 
   public partial class MainWindow : Window, INotifyPropertyChanged
@@ -71,6 +60,13 @@ namespace VMS
     #region E-map Button Events
     private void btnCancelMap_Click(object sender, RoutedEventArgs e)
     {
+      if (UCMapSetup.IsPop)
+      {
+        WindowMap.popupMapSetup.IsOpen = false;
+        WindowMap.borderMapSetup.Child = null;
+        return;
+      }
+
       //if New Map, set ImageMap back
       if (UCMapSetup.IsNew)
       {
@@ -154,6 +150,14 @@ namespace VMS
           WPFMessageBox.Show("Message", HtLang["MW:msgMapOpened"].ToString(), WPFMessageBoxButtons.Ok, WPFMessageBoxImage.Warning);
           (sender as ListBox).UnselectAll();
         }
+        else if (UCMapSetup.IsPop)
+        {
+          if (tempMap == null) PopMap_OnNeedCreateMap(WindowMap, map.AreaId);
+          if (ScaledMap != null) Map_OnResMapRequest(ScaledMap, null);
+          WindowMap.popupMapSetup.IsOpen = false;
+          WindowMap.borderMapSetup.Child = null;
+          WindowMap.InitializeGrid(new List<string>(), map.AreaId);
+        }
         else
         {
           Border borderOwner = UCMapSetup.BorderOwner;
@@ -172,6 +176,8 @@ namespace VMS
             //For Live to show in map
             newMap.OnOpenLiveRequest += new Map.MapEventHandler(Map_OnOpenLiveRequest);
             newMap.OnCameraRemoved += new Map.MapEventHandler(Map_OnCameraRemoved);
+            newMap.OnPop += new Map.MapEventHandler(Map_OnPop);
+            newMap.OnDrop += new Map.MapEventHandler(Map_OnDrop);
             ListUCMap.Add(newMap);
           }
           else
@@ -394,6 +400,49 @@ namespace VMS
           }
         }
       }
+    }
+
+    private void PopMap_OnNeedCreateMap(object sender, object data)
+    {
+      Map map = new Map(StrCurrentUserId, data.ToString(), data.ToString(), null, StrDBClass, HtLang);
+      map.OnChangeMapRequest += PopMap_OnChangeMapRequest;
+      map.OnMaxMapRequest += Map_OnMaxMapRequest;
+      map.OnResMapRequest += Map_OnResMapRequest;
+      map.OnCloseMapRequest += PopMap_OnCloseMapRequest;
+      map.OnOpenLiveRequest += Map_OnOpenLiveRequest;
+      map.OnCameraRemoved += PopMap_OnCameraRemoved;
+      map.OnPop += Map_OnPop;
+      map.OnDrop += Map_OnDrop;
+      ListUCMap.Add(map);
+    }
+
+    private void PopMap_OnNeedSaveLoc(object sender, object data)
+    {
+      File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "samppos", data.ToString());
+    }
+
+    private void Map_OnPop(object sender, object data)
+    {
+      if (WindowMap == null) return;
+      if (UCMapSetup.Parent is Border) (UCMapSetup.Parent as Border).Child = null;
+      UCMapSetup.BorderOwner = null;
+      UCMapSetup.IsNew = false;
+      UCMapSetup.IsPop = true;
+      UCMapSetup.overlay.Visibility = Visibility.Hidden;
+      UCMapSetup.txtMapName.Text = "";
+      WindowMap.borderMapSetup.Child = UCMapSetup;
+      WindowMap.popupMapSetup.IsOpen = true;
+    }
+
+    private void Map_OnDrop(object sender, object data)
+    {
+      foreach (Map map in ListUCMap)
+      {
+        map.IsDropping = false;
+        map.DeviceDroppingCam = null;
+      }
+      ResetDragDrop();
+      TimerDrag.Start();
     }
 
     private void Map_OnChangeMapRequest(object sender, object data)
@@ -638,6 +687,111 @@ namespace VMS
       }
 
       Controller.ClearMapPos(StrCurrentUserId, mapId, borderIndex, liveTextIndex);
+    }
+
+    private void AddDeviceToMap(string mapId, Device device)
+    {
+      Map map = ListUCMap.Find(m => m.StrAreaId == mapId);
+      if (map == null) return;
+
+      string devType = "CAM";
+      if (device.IsPTZ == "1") devType = "PTZ";
+      else if (device.DeviceTotalChannels != "1") devType = "DVR";
+
+      map.AddCamera(device.DeviceId, string.Format("{0} ({1})\r\n{2}:{3}", device.DeviceName, device.DeviceModelName, device.DeviceIp, device.DevicePort), devType);
+    }
+
+    private void RemoveDeviceFromMaps(string deviceId)
+    {
+      foreach (Map map in ListUCMap)
+      {
+        map.RemoveCameraById(deviceId);
+      }
+    }
+
+    private void CloseEmapPopupLive(string deviceId)
+    {
+      if (EmapLiveProcess == null || StrCurrentEmapPopupLiveId != deviceId) return;
+      try
+      {
+        if (!EmapLiveProcess.HasExited)
+        {
+          EmapLiveProcess.Kill();
+          EmapLiveProcess.WaitForExit();
+        }
+      }
+      catch (Exception ex)
+      {
+        System.Diagnostics.Debug.WriteLine(ex.Message);
+      }
+      StrCurrentEmapPopupLiveId = "";
+    }
+
+    // Big layouts (48, 64) leave no room for maps: the open maps move to the map window
+    private void DetachMaps()
+    {
+      string strMapFile = AppDomain.CurrentDomain.BaseDirectory + "sampp";
+      if (ListOpenedMapId.Count == 0 && (!File.Exists(strMapFile) || File.ReadAllText(strMapFile) == "")) return;
+
+      foreach (Map map in ListUCMap)
+      {
+        if (map.Parent is Border) (map.Parent as Border).Child = null;
+        map.BorderOwner = null;
+        SetPopMapEvents(map, true);
+      }
+
+      if (WindowMap == null)
+      {
+        string strPos = "";
+        if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "samppos"))
+          strPos = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "samppos");
+
+        WindowMap = new PopupMap(ListUCMap, ListOpenedMapId, strPos);
+        WindowMap.OnNeedCreateMap += PopMap_OnNeedCreateMap;
+        WindowMap.OnNeedSaveLoc += PopMap_OnNeedSaveLoc;
+      }
+      WindowMap.Show();
+    }
+
+    private void ReAttachMaps()
+    {
+      if (ScaledMap != null) Map_OnResMapRequest(ScaledMap, null);
+      if (WindowMap == null) return;
+
+      WindowMap.popupMapSetup.IsOpen = false;
+      WindowMap.borderMapSetup.Child = null;
+      WindowMap.gridMain.Children.Clear();
+      WindowMap.CanClose = true;
+      WindowMap.Close();
+      WindowMap = null;
+
+      foreach (Map map in ListUCMap)
+      {
+        SetPopMapEvents(map, false);
+      }
+    }
+
+    private void SetPopMapEvents(Map map, bool isPop)
+    {
+      map.OnChangeMapRequest -= Map_OnChangeMapRequest;
+      map.OnChangeMapRequest -= PopMap_OnChangeMapRequest;
+      map.OnCloseMapRequest -= Map_OnCloseMapRequest;
+      map.OnCloseMapRequest -= PopMap_OnCloseMapRequest;
+      map.OnCameraRemoved -= Map_OnCameraRemoved;
+      map.OnCameraRemoved -= PopMap_OnCameraRemoved;
+      if (isPop)
+      {
+        map.OnChangeMapRequest += PopMap_OnChangeMapRequest;
+        map.OnCloseMapRequest += PopMap_OnCloseMapRequest;
+        map.OnCameraRemoved += PopMap_OnCameraRemoved;
+      }
+      else
+      {
+        map.OnChangeMapRequest += Map_OnChangeMapRequest;
+        map.OnCloseMapRequest += Map_OnCloseMapRequest;
+        map.OnCameraRemoved += Map_OnCameraRemoved;
+      }
+      if (map.ContextMenuCanvas != null) map.SetEditable(!isPop);
     }
     #endregion E-memp Methods & Functions
 

@@ -9,8 +9,6 @@ using System.Windows.Threading;
 using System.Data;
 using System.Linq;
 
-using VMS.ServiceHelper;
-using vmsImageList;
 using DataAccessLibrary;
 
 namespace VMS
@@ -246,6 +244,54 @@ namespace VMS
                     map1++;
                 }
             }
+        }
+
+        private void OpenChannelByDeviceId(string deviceId, int col, int row)
+        {
+            Device device = Controller.ListDevice.Find(x => x.DeviceId == deviceId);
+            if (device != null) OpenChannelByDevice(device, col, row);
+        }
+
+        private void OpenChannelByDevice(Device device, int col, int row)
+        {
+            Border bdr = ListBorder.Find(b => Grid.GetColumn(b) == col && Grid.GetRow(b) == row);
+            if (bdr == null) return;
+            Live live = CreateLiveBlock(device);
+            live.X = col;
+            live.Y = row;
+            ListUCLive.Add(live);
+            bdr.Child = live;
+        }
+
+        private void CloseChannelByDeviceId(string deviceId)
+        {
+            Live live = ListUCLive.Find(x => x.Dev.DeviceId == deviceId);
+            if (live != null)
+            {
+                Border bdr = (Border)live.Parent;
+                live.Close();
+                ListUCLive.Remove(live);
+                if (bdr != null) bdr.Child = CreateEmapIcon("setmap");
+            }
+        }
+
+        private void MoveChannelsByDeviceIds(string deviceId, string prevDeviceId, int col, int row)
+        {
+            Live live = ListUCLive.Find(x => x.Dev.DeviceId == deviceId);
+            Border target = ListBorder.Find(b => Grid.GetColumn(b) == col && Grid.GetRow(b) == row);
+            if (live == null || target == null || live.Parent == target) return;
+            Border source = (Border)live.Parent;
+            UIElement prevChild = target.Child;
+            source.Child = null; target.Child = null;
+            live.X = col;
+            live.Y = row;
+            target.Child = live;
+            if (prevChild is Live)
+            {
+                (prevChild as Live).X = Grid.GetColumn(source);
+                (prevChild as Live).Y = Grid.GetRow(source);
+            }
+            source.Child = prevChild ?? CreateEmapIcon("setmap");
         }
 
         private void AutoLive()
@@ -493,6 +539,32 @@ namespace VMS
             }
             cbRes.SelectedValue = "M";
             IsMediumRes = false;
+        }
+
+        private void HandleCloseHover(object sender, object data)
+        {
+            ShowCloseHover((Device)data);
+        }
+
+        private void ShowCloseHover(Device device)
+        {
+            if (ScaledDevice != null) return;
+            foreach (StackPanel panel in ListClosePanel)
+            {
+                panel.Visibility = panel.Name.StartsWith("panel_" + device.DeviceId + "_") ? Visibility.Visible : Visibility.Hidden;
+            }
+            popupCloseLive.IsOpen = true;
+        }
+
+        private void HandleChannelClosed(object sender, object data)
+        {
+            Device device = (Device)data;
+            popupCloseLive.IsOpen = false;
+            if (CurrentLiveDevice != null && device != null && CurrentLiveDevice.DeviceId == device.DeviceId)
+            {
+                CurrentLiveDevice = null;
+                EnableDisablePTZControls(false, null, false, false, false);
+            }
         }
 
         private void HandleChannelLowRes() { }

@@ -52,6 +52,8 @@ namespace VMS
                             thisMap.OnCloseMapRequest += Map_OnCloseMapRequest;
                             thisMap.OnOpenLiveRequest += Map_OnOpenLiveRequest;
                             thisMap.OnCameraRemoved += new Map.MapEventHandler(Map_OnCameraRemoved);
+                            thisMap.OnPop += new Map.MapEventHandler(Map_OnPop);
+                            thisMap.OnDrop += new Map.MapEventHandler(Map_OnDrop);
                             ListUCMap.Add(thisMap);
                         }
 

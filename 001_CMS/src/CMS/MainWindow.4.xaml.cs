@@ -16,10 +16,11 @@ using System.Windows.Forms;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VMS.CustomMessageBox.WPFControls;
+using VMS.Helpers;
+using VisualTreeHelper = System.Windows.Media.VisualTreeHelper;
 using DataGrid = System.Windows.Controls.DataGrid;
 using ListView = System.Windows.Controls.ListView;
 using MenuItem = System.Windows.Controls.MenuItem;
-using VMS.WPFToolkit.AutoCompleteTextBox.Classes;
 
 namespace VMS
 {
@@ -234,21 +235,21 @@ namespace VMS
             if (e.ClickCount == 1)
             {
                 DependencyObject dep = (DependencyObject)e.OriginalSource;
-                while ((dep != null) && !(dep is Microsoft.Windows.Controls.DataGridRow))
+                while ((dep != null) && !(dep is DataGridRow))
                 {
                     dep = VisualTreeHelper.GetParent(dep);
                 }
                 if (dep == null) return;
 
-                if (dep is Microsoft.Windows.Controls.DataGridRow)
+                if (dep is DataGridRow)
                 {
-                    Microsoft.Windows.Controls.DataGridRow row = dep as Microsoft.Windows.Controls.DataGridRow;
+                    DataGridRow row = dep as DataGridRow;
                     row.IsSelected = !row.IsSelected;
                     e.Handled = true;
                 }
             }
 
-            var theRow = UIHelpers.TryFindFromPoint<Microsoft.Windows.Controls.DataGridRow>((UIElement)sender, e.GetPosition(dgDeviceTable));
+            var theRow = UIHelpers.TryFindFromPoint<DataGridRow>((UIElement)sender, e.GetPosition(dgDeviceTable));
 
             if (theRow != null)
             {
@@ -264,6 +265,14 @@ namespace VMS
                     if (ScaledDevice != null) return;
                     IsDraggingDevice = true;
                     DraggedItem = (Device)theRow.Item;
+                    if (WindowMap != null && WindowMap.IsVisible)
+                    {
+                        foreach (Map map in ListUCMap)
+                        {
+                            map.IsDropping = true;
+                            map.DeviceDroppingCam = DraggedItem;
+                        }
+                    }
 
                 }
             }

@@ -38,6 +38,7 @@ namespace VMS
         private bool IsDraggingDevice { get; set; }
         private bool IsDraggingLive { get; set; }
         private bool IsDraggingEvent { get; set; }
+        public static readonly DependencyProperty DraggedItemProperty = DependencyProperty.Register("DraggedItem", typeof(Device), typeof(MainWindow));
         private Device DraggedItem
         {
             get { return (Device)GetValue(DraggedItemProperty); }

@@ -9,12 +9,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Microsoft.WindowsAPICodePack.Shell;
-using VMS.Common;
-using VMS.DataAccessLayer;
-using VMS.Models;
-using VMS.Objects;
-using VMS.ViewModel;
 
 namespace VMS
 {
@@ -574,6 +568,30 @@ namespace VMS
             }
 
             PrepareCloseOverlays(layoutId);
+        }
+
+        private void maxim_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            popupCloseLive.IsOpen = false;
+            Device device = Controller.ListLive.Find(d => d.DeviceId == (sender as Image).Name.Split('_')[1]);
+            if (device != null) SetLiveViewSelection(device);
+        }
+
+        private void close_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            popupCloseLive.IsOpen = false;
+            Device device = Controller.ListLive.Find(d => d.DeviceId == (sender as Image).Name.Split('_')[1]);
+            if (device != null) RemoveFromLive(device, 0);
+        }
+
+        private void maxim_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (!grClose.IsMouseOver) popupCloseLive.IsOpen = false;
+        }
+
+        private void close_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (!grClose.IsMouseOver) popupCloseLive.IsOpen = false;
         }
         #endregion
     }

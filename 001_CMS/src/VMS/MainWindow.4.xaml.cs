@@ -18,7 +18,6 @@ using DataAccessLibrary;
 using System.Windows;
 using Microsoft.WindowsAPICodePack.Taskbar;
 using VMS.CustomMessageBox.WPFControls;
-using CMSSave;
 
 namespace VMS
 {
@@ -502,13 +501,13 @@ namespace VMS
 
         void btnExpand_Click(object sender, RoutedEventArgs e)
         {
-            var expanders = VMS.Helpers.VisualTreeHelper.GetVisualChildren<Expander>(dgScannedDevice);
+            var expanders = global::VMS.Helpers.VisualTreeHelper.GetVisualChildren<Expander>(dgScannedDevice);
             foreach (var expander in expanders) expander.IsExpanded = true;
         }
 
         void btnCollapse_Click(object sender, RoutedEventArgs e)
         {
-            var expanders = VMS.Helpers.VisualTreeHelper.GetVisualChildren<Expander>(dgScannedDevice);
+            var expanders = global::VMS.Helpers.VisualTreeHelper.GetVisualChildren<Expander>(dgScannedDevice);
             foreach (var expander in expanders) expander.IsExpanded = false;
         }
 
@@ -579,7 +578,7 @@ namespace VMS
 
         void btnClearSearch_Click(object sender, RoutedEventArgs e)
         {
-            LoadDeviceTable();
+            LoadDeviceTable("");
 
             btnClearSearch.Visibility = Visibility.Hidden;
             btnSearchDevice.Visibility = Visibility.Visible;

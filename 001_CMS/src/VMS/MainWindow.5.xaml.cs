@@ -1,9 +1,3 @@
-using CloudHelper.AlertSound;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.Windows.Controls;
-using QavtechFWUpdate;
-using QAvtechDevSearch;
-using QSearch_FW_Data;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -15,11 +9,6 @@ using System.Timers;
 using System.Windows.Media.Animation;
 using VMS.CustomMessageBox.WPFControls;
 using VMS.Helpers;
-using VMS.SharedConstants;
-using DataAccessLibrary.AccessDataProviders.QPlatformData;
-using DataAccessLibrary.Models;
-using DataAccessLibrary.Security.Decryptors;
-using DataAccessLibrary.Models.Authentication;
 
 namespace VMS
 {

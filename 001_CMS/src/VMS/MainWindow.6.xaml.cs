@@ -10,6 +10,366 @@ namespace VMS
     {
         #region Language
 
+        public string TooltipBtnShowHideLeft
+        {
+            get
+            {
+                return _tooltipBtnShowHideLeft;
+            }
+            set
+            {
+                _tooltipBtnShowHideLeft = value;
+                RaisePropertyChanged("TooltipBtnShowHideLeft");
+            }
+        }
+        public string TooltipBtnShowHideRight
+        {
+            get
+            {
+                return _tooltipBtnShowHideRight;
+            }
+            set
+            {
+                _tooltipBtnShowHideRight = value;
+                RaisePropertyChanged("TooltipBtnShowHideRight");
+            }
+        }
+        public string ContentBtnActivate
+        {
+            get
+            {
+                return _contentBtnActivate;
+            }
+            set
+            {
+                _contentBtnActivate = value;
+                RaisePropertyChanged("ContentBtnActivate");
+            }
+        }
+        public string TooltipBtnConfig
+        {
+            get
+            {
+                return _tooltipBtnConfig;
+            }
+            set
+            {
+                _tooltipBtnConfig = value;
+                RaisePropertyChanged("TooltipBtnConfig");
+            }
+        }
+        public string TooltipBtnFullScreen
+        {
+            get
+            {
+                return _tooltipBtnFullScreen;
+            }
+            set
+            {
+                _tooltipBtnFullScreen = value;
+                RaisePropertyChanged("TooltipBtnFullScreen");
+            }
+        }
+        public string UpgradeAd
+        {
+            get
+            {
+                return _upgradeAd;
+            }
+            set
+            {
+                _upgradeAd = value;
+                RaisePropertyChanged("UpgradeAd");
+            }
+        }
+        public string LayoutText
+        {
+            get
+            {
+                return _layoutText;
+            }
+            set
+            {
+                _layoutText = value;
+                RaisePropertyChanged("LayoutText");
+            }
+        }
+        public string TooltipBtnRestore
+        {
+            get
+            {
+                return _tooltipBtnRestore;
+            }
+            set
+            {
+                _tooltipBtnRestore = value;
+                RaisePropertyChanged("TooltipBtnRestore");
+            }
+        }
+        public string TooltipBtnLayout
+        {
+            get
+            {
+                return _tooltipBtnLayout;
+            }
+            set
+            {
+                _tooltipBtnLayout = value;
+                RaisePropertyChanged("TooltipBtnLayout");
+            }
+        }
+        public string TooltipBtnChannel
+        {
+            get
+            {
+                return _tooltipBtnChannel;
+            }
+            set
+            {
+                _tooltipBtnChannel = value;
+                RaisePropertyChanged("TooltipBtnChannel");
+            }
+        }
+        public string TooltipBtnClose
+        {
+            get
+            {
+                return _tooltipBtnClose;
+            }
+            set
+            {
+                _tooltipBtnClose = value;
+                RaisePropertyChanged("TooltipBtnClose");
+            }
+        }
+        public string TooltipBtnLayout1
+        {
+            get
+            {
+                return _tooltipBtnLayout1;
+            }
+            set
+            {
+                _tooltipBtnLayout1 = value;
+                RaisePropertyChanged("TooltipBtnLayout1");
+            }
+        }
+        public string TooltipBtnLayout4
+        {
+            get
+            {
+                return _tooltipBtnLayout4;
+            }
+            set
+            {
+                _tooltipBtnLayout4 = value;
+                RaisePropertyChanged("TooltipBtnLayout4");
+            }
+        }
+        public string TooltipBtnLayout6
+        {
+            get
+            {
+                return _tooltipBtnLayout6;
+            }
+            set
+            {
+                _tooltipBtnLayout6 = value;
+                RaisePropertyChanged("TooltipBtnLayout6");
+            }
+        }
+        public string TooltipBtnLayout8
+        {
+            get
+            {
+                return _tooltipBtnLayout8;
+            }
+            set
+            {
+                _tooltipBtnLayout8 = value;
+                RaisePropertyChanged("TooltipBtnLayout8");
+            }
+        }
+        public string TooltipBtnLayout9
+        {
+            get
+            {
+                return _tooltipBtnLayout9;
+            }
+            set
+            {
+                _tooltipBtnLayout9 = value;
+                RaisePropertyChanged("TooltipBtnLayout9");
+            }
+        }
+        public string TooltipBtnLayout13
+        {
+            get
+            {
+                return _tooltipBtnLayout13;
+            }
+            set
+            {
+                _tooltipBtnLayout13 = value;
+                RaisePropertyChanged("TooltipBtnLayout13");
+            }
+        }
+        public string TooltipBtnLayout12
+        {
+            get
+            {
+                return _tooltipBtnLayout12;
+            }
+            set
+            {
+                _tooltipBtnLayout12 = value;
+                RaisePropertyChanged("TooltipBtnLayout12");
+            }
+        }
+        public string TooltipBtnLayout16
+        {
+            get
+            {
+                return _tooltipBtnLayout16;
+            }
+            set
+            {
+                _tooltipBtnLayout16 = value;
+                RaisePropertyChanged("TooltipBtnLayout16");
+            }
+        }
+        public string TooltipBtnLayout20
+        {
+            get
+            {
+                return _tooltipBtnLayout20;
+            }
+            set
+            {
+                _tooltipBtnLayout20 = value;
+                RaisePropertyChanged("TooltipBtnLayout20");
+            }
+        }
+        public string TooltipBtnLayout24
+        {
+            get
+            {
+                return _tooltipBtnLayout24;
+            }
+            set
+            {
+                _tooltipBtnLayout24 = value;
+                RaisePropertyChanged("TooltipBtnLayout24");
+            }
+        }
+        public string TooltipBtnLayout25
+        {
+            get
+            {
+                return _tooltipBtnLayout25;
+            }
+            set
+            {
+                _tooltipBtnLayout25 = value;
+                RaisePropertyChanged("TooltipBtnLayout25");
+            }
+        }
+        public string TooltipBtnLayout32
+        {
+            get
+            {
+                return _tooltipBtnLayout32;
+            }
+            set
+            {
+                _tooltipBtnLayout32 = value;
+                RaisePropertyChanged("TooltipBtnLayout32");
+            }
+        }
+        public string TooltipCbRes
+        {
+            get
+            {
+                return _tooltipCbRes;
+            }
+            set
+            {
+                _tooltipCbRes = value;
+                RaisePropertyChanged("TooltipCbRes");
+            }
+        }
+        public string TooltipCbResHigh
+        {
+            get
+            {
+                return _tooltipCbResHigh;
+            }
+            set
+            {
+                _tooltipCbResHigh = value;
+                RaisePropertyChanged("TooltipCbResHigh");
+            }
+        }
+        public string TooltipCbResMed
+        {
+            get
+            {
+                return _tooltipCbResMed;
+            }
+            set
+            {
+                _tooltipCbResMed = value;
+                RaisePropertyChanged("TooltipCbResMed");
+            }
+        }
+        public string TooltipCbResLow
+        {
+            get
+            {
+                return _tooltipCbResLow;
+            }
+            set
+            {
+                _tooltipCbResLow = value;
+                RaisePropertyChanged("TooltipCbResLow");
+            }
+        }
+        public string TooltipBtnHotPoint
+        {
+            get
+            {
+                return _tooltipBtnHotPoint;
+            }
+            set
+            {
+                _tooltipBtnHotPoint = value;
+                RaisePropertyChanged("TooltipBtnHotPoint");
+            }
+        }
+        public string TooltipBtnSnapshot
+        {
+            get
+            {
+                return _tooltipBtnSnapshot;
+            }
+            set
+            {
+                _tooltipBtnSnapshot = value;
+                RaisePropertyChanged("TooltipBtnSnapshot");
+            }
+        }
+        public string TooltipBtnAudio
+        {
+            get
+            {
+                return _tooltipBtnAudio;
+            }
+            set
+            {
+                _tooltipBtnAudio = value;
+                RaisePropertyChanged("TooltipBtnAudio");
+            }
+        }
         public string TooltipBtnAudioOut
         {
             get
@@ -1675,6 +2035,18 @@ namespace VMS
                 _ACstooltipBtnCancel = value;
                 RaisePropertyChanged("ACsTooltipBtnCancel");
             }
+        }
+
+        #endregion
+
+        #region INotifyPropertyChanged
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void RaisePropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #endregion

@@ -14,8 +14,6 @@ using System.Windows.Controls;
 using System.Security.Cryptography;
  
 using Microsoft.WindowsAPICodePack.Taskbar;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using MelbeTraDeviceSearch;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
@@ -23,23 +21,17 @@ using System.Net.Sockets;
 
 using System.Management;
 using System.Windows.Threading;
-using DeviceAlertSound;
 using DataAccessLibrary;
 using System.ServiceModel.Description;
 using System.ServiceModel.Channels;
-using System.Web.UI;
 using AxVideoDecoderLib;
 using System.Web;
-using VMS.WPFControls;
-using VMS.TreeViewNew;
 using Newtonsoft.Json;
 
 using QuickPlay;
 
 namespace VMS
 {
-    using CMSReply;
-    using VMSMQClient;
     
     using System.Timers;
 

@@ -17,11 +17,8 @@ using System.Windows.Media.Animation;
 using System.Timers;
 using System.Management;
 
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.Windows.Controls;
 using Microsoft.WindowsAPICodePack.Taskbar;
 using Xceed.Wpf.Toolkit;
-using IWshRuntimeLibrary;
 
 using System.Runtime.InteropServices;
 using System.Security;
@@ -562,7 +559,7 @@ namespace VMS
             StyleSelectAllButton(dgScannedDevice, false, true);
         }
 
-        private void dgScannedDevice_BeginningEdit(object sender, Microsoft.Windows.Controls.DataGridBeginningEditEventArgs e)
+        private void dgScannedDevice_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
             if ((e.Column.DisplayIndex != 0 && e.Column.DisplayIndex != 1) //0: ip, 1: port
                 || (e.Row.Item as ScannedDevice).DeviceType == "Channel"
@@ -577,7 +574,7 @@ namespace VMS
             }
         }
 
-        private void dgScannedDevice_RowEditEnding(object sender, Microsoft.Windows.Controls.DataGridRowEditEndingEventArgs e)
+        private void dgScannedDevice_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
             ScannedDevice scannedDevice = (ScannedDevice)e.Row.Item;
             if (StrEditIp != scannedDevice.DeviceIp || StrEditPort != scannedDevice.DevicePort)
@@ -727,15 +724,15 @@ namespace VMS
                 DependencyObject dep = (DependencyObject)e.OriginalSource;
 
                 // iteratively traverse the visual tree
-                while ((dep != null) && !(dep is Microsoft.Windows.Controls.DataGridRow))
+                while ((dep != null) && !(dep is DataGridRow))
                     dep = VisualTreeHelper.GetParent(dep);
 
                 if (dep == null)
                     return;
 
-                if (dep is Microsoft.Windows.Controls.DataGridRow)
+                if (dep is DataGridRow)
                 {
-                    Microsoft.Windows.Controls.DataGridRow row = dep as Microsoft.Windows.Controls.DataGridRow;
+                    DataGridRow row = dep as DataGridRow;
                     row.IsSelected = !row.IsSelected;
                     e.Handled = true;                    
                 }

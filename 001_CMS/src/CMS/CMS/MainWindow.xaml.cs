@@ -13,21 +13,12 @@ using System.IO;
 using System.Windows.Interop;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Xceed.Wpf.Toolkit;
-using QSearch_RecordData;
-using AVTechIPCam;
 using System.Management;
 using System.Linq;
 using Ionic.Zip;
 using System.ServiceModel;
-using VMS.Directory;
-using AvalonControlsLibrary.Controls;
 using VMS.CustomMessageBox.WPFControls;
-using CMS.Settings.Profile;
-using System.Web.UI.WebControls;
-using CMSMessageInterface;
 using System.Diagnostics;
 
 using System.Web;
@@ -679,7 +670,7 @@ namespace VMS
 
         private void btnSetting_Click(object sender, RoutedEventArgs e)
         {
-            dgScannedDevice.CurrentCell = new Microsoft.Windows.Controls.DataGridCellInfo(dgScannedDevice.SelectedItem, dgScannedDevice.Columns[0]);
+            dgScannedDevice.CurrentCell = new DataGridCellInfo(dgScannedDevice.SelectedItem, dgScannedDevice.Columns[0]);
             dgScannedDevice.BeginEdit();
         }
 

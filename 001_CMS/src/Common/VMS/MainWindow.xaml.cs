@@ -1,4 +1,3 @@
-using CMSMessageInterface;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,18 +1,13 @@
 using Microsoft.Win32;
-using Microsoft.Windows.Controls;
 using Microsoft.WindowsAPICodePack.Taskbar;
 
 using Newtonsoft.Json;
 
-using Onvif;
 
 using QuickPlay;
 
-using VMS.AlertSound.EEDevice;
-using VMS.Configurations;
 using VMS.CustomMessageBox.WPFControls;
 using VMS.Helpers;
-using VMS.RemoteDevice;
 
 using System;
 using System.Collections.Concurrent;
@@ -197,7 +192,7 @@ namespace VMS
         }
         private void dgDeviceTable_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var row = UIHelpers.TryFindFromPoint<Microsoft.Windows.Controls.DataGridRow>((UIElement)sender, e.GetPosition(dgDeviceTable));
+            var row = UIHelpers.TryFindFromPoint<DataGridRow>((UIElement)sender, e.GetPosition(dgDeviceTable));
             if (row != null)
             {
                 var device = (Device)row.Item;
@@ -364,7 +359,7 @@ namespace VMS
             Controller.SetAsPTZDevice(selected);
             LoadDeviceTable("");
             dgScannedDevice.UnselectAll();
-            EnableDisablePTZControls(isset: true, ptzdevice: selected);
+            EnableDisablePTZControls(true, selected, true);
         }
         private void contextDVRLive_Click(object sender, RoutedEventArgs e)
         {

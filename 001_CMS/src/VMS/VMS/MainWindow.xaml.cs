@@ -15,8 +15,6 @@ using System.Windows.Media;
 using System.Windows.Interop;
 using VMS.CustomMessageBox.WPFControls;
 using Microsoft.Win32;
-using VMS.Properties;
-using VMS.AvtechDC;
 using Xceed.Wpf.Toolkit;
 
 namespace VMS
@@ -465,7 +463,7 @@ namespace VMS
 
             if (this.Controller.IsThisUserNotAllowedAnyDeviceInGroup(this.StrCurrentUserId, selectedGroup))
             {
-                WPFMessageBox.Show("Message", HtLang["MW:msgNoLivePerm"].ToString(), VMS.CustomMessageBox.WPFControls.WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
+                WPFMessageBox.Show("Message", HtLang["MW:msgNoLivePerm"].ToString(), global::VMS.CustomMessageBox.WPFControls.WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
             }
             else if (txtBlockCurrentLive.Text.Contains("[DPTZ]"))
             {
@@ -618,7 +616,7 @@ namespace VMS
                 {
                     if (WorkerPreset.IsBusy)
                     {
-                        WPFMessageBox.Show("Message", HtLang["MW:msgWaitPreset"].ToString(), VMS.CustomMessageBox.WPFControls.WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
+                        WPFMessageBox.Show("Message", HtLang["MW:msgWaitPreset"].ToString(), global::VMS.CustomMessageBox.WPFControls.WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
                     }
                     else
                     {

@@ -9,27 +9,15 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml;
-using AVTech;
 using Microsoft.WindowsAPICodePack.Taskbar;
-using AxARSoft.AxAVCLib;
-using VMS.Playback;
-using VMS.WPFControls;
-using VMS.Utility;
-using VMS.Models;
 using System.Net;
-using VMS.ViewModels;
-using VMS.CMS.Service;
-using VMS.Global;
 using AxVideoDecoderLib;
 using System.Diagnostics;
 using System.Timers;
 using VMS.CustomMessageBox.WPFControls;
 using System.Configuration;
-using DeviceAlertSoundLib;
 using System.Security.Cryptography;
-using CryptoModule;
 using Newtonsoft.Json;
-using VMS.Overlay;
 
 namespace VMS
 {

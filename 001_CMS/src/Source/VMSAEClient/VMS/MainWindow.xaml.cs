@@ -12,15 +12,11 @@ using UI = System.Windows.Forms;
 using DA = DataAccessLibrary;
 using VMS.Helpers;
 using VMS.CustomMessageBox.WPFControls;
-using VMS.Models;
-using VMS.Controllers;
+using VisualTreeHelper = System.Windows.Media.VisualTreeHelper;
 using Ionic.Zip;
-using VMS.Dialogs;
 using System.ServiceModel.Syndication;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls;
 using System.Windows.Media.Animation;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
@@ -345,21 +341,21 @@ namespace VMS
             if (e.ClickCount == 1)
             {
                 DependencyObject dep = (DependencyObject)e.OriginalSource;
-                while ((dep != null) && !(dep is Microsoft.Windows.Controls.DataGridRow))
+                while ((dep != null) && !(dep is DataGridRow))
                 {
                     dep = VisualTreeHelper.GetParent(dep);
                 }
                 if (dep == null)
                     return;
 
-                if (dep is Microsoft.Windows.Controls.DataGridRow)
+                if (dep is DataGridRow)
                 {
-                    Microsoft.Windows.Controls.DataGridRow row = dep as Microsoft.Windows.Controls.DataGridRow;
+                    DataGridRow row = dep as DataGridRow;
                     row.IsSelected = !row.IsSelected;
                     e.Handled = true;
                 }
             }
-            var row1 = UIHelpers.TryFindFromPoint<Microsoft.Windows.Controls.DataGridRow>((System.Windows.UIElement)sender, e.GetPosition(dgEvent));
+            var row1 = UIHelpers.TryFindFromPoint<DataGridRow>((System.Windows.UIElement)sender, e.GetPosition(dgEvent));
             if (row1 == null) return;
 
             var item1 = (Event)row1.Item;

@@ -19,15 +19,12 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Taskbar;
-using CMSCipher;
 using Shell32;
 using AdvOCXPlayer;
 using Xceed.Wpf.Toolkit;
 using VMS.CustomMessageBox.WPFControls;
 using AdornedControl;
-using QDCCSLiveInterface;
 using Newtonsoft.Json;
 
 namespace VMS
@@ -324,11 +321,11 @@ namespace VMS
                     }
                     if (Controller.ListLive.Count == IActiveLayoutCh)
                     {
-                        VMS.CustomMessageBox.WPFControls.WPFMessageBox.Show("Messsage", HtLang["MW:msgTooManyCh"].ToString(), WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
+                        global::VMS.CustomMessageBox.WPFControls.WPFMessageBox.Show("Messsage", HtLang["MW:msgTooManyCh"].ToString(), WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
                     }
                     else if (CountBlankBlocks() < ListSelectedDevices.Count - ListCannotLive.Count - ListNotAllowLive.Count)
                     {
-                        VMS.CustomMessageBox.WPFControls.WPFMessageBox.Show("Messsage", HtLang["MW:msgTooManyCh"].ToString(), WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
+                        global::VMS.CustomMessageBox.WPFControls.WPFMessageBox.Show("Messsage", HtLang["MW:msgTooManyCh"].ToString(), WPFMessageBoxButtons.OK, WPFMessageBoxImage.Information);
                     }
                     else
                     {

@@ -19,35 +19,21 @@ using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using Shell32;
 using Ionic.Zip;
-using IWshRuntimeLibrary;
 using Microsoft.WindowsAPICodePack.Taskbar;
-using QAvtechFWUpdate;
 using QAvtechDeviceSearch;
-using QSearch_RecordData;
 using System.Security.Policy;
 using System.Linq.Expressions;
-using VMS.Device_Fault_Cache;
 using System.Security;
 using QDCCSLive_Interop;
-using VMS.PTZCtrlPanel;
-using VMS.ChangeLayout;
-using VMS.ODM_Library.Services;
 using AdornedControl;
 using System.ServiceModel.Channels;
-using QJoystickProcess;
 using System.Security.Principal;
 using System.Dynamic;
-using VMS.ODM_Library.ODM;
 using System.Xml.Serialization;
 using VMS.CustomMessageBox.WPFControls;
-using CMSCipher;
-using EGauze;
 using Newtonsoft.Json;
-using ShellDll;
 using System.Windows.Markup;
 using QuickPlay;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
-using CMSLangPrefs;
 
 namespace VMS
 {
