@@ -375,6 +375,20 @@ namespace VMS
                     TimerEventLive.Start();
                     dgEvent.SelectedItem = newEvent;
                 }
+                else if (eventDevice != null && BtnEventPB != null && BtnEventPB.IsChecked == true)
+                {
+                    QuickPlay.Play playbackEvent = new QuickPlay.Play();
+                    playbackEvent.OnCloseTimeline += PlaybackEvent_OnCloseTimeline;
+                    playbackEvent.OnQuickPlayMosueDown += PlaybackEvent_OnQuickPlayMosueDown;
+
+                    var monitorBorder = ListBorder[IEventMonitor];
+                    Grid.SetRow(playbackEvent, Grid.GetRow(monitorBorder));
+                    Grid.SetColumn(playbackEvent, Grid.GetColumn(monitorBorder));
+                    Grid.SetRowSpan(playbackEvent, Grid.GetRowSpan(monitorBorder));
+                    Grid.SetColumnSpan(playbackEvent, Grid.GetColumnSpan(monitorBorder));
+                    grLive.Children.Add(playbackEvent);
+                    dgEvent.SelectedItem = newEvent;
+                }
             }
             else
             {

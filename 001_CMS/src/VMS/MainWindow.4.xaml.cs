@@ -456,6 +456,16 @@ namespace VMS
 
             InitDialogActivateVMS(isActivate, isExpired);
 
+            DialogActivateVMS.rbManual.Checked += delegate
+            {
+                ManualActivation();
+            };
+
+            DialogActivateVMS.rbInternet.Checked += delegate
+            {
+                InternetActivation();
+            };
+
             DialogActivateVMS.btnGenerateRequestCode.Click += delegate
             {
                 GenerateRequestCode();
