@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using StandIns;
 using VMS;
 using Xunit;
@@ -264,6 +265,21 @@ public class CmsJobTests
 
         controller.ClearMapPos(Admin, "1", 0, 5);
         Assert.Equal(0, controller.GetMapPos(Admin).Rows.Count);
+    }
+
+    // Language: SetLanguage loads Language_English.csv; every text that the CMS's windows name stands in it
+    [Fact]
+    public void LanguageFileHoldsEveryTextTheCmsNames()
+    {
+        var keys = File.ReadAllLines(Path.Combine(TestDatabase.Folder, "Language_English.csv")).Select(line => line.Split(',')[0]).ToList();
+        foreach (string file in Directory.GetFiles(Path.Combine(TestFolder(), "..", "..", "001_CMS", "src"), "*.cs", SearchOption.AllDirectories))
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(file), @"[Hh]tLang\[""([^""]+)""\]"))
+                Assert.Contains(m.Groups[1].Value, keys);
+    }
+
+    static string TestFolder([CallerFilePath] string path = "")
+    {
+        return Path.GetDirectoryName(path);
     }
 
     [Fact]

@@ -281,6 +281,7 @@ namespace VMS
                 TimerRestartRecord.Start();
                 TimerRecordSetting.Start();
                 TimerRecordStatus.Start();
+                TimerRecData.Start();
 
                 SetBrowserEmulation();
 
