@@ -1,13 +1,5 @@
-using ADConnect;
-using AVCodecLib;
-using AvalonControlsLibrary.Controls;
-using BuildSwitcherLib.Model;
-using CompactCMSLiveLib;
 using DataAccessLibrary;
-using EEDevice;
-using LanguageSettingLib;
 using Microsoft.Win32;
-using QDCCSLive;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -30,15 +22,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using VMS.CustomMessageBox.WPFControls;
 using Path = System.IO.Path;
-using Joystick = QJoystickProcess.Joystick;
-using JoystickVendorID = QJoystickProcess.JoystickVendorID;
-using JoystickVendorProductID = QJoystickProcess.JoystickVendorProductID;
 using System.Windows.Forms;
-using System.Web.UI;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
-using MessageInterface;
-using CMSCipher;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xceed.Wpf.Toolkit;
@@ -295,6 +281,7 @@ namespace VMS
                 TimerRestartRecord.Start();
                 TimerRecordSetting.Start();
                 TimerRecordStatus.Start();
+                TimerRecData.Start();
 
                 SetBrowserEmulation();
 
