@@ -218,6 +218,8 @@ public class CmsRuleTests
             Assert.False(controller.SendOnlineStatus(true));
             Assert.Equal("cannot connect", controller.CompareCMSVersion());
         }
+        // The CMS counts as activated only by the act file, written when the server confirms; a fresh install has none
+        Assert.False(File.Exists(Path.Combine(TestDatabase.Folder, "act")));
     }
 
     [Fact]
