@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -20,12 +19,10 @@ namespace VMS
         private const int SW_MAXIMIZE = 3;
 
         public Screen Screen { get; private set; }
-        public List<App> ListApp { get; private set; }
 
         public Display(Screen screen)
         {
             Screen = screen;
-            ListApp = new List<App>();
         }
 
         /// <summary>
@@ -33,7 +30,6 @@ namespace VMS
         /// </summary>
         public void AddApp(App app)
         {
-            ListApp.Add(app);
             if (app.Process == null || app.Process.HasExited)
                 return;
 
