@@ -61,6 +61,18 @@ namespace VMS
             txtBlockUserGroupName.Text = selectedGroup.GroupName;
         }
 
+        // Back from a group's users (contextUserGroup_Click) to the user groups
+        private void btnUserGroupBack_Click(object sender, RoutedEventArgs e)
+        {
+            lbUserGroup.Visibility = Visibility.Visible;
+            dgUser.Visibility = Visibility.Hidden;
+            dgDevicePerms.Visibility = Visibility.Hidden;
+            btnUserGroupBack.Visibility = Visibility.Hidden;
+            btnAddUserGroup.Visibility = Visibility.Visible;
+            btnAddUser.Visibility = Visibility.Hidden;
+            txtBlockUserGroupName.Text = "User Groups";
+        }
+
         private void contextEditUserGroup_Click(object sender, RoutedEventArgs e)
         {
             UserGroup selectedGroup = (UserGroup)lbUserGroup.SelectedItem;
