@@ -4,14 +4,10 @@ using System.Windows.Controls;
 namespace VMS.Helpers
 {
     /// <summary>
-    /// The panel that covers the main window while it works: a message, a sub-message and a busy bar
-    /// that runs while IsLoading.
+    /// The panel that covers the main window while it works: a message, a sub-message and a busy bar.
     /// </summary>
     public partial class LoadingPanel : UserControl
     {
-        public static readonly DependencyProperty IsLoadingProperty =
-            DependencyProperty.Register("IsLoading", typeof(bool), typeof(LoadingPanel), new PropertyMetadata(false));
-
         public static readonly DependencyProperty MessageProperty =
             DependencyProperty.Register("Message", typeof(string), typeof(LoadingPanel), new PropertyMetadata(""));
 
@@ -22,12 +18,6 @@ namespace VMS.Helpers
         {
             InitializeComponent();
             grLoading.DataContext = this;
-        }
-
-        public bool IsLoading
-        {
-            get { return (bool)GetValue(IsLoadingProperty); }
-            set { SetValue(IsLoadingProperty, value); }
         }
 
         public string Message
