@@ -436,13 +436,19 @@ namespace VMS
 
     private void Map_OnDrop(object sender, object data)
     {
-      foreach (Map map in ListUCMap)
-      {
-        map.IsDropping = false;
-        map.DeviceDroppingCam = null;
-      }
+      SetMapsDropping(null);
       ResetDragDrop();
       TimerDrag.Start();
+    }
+
+    // The maps of the map window take the device dragged from the device table (null: none)
+    private void SetMapsDropping(Device device)
+    {
+      foreach (Map map in ListUCMap)
+      {
+        map.IsDropping = device != null;
+        map.DeviceDroppingCam = device;
+      }
     }
 
     private void Map_OnChangeMapRequest(object sender, object data)

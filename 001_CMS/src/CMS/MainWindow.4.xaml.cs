@@ -265,14 +265,7 @@ namespace VMS
                     if (ScaledDevice != null) return;
                     IsDraggingDevice = true;
                     DraggedItem = (Device)theRow.Item;
-                    if (WindowMap != null && WindowMap.IsVisible)
-                    {
-                        foreach (Map map in ListUCMap)
-                        {
-                            map.IsDropping = true;
-                            map.DeviceDroppingCam = DraggedItem;
-                        }
-                    }
+                    if (WindowMap != null && WindowMap.IsVisible) SetMapsDropping(DraggedItem);
 
                 }
             }

@@ -465,6 +465,8 @@ namespace VMS
         {
             popupCloseLive.IsOpen = false;
             ResetDragDrop();
+            // A device dragged from the table drops on a map of the map window with the button still down: a click there or elsewhere ends that drag
+            SetMapsDropping(null);
         }
 
         private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
