@@ -88,29 +88,17 @@ namespace VMS
         public void AddToLive(int layoutId, int layoutPage, IList listSelected, List<Device> listCannotLive, List<Device> listNotAllowLive, string userId,
                               Hashtable htMap, Hashtable htLive, int eventMonitor)
         {
+            Func<int, bool> isTaken = pos => htMap[pos] != null || htLive[pos] != null || pos == eventMonitor;
             LoadLiveList(layoutId, layoutPage, userId);
             List<string> listAll = GetLiveIds(0, userId);
-            int pos = 0;
-            foreach (Device device in listSelected)
-            {
-                if (listCannotLive.Contains(device) || listNotAllowLive.Contains(device) || ListLiveId.Contains(device.DeviceId))
-                    continue;
-                while (pos < ListLiveId.Count && (ListLiveId[pos] != "0" || htMap[pos] != null || htLive[pos] != null || pos == eventMonitor))
-                    pos++;
-                if (pos == ListLiveId.Count)
-                    break;
-                ListLiveId[pos] = device.DeviceId;
-                if (!listAll.Contains(device.DeviceId))
-                    listAll.Add(device.DeviceId);
-            }
+            FillLive(listSelected, listCannotLive, listNotAllowLive, listAll, isTaken);
             SetLiveIds(0, userId, listAll);
             if (layoutPage == 1)
                 SetLiveIds(layoutId, userId, ListLiveId);
             foreach (KeyValuePair<int, string> kvp in DictLiveTemplate.Where(kv => kv.Key != layoutId && kv.Key != 48 && kv.Key != 64))
             {
                 int next = 0;
-                List<string> listIds = kvp.Value.Split(',').Select((id, i) =>
-                    htMap[i] != null || htLive[i] != null || i == eventMonitor || next >= listAll.Count ? "0" : listAll[next++]).ToList();
+                List<string> listIds = kvp.Value.Split(',').Select((id, i) => isTaken(i) || next >= listAll.Count ? "0" : listAll[next++]).ToList();
                 SetLiveIds(kvp.Key, userId, listIds);
             }
             LoadLiveList(layoutId, layoutPage, userId);
@@ -121,15 +109,26 @@ namespace VMS
         /// </summary>
         public Dictionary<int, string> AddToBigLive(int layoutId, IList listSelected, List<Device> listCannotLive, List<Device> listNotAllowLive, string userId)
         {
-            Dictionary<int, string> dictAdded = new Dictionary<int, string>();
             LoadLiveList(layoutId, 1, userId);
             List<string> listAll = GetLiveIds(0, userId);
+            Dictionary<int, string> dictAdded = FillLive(listSelected, listCannotLive, listNotAllowLive, listAll, pos => false);
+            SetLiveIds(0, userId, listAll);
+            SetLiveIds(layoutId, userId, ListLiveId);
+            LoadLiveList(layoutId, 1, userId);
+            return dictAdded;
+        }
+
+        // Puts the selected devices that may go live, and are not in the loaded page yet, in its empty positions that are not
+        // taken, in order, and adds them to listAll (the user's devices in live); returns the positions filled and their devices.
+        Dictionary<int, string> FillLive(IList listSelected, List<Device> listCannotLive, List<Device> listNotAllowLive, List<string> listAll, Func<int, bool> isTaken)
+        {
+            Dictionary<int, string> dictAdded = new Dictionary<int, string>();
             int pos = 0;
             foreach (Device device in listSelected)
             {
                 if (listCannotLive.Contains(device) || listNotAllowLive.Contains(device) || ListLiveId.Contains(device.DeviceId))
                     continue;
-                while (pos < ListLiveId.Count && ListLiveId[pos] != "0")
+                while (pos < ListLiveId.Count && (ListLiveId[pos] != "0" || isTaken(pos)))
                     pos++;
                 if (pos == ListLiveId.Count)
                     break;
@@ -138,9 +137,6 @@ namespace VMS
                 if (!listAll.Contains(device.DeviceId))
                     listAll.Add(device.DeviceId);
             }
-            SetLiveIds(0, userId, listAll);
-            SetLiveIds(layoutId, userId, ListLiveId);
-            LoadLiveList(layoutId, 1, userId);
             return dictAdded;
         }
 
