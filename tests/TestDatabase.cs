@@ -1,6 +1,9 @@
 // Test helper: a fresh database made from the project's schema file, where both programs look for it.
 using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using DataAccessLibrary;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -32,5 +35,19 @@ static class TestDatabase
     public static string Scalar(string sql)
     {
         return new DataAccess("SQLite", File).GetInfoData(sql).Tables[0].Rows[0][0].ToString();
+    }
+
+    // Every HtLang["key"] that the program's sources (001_CMS or 002_HealthCheck) read stands in Language_English.csv
+    public static void AssertLanguageFileHoldsTheKeysOf(string program)
+    {
+        var keys = System.IO.File.ReadAllLines(Path.Combine(Folder, "Language_English.csv")).Select(line => line.Split(',')[0]).ToList();
+        foreach (string file in Directory.GetFiles(Path.Combine(TestsFolder(), "..", program, "src"), "*.cs", SearchOption.AllDirectories))
+            foreach (Match m in Regex.Matches(System.IO.File.ReadAllText(file), @"[Hh]tLang\[""([^""]+)""\]"))
+                Assert.Contains(m.Groups[1].Value, keys);
+    }
+
+    static string TestsFolder([CallerFilePath] string path = "")
+    {
+        return Path.GetDirectoryName(path);
     }
 }

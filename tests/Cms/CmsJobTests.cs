@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using StandIns;
 using VMS;
 using Xunit;
@@ -275,15 +274,7 @@ public class CmsJobTests
     [Fact]
     public void LanguageFileHoldsEveryTextTheCmsNames()
     {
-        var keys = File.ReadAllLines(Path.Combine(TestDatabase.Folder, "Language_English.csv")).Select(line => line.Split(',')[0]).ToList();
-        foreach (string file in Directory.GetFiles(Path.Combine(TestFolder(), "..", "..", "001_CMS", "src"), "*.cs", SearchOption.AllDirectories))
-            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(file), @"[Hh]tLang\[""([^""]+)""\]"))
-                Assert.Contains(m.Groups[1].Value, keys);
-    }
-
-    static string TestFolder([CallerFilePath] string path = "")
-    {
-        return Path.GetDirectoryName(path);
+        TestDatabase.AssertLanguageFileHoldsTheKeysOf("001_CMS");
     }
 
     [Fact]

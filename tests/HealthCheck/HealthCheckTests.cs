@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Text.RegularExpressions;
 using HealthCheck;
 using StandIns;
 using Xunit;
@@ -66,11 +64,6 @@ public class HealthCheckTests
         return con;
     }
 
-    static string Root([CallerFilePath] string path = "")
-    {
-        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
-    }
-
     #region Jobs
 
     // 1. Start: on a fresh install the board and the two logs load, and every text that the
@@ -90,10 +83,7 @@ public class HealthCheckTests
         string[] lines = File.ReadAllLines(Path.Combine(TestDatabase.Folder, "Language_English.csv"));
         Assert.All(lines, line => Assert.Equal(2, line.Split(',').Length));
         Assert.Equal(lines.Length, lines.Select(line => line.Split(',')[0]).Distinct().Count());
-        var keys = lines.Select(line => line.Split(',')[0]).ToList();
-        foreach (string file in Directory.GetFiles(Path.Combine(Root(), "002_HealthCheck", "src"), "*.cs", SearchOption.AllDirectories))
-            foreach (Match m in Regex.Matches(File.ReadAllText(file), @"[Hh]tLang\[""([^""]+)""\]"))
-                Assert.Contains(m.Groups[1].Value, keys);
+        TestDatabase.AssertLanguageFileHoldsTheKeysOf("002_HealthCheck");
     }
 
     // 2. Status board: a block for each NVR with its HDD, power and fan status and a light a channel
