@@ -427,13 +427,11 @@ namespace VMS
         }
 
         /// <summary>
-        /// The plug-ins and whether each is installed.
+        /// The plug-ins (a row each in plugins) and whether each is installed.
         /// </summary>
         public Dictionary<string, bool> GetPlugins()
         {
             Dictionary<string, bool> dict = new Dictionary<string, bool>();
-            foreach (string strName in new[] { "AC", "BA", "FD", "FR", "IVS", "LPR", "M", "MS", "OV", "POS", "TL", "VF" })
-                dict[strName] = false;
             DataTable dt = DA.GetInfoData("SELECT plugin_name, is_installed FROM plugins").Tables[0];
             foreach (DataRow dr in dt.Rows)
                 dict[dr["plugin_name"].ToString()] = dr["is_installed"].ToString() == "1";
