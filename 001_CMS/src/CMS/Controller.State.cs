@@ -209,7 +209,13 @@ namespace VMS
         /// </summary>
         public string[] GetAutoLogin()
         {
-            DataTable dt = DA.GetInfoData("SELECT clerk_card_id, user_password FROM privilege_controller_user WHERE auto_login = 1").Tables[0];
+            return GetLoginWhere("auto_login = 1");
+        }
+
+        // The name and password of the first user that the condition names ({"", ""} if none)
+        string[] GetLoginWhere(string strWhere)
+        {
+            DataTable dt = DA.GetInfoData("SELECT clerk_card_id, user_password FROM privilege_controller_user WHERE " + strWhere).Tables[0];
             if (dt.Rows.Count == 0)
                 return new string[] { "", "" };
             return new string[] { dt.Rows[0]["clerk_card_id"].ToString(), dt.Rows[0]["user_password"].ToString() };
@@ -239,10 +245,7 @@ namespace VMS
         /// </summary>
         public string[] GetDefaultLogin()
         {
-            DataTable dt = DA.GetInfoData("SELECT clerk_card_id, user_password FROM privilege_controller_user WHERE user_special_handle = 1 AND loginprompt = 0").Tables[0];
-            if (dt.Rows.Count == 0)
-                return new string[] { "", "" };
-            return new string[] { dt.Rows[0]["clerk_card_id"].ToString(), dt.Rows[0]["user_password"].ToString() };
+            return GetLoginWhere("user_special_handle = 1 AND loginprompt = 0");
         }
 
         public void UpdateUserPassword(string userId, string password)
