@@ -27,9 +27,10 @@ public class CmsJobTests
             $"INSERT INTO privilege_user_device_permission (userId, deviceId, live, playback, backup, record) VALUES ({userId}, {id}, {live}, 1, 1, 1);");
     }
 
-    internal static string AddDevice(Controller controller, Recorder recorder, string name)
+    // The add-device job's answer for the device on 127.0.0.1:port ("1": added, ...)
+    internal static string AddDevice(Controller controller, int port, string name, int maxDevices = 256)
     {
-        return controller.AddNewDevice_helper(name, "127.0.0.1", recorder.Port.ToString(), "admin", "admin", false, false, 256, false, "-1", true, "0")
+        return controller.AddNewDevice_helper(name, "127.0.0.1", port.ToString(), "admin", "admin", false, false, maxDevices, false, "-1", true, "0")
             .GetElementsByTagName("status")[0].InnerText;
     }
 
@@ -75,7 +76,7 @@ public class CmsJobTests
         Controller controller = NewController();
         using (Recorder recorder = new Recorder())
         {
-            Assert.Equal("1", AddDevice(controller, recorder, "Gate"));
+            Assert.Equal("1", AddDevice(controller, recorder.Port, "Gate"));
             Assert.False(controller.IsIPAddressUnique("127.0.0.1", recorder.Port.ToString()));
             Assert.False(controller.IsDeviceNameUnique("Gate"));
 
@@ -104,7 +105,7 @@ public class CmsJobTests
         Controller controller = NewController();
         using (Recorder recorder = new Recorder { DeviceType = "DVR", ProductName = "DVR 2CH", ProductId = "DVR200", Channels = 2 })
         {
-            Assert.Equal("3", AddDevice(controller, recorder, "Shop"));
+            Assert.Equal("3", AddDevice(controller, recorder.Port, "Shop"));
 
             controller.LoadDeviceList("", Admin);
             Assert.Equal(new[] { "Shop", "Shop_1", "Shop_2" }, controller.ListDevice.Select(d => d.DeviceName).OrderBy(n => n));
@@ -125,7 +126,7 @@ public class CmsJobTests
             Assert.Empty(controller.ListScannedDevice);   // no device answers the LAN search here
 
             string port = recorder.Port.ToString();
-            Assert.Equal("1", AddDevice(controller, recorder, "Gate"));
+            Assert.Equal("1", AddDevice(controller, recorder.Port, "Gate"));
             controller.ListScannedDevice.Add(new ScannedDevice { DeviceType = "IP Camera", DeviceIp = "127.0.0.1", DevicePort = port, DeviceMac = recorder.Mac, DeviceDns = "192.0.2.53" });
             Assert.Null(controller.GetScannedDeviceByIpPort("127.0.0.1", "1"));
             controller.LoadDeviceList("", Admin);
@@ -333,7 +334,7 @@ public class CmsJobTests
         using (Recorder recorder = new Recorder())
         {
             recorder.ListPreset.AddRange(new[] { "Door", "Window" });
-            AddDevice(controller, recorder, "Gate");
+            AddDevice(controller, recorder.Port, "Gate");
             controller.LoadDeviceList("", Admin);
             Device gate = controller.ListDevice[0];
 

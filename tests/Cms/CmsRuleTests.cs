@@ -185,8 +185,7 @@ public class CmsRuleTests
         using (Recorder recorder = new Recorder())
             port = recorder.Port;
 
-        Assert.Equal("-1", controller.AddNewDevice_helper("Gone", "127.0.0.1", port.ToString(), "admin", "admin", false, false, 256, false, "-1", true, "0")
-            .GetElementsByTagName("status")[0].InnerText);
+        Assert.Equal("-1", AddDevice(controller, port, "Gone"));
         Assert.Equal(0, controller.EditScannedDevice("127.0.0.1", port.ToString(), "127.0.0.1", "81", "", "", "", "", "admin", "admin", false));
         Assert.Equal("0", TestDatabase.Scalar("SELECT COUNT(*) FROM privilege_device"));
     }
@@ -198,8 +197,7 @@ public class CmsRuleTests
         InsertCamera(1, "Door");
         using (Recorder recorder = new Recorder())
         {
-            Assert.Equal("-2", controller.AddNewDevice_helper("Gate", "127.0.0.1", recorder.Port.ToString(), "admin", "admin", false, false, 1, false, "-1", true, "0")
-                .GetElementsByTagName("status")[0].InnerText);
+            Assert.Equal("-2", AddDevice(controller, recorder.Port, "Gate", maxDevices: 1));
         }
         Assert.Equal("1", TestDatabase.Scalar("SELECT COUNT(*) FROM privilege_device"));
     }
