@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using DataAccessLibrary;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 // The programs find their database and files in the program's folder and the current directory: one test at a time
@@ -20,7 +19,6 @@ static class TestDatabase
     // as the current directory, the HealthCheck's
     public static void Create()
     {
-        SqliteConnection.ClearAllPools();
         Directory.SetCurrentDirectory(Folder);
         System.IO.File.Delete(File);
         System.IO.File.Delete(Path.Combine(Folder, "dbclass"));
