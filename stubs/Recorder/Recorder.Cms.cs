@@ -2,7 +2,10 @@
 // from the recorder's own state. A first line "0" means done; "key=value" lines follow.
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace StandIns
 {
@@ -17,6 +20,10 @@ namespace StandIns
         public int Channels = 1;
         public string Vloss = "0";
 
+        // It answers the LAN device search (QAvtechDeviceSearch) on this UDP port of 127.0.0.1
+        readonly UdpClient SearchListener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        public int SearchPort { get { return ((IPEndPoint)SearchListener.Client.LocalEndPoint).Port; } }
+
         // Its settings (Config.cgi), PTZ presets and alarm output (IO.cgi)
         public Dictionary<string, string> DictConfig = new Dictionary<string, string>();
         public List<string> ListPreset = new List<string>();
@@ -24,6 +31,8 @@ namespace StandIns
 
         partial void RegisterCmsHandlers()
         {
+            new Thread(AnswerSearch) { IsBackground = true }.Start();
+
             Handlers["Login.cgi"] = query => Lines(
                 "Product-Name=" + ProductName, "Product-ID-Minor=" + ProductId, "OEM-Name=" + OemName, "MAC-Address=" + Mac,
                 "Video-Default=H264", "Video-NbrOfSources=" + Channels, "Multicast=NO", "HTTP-PUSH=YES", "SD-Card=NO", "VLOSS=" + Vloss);
@@ -61,6 +70,25 @@ namespace StandIns
                     AlarmOut = int.Parse(query["value"]);
                 return Lines("Input=0", "Output=" + AlarmOut);
             };
+        }
+
+        void AnswerSearch()
+        {
+            while (true)
+            {
+                IPEndPoint from = null;
+                try
+                {
+                    if (Encoding.ASCII.GetString(SearchListener.Receive(ref from)) != "SEARCH")
+                        continue;
+                    byte[] answer = Encoding.UTF8.GetBytes(string.Join("\n",
+                        "Type=" + (DeviceType == "IP" ? "IP Camera" : DeviceType), "Model=" + OemName, "Port=" + Port, "Mac=" + Mac,
+                        "Mask=255.0.0.0", "Gateway=127.0.0.1", "Dns=127.0.0.1", "Channels=" + Channels, "Vloss=" + Vloss));
+                    SearchListener.Send(answer, answer.Length, from);
+                }
+                catch (SocketException) { return; }
+                catch (System.ObjectDisposedException) { return; }
+            }
         }
 
         static string Lines(params string[] lines)

@@ -84,6 +84,7 @@ namespace StandIns
         public void Dispose()
         {
             Listener.Stop();
+            SearchListener.Close();
         }
     }
 }

@@ -4,6 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using QAvtechDeviceSearch;
 using StandIns;
 using VMS;
 using Xunit;
@@ -122,12 +124,22 @@ public class CmsJobTests
         Controller controller = NewController();
         using (Recorder recorder = new Recorder())
         {
+            // The LAN search asks the recorder on this machine; a 2-channel NVR lists itself and its channels
+            DeviceSearch.SearchEndPoint = new IPEndPoint(IPAddress.Loopback, recorder.SearchPort);
+            recorder.DeviceType = "NVR";
+            recorder.Channels = 2;
+            recorder.Vloss = "2";
             controller.ScanDevice();
-            Assert.Empty(controller.ListScannedDevice);   // no device answers the LAN search here
-
             string port = recorder.Port.ToString();
+            Assert.Equal(new[] { "NVR", "Channel", "Channel" }, controller.ListScannedDevice.Select(d => d.DeviceType));
+            Assert.Equal(new[] { port, (recorder.Port + 1).ToString(), (recorder.Port + 2).ToString() }, controller.ListScannedDevice.Select(d => d.DevicePort));
+            Assert.EndsWith("VLOSS", controller.ListScannedDevice[2].DeviceModel);
+            Assert.DoesNotContain("VLOSS", controller.ListScannedDevice[1].DeviceModel);
+
+            recorder.DeviceType = "IP";
+            recorder.Channels = 1;
+            controller.ScanDevice();
             Assert.Equal("1", AddDevice(controller, recorder.Port, "Gate"));
-            controller.ListScannedDevice.Add(new ScannedDevice { DeviceType = "IP Camera", DeviceIp = "127.0.0.1", DevicePort = port, DeviceMac = recorder.Mac, DeviceDns = "192.0.2.53" });
             Assert.Null(controller.GetScannedDeviceByIpPort("127.0.0.1", "1"));
             controller.LoadDeviceList("", Admin);
 
