@@ -179,6 +179,22 @@ public class CmsJobTests
     }
 
     [Fact]
+    public void DevicesJoinAnExistingGroupOnceAfterItsMembers()
+    {
+        Controller controller = NewController();
+        InsertCamera(1, "A");
+        InsertCamera(2, "B");
+        InsertCamera(3, "C");
+        controller.LoadDeviceList("", Admin);
+        controller.AddDeviceGroup("Hall", 4, new List<Device> { controller.ListDevice[1] }, new List<Device>(), new List<Device>());
+        controller.LoadGroupList();
+
+        controller.AddGroupMembers(controller.ListGroup[0], controller.ListDevice, new List<Device>(), new List<Device> { controller.ListDevice[2] });
+        controller.LoadGroupList();
+        Assert.Equal("2,1", controller.ListGroup[0].DeviceIds);
+    }
+
+    [Fact]
     public void FolderGroupsAreTheRecordFoldersBesideTheDefault()
     {
         Controller controller = NewController();

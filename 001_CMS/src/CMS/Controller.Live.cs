@@ -271,6 +271,21 @@ namespace VMS
         }
 
         /// <summary>
+        /// Adds the selected devices that may join (as AddDeviceGroup takes them) to an existing group, after its devices.
+        /// </summary>
+        public void AddGroupMembers(Group group, IList listSelectedDevices, List<Device> listCannotGroup, List<Device> listNotAllowGroup)
+        {
+            List<string> listIds = GetGroupDeviceIds(group.GroupId).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            foreach (Device device in listSelectedDevices)
+            {
+                if (!listCannotGroup.Contains(device) && !listNotAllowGroup.Contains(device) && !listIds.Contains(device.DeviceId))
+                    listIds.Add(device.DeviceId);
+            }
+            group.DeviceIds = string.Join(",", listIds);
+            DA.UpdateInfoData(string.Format("UPDATE device_group SET device_ids = '{0}' WHERE group_id = {1}", group.DeviceIds, ToNumericLiteral(group.GroupId)));
+        }
+
+        /// <summary>
         /// Whether the user has the permission (live, playback, backup or record) on at least one device.
         /// </summary>
         public bool IsThisUserAllowedAnyDevice(string userId, string permType)

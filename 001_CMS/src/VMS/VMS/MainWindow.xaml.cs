@@ -635,6 +635,78 @@ namespace VMS
             }
         }
 
+        private void contextGroupLive_Click(object sender, RoutedEventArgs e)
+        {
+            Group selectedGroup = (Group)lbGroup.SelectedItem;
+
+            if (selectedGroup.GroupLayout == "0") //audio group
+                OpenAudioGroup();
+            else
+                AddGroupToLive();
+        }
+
+        // The group's members (lbGroupMember), each with its delete button
+        private void contextEditGroup_Click(object sender, RoutedEventArgs e)
+        {
+            Group selectedGroup = (Group)lbGroup.SelectedItem;
+            this.Controller.LoadGroupMembers(selectedGroup, this.StrCurrentUserId);
+
+            foreach (Device d in this.Controller.ListGroupMember)
+            {
+                d.TooltipBtnDeleteMember = HtLang["MW:btnDeleteMember"].ToString();
+            }
+            lbGroupMember.ItemsSource = this.Controller.ListGroupMember;
+            lbGroupMember.Items.Refresh();
+
+            lbGroup.Visibility = Visibility.Hidden;
+            lbGroupMember.Visibility = Visibility.Visible;
+            btnGroupBack.Visibility = Visibility.Visible;
+            txtBlockGroupName.Text = selectedGroup.GroupName;
+        }
+
+        // Back from a group's members (contextEditGroup_Click) to the groups
+        private void btnGroupBack_Click(object sender, RoutedEventArgs e)
+        {
+            lbGroup.Visibility = Visibility.Visible;
+            lbGroupMember.Visibility = Visibility.Hidden;
+            btnGroupBack.Visibility = Visibility.Collapsed;
+            txtBlockGroupName.Text = "Groups";
+        }
+
+        private void btnDeleteMember_Click(object sender, RoutedEventArgs e)
+        {
+            Group selectedGroup = (Group)lbGroup.SelectedItem;
+            Device selectedDevice = (Device)((FrameworkElement)sender).DataContext;
+
+            this.Controller.DeleteGroupMember(selectedGroup, selectedDevice);
+            Device liveDevice = this.Controller.ListLive.Find(d => d.DeviceId == selectedDevice.DeviceId);
+            if (StrCurrentLiveType == "2" && CurrentLiveGroup.GroupId == selectedGroup.GroupId && liveDevice != null)
+            {
+                RemoveFromLive(liveDevice); //closes its channel in the group's live
+            }
+            lbGroupMember.Items.Refresh();
+        }
+
+        private void contextRenameGroup_Click(object sender, RoutedEventArgs e)
+        {
+            Group selectedGroup = (Group)lbGroup.SelectedItem;
+            txtRenameGroup.Text = selectedGroup.GroupName;
+            popupRenameGroup.IsOpen = true;
+            txtRenameGroup.Focus();
+        }
+
+        private void contextDeleteGroup_Click(object sender, RoutedEventArgs e)
+        {
+            Group selectedGroup = (Group)lbGroup.SelectedItem;
+
+            WPFMessageBoxResult Result = WPFMessageBox.Show("Confirmation", HtLang["MW:msgDelGroup"].ToString(), WPFMessageBoxButtons.YesNo, WPFMessageBoxImage.Question);
+            if (Result == WPFMessageBoxResult.Yes)
+            {
+                this.Controller.DeleteDeviceGroup(selectedGroup);
+                lbGroup.Items.Refresh();
+            }
+        }
+
         #endregion
     }
 }

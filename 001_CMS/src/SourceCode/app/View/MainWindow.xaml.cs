@@ -696,6 +696,78 @@ namespace VMS
             btnGroupLayout8.IsChecked = false;
             btnGroupLayoutMax.IsChecked = false;
         }
+
+        private void btnGroupLayout_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            foreach (System.Windows.Controls.Primitives.ToggleButton btn in gridLayoutBtns.Children)
+                btn.IsChecked = btn == sender;
+        }
+
+        //the devices selected in the table (InitAddDevicesToGroupPopup unselected it) join the new or the chosen group
+        private void btnOkSelectGroup_Click(object sender, RoutedEventArgs e)
+        {
+            ListSelectedDevices = (System.Collections.IList)dgDeviceTable.SelectedItems;
+            if (ListSelectedDevices.Count == 0)
+            {
+                WPFMessageBox.Show("Message", HtLang["MW:msgNoSel"].ToString(), WPFMessageBoxButtons.OK, WPFMessageBoxImage.Warning);
+                return;
+            }
+            if (rdoNewGroup.IsChecked == true && !Controller.ValidateTextInput(txtGroupName.Text))
+            {
+                WPFMessageBox.Show("Message", HtLang["MW:msgInvalidGroupName"].ToString(), WPFMessageBoxButtons.OK, WPFMessageBoxImage.Error);
+                return;
+            }
+            if (rdoNewGroup.IsChecked == true && !Controller.IsGroupNameUnique(txtGroupName.Text))
+            {
+                WPFMessageBox.Show("Message", HtLang["MW:msgGroupNameExist"].ToString(), WPFMessageBoxButtons.OK, WPFMessageBoxImage.Error);
+                return;
+            }
+
+            ListCannotGroup.Clear();
+            ListNotAllowGroup.Clear();
+            foreach (Device sel in ListSelectedDevices)
+            {
+                if (sel.DeviceModelName.ToLower().Contains("fish") || sel.DeviceModelName.ToLower().Contains("mag") || sel.DeviceStatus == "VLOSS")
+                    ListCannotGroup.Add(sel);
+                if (sel.IsLivePerm == "0")
+                    ListNotAllowGroup.Add(sel);
+            }
+            if (ListCannotGroup.Count > 0 || ListNotAllowGroup.Count > 0)
+            {
+                string msg = "";
+                if (ListCannotGroup.Count > 0)
+                    msg += HtLang["MW:msgCannotLives"].ToString() + ":\n    • " + string.Join("\n    • ", ListCannotGroup.Select(d => d.DeviceName)) + "\n";
+                if (ListNotAllowGroup.Count > 0)
+                    msg += "\n" + HtLang["MW:msgNoLivePerms"].ToString() + ":\n    • " + string.Join("\n    • ", ListNotAllowGroup.Select(d => d.DeviceName)) + "\n";
+                if (System.Windows.MessageBox.Show(msg, "Message", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) != MessageBoxResult.OK)
+                    return;
+            }
+
+            if (rdoNewGroup.IsChecked == true)
+            {
+                int groupLayout = rdoVideoGroup.IsChecked == true ? 16 : 0; //an audio group has layout 0
+                foreach (System.Windows.Controls.Primitives.ToggleButton btn in gridLayoutBtns.Children)
+                {
+                    if (rdoVideoGroup.IsChecked == true && btn.IsChecked == true)
+                        groupLayout = int.Parse(btn.Tag.ToString());
+                }
+                Controller.AddDeviceGroup(txtGroupName.Text, groupLayout, ListSelectedDevices, ListCannotGroup, ListNotAllowGroup);
+            }
+            else
+                Controller.AddGroupMembers((Group)cbSelectGroup.SelectedItem, ListSelectedDevices, ListCannotGroup, ListNotAllowGroup);
+
+            LoadGroupList();
+            lbGroup.Items.Refresh();
+            btnGroupBack.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent)); //the groups are loaded anew: none is selected
+            popupSelectGroup.IsOpen = false;
+            txtGroupName.Text = "";
+            dgDeviceTable.UnselectAll();
+        }
+
+        private void btnCancelSelectGroup_Click(object sender, RoutedEventArgs e)
+        {
+            popupSelectGroup.IsOpen = false;
+        }
         #endregion
     }
 }
