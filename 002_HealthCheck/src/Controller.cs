@@ -1109,6 +1109,21 @@ namespace HealthCheck
 
         #endregion
 
+        #region User
+
+        // The logged-in user's name as the CMS shows it: the nickname, or the login name where it has none
+        public string GetUserName(string userId)
+        {
+            string strCmd = string.Format("SELECT clerk_card_id, user_nickname FROM privilege_controller_user WHERE user_controller_id = {0}", SqlNumber(userId));
+            DataTable dt = DA.GetInfoData(strCmd).Tables[0];
+            if (dt.Rows.Count == 0)
+                return "";
+            string strName = dt.Rows[0]["user_nickname"].ToString().Trim();
+            return strName != "" ? strName : dt.Rows[0]["clerk_card_id"].ToString();
+        }
+
+        #endregion
+
         #region OEM QA
 
         public void CheckOEM()

@@ -66,7 +66,7 @@ public class HealthCheckTests
 
     #region Jobs
 
-    // 1. Start: on a fresh install the board and the two logs load, and every text that the
+    // 1. Start: on a fresh install the board and the two logs load, the user's name is read, and every text that the
     // windows read is in the English language file (a missing or doubled key stops the start)
     [Fact]
     public void StartsOnFreshInstall()
@@ -79,6 +79,10 @@ public class HealthCheckTests
         Assert.Empty(con.ListEvent);
         Assert.Empty(con.ListStatus);
         Assert.Empty(con.DictBlockData);
+        // "Logged in as" the user given: the nickname, or the login name where there is none
+        Assert.Equal("Administrator", con.GetUserName("1"));
+        TestDatabase.Execute("UPDATE privilege_controller_user SET user_nickname = '' WHERE user_controller_id = 1");
+        Assert.Equal("admin", con.GetUserName("1"));
 
         string[] lines = File.ReadAllLines(Path.Combine(TestDatabase.Folder, "Language_English.csv"));
         Assert.All(lines, line => Assert.Equal(2, line.Split(',').Length));

@@ -79,6 +79,7 @@ namespace HealthCheck {
 
       // Initialize objects
       Con = new Controller();
+      txtUser.Text = Con.GetUserName(StrUserId);
       DictBlocks = new Dictionary<int, Block>();
 
       // Initialize background workers
@@ -225,7 +226,7 @@ namespace HealthCheck {
       Con.GetEventTriggerLog(StrNvrId, date.ToString("yyyy-MM-dd 00:00:00"), date.ToString("yyyy-MM-dd 23:59:59"), IEventPage, ALL_ROW_LIMIT, StrLang, IsIo);
       dgEvent.ItemsSource = Con.ListEvent;
       dgEvent.Items.Refresh();
-      TimerEvent.Start();
+      if (IEventPage == 1) TimerEvent.Start(); // New events come only onto the first page
       UpdateEventPaging();
     }
 
@@ -233,7 +234,7 @@ namespace HealthCheck {
       Con.GetNvrPushLog(StrNvrId, date.ToString("yyyy-MM-dd 00:00:00"), date.ToString("yyyy-MM-dd 23:59:59"), IStatusPage, ALL_ROW_LIMIT, StrLang);
       dgStatus.ItemsSource = Con.ListStatus;
       dgStatus.Items.Refresh();
-      TimerStatus.Start();
+      if (IStatusPage == 1) TimerStatus.Start(); // New statuses come only onto the first page
       UpdateStatusPaging();
     }
 
