@@ -40,6 +40,8 @@ public class CmsJobTests
     public void LoginChecksThePasswordAndKeepsTheAutoLogin()
     {
         Controller controller = NewController();
+        controller.SetLanguage("Deutsch", null);   // chosen on the login panel, before any user: nothing saved
+        Assert.Equal("0", TestDatabase.Scalar("SELECT COUNT(*) FROM display_config WHERE language_vms = 'Deutsch'"));
         Assert.Equal("", controller.Login("admin", "wrong", true).GetElementsByTagName("login")[0].InnerText);
         Assert.Equal("", controller.GetAutoLogin()[0]);
 

@@ -350,6 +350,7 @@ namespace VMS
         public void SetLanguage(string language, string userId)
         {
             StrLang = language;
+            if (string.IsNullOrEmpty(userId)) return;   // no user logged in yet: nothing to save
             string strSql = string.Format("UPDATE display_config SET language_vms = '{0}' WHERE user_id = {1}", EscapeSqlText(language), ToNumericLiteral(userId));
             DA.UpdateInfoData(strSql);
         }
