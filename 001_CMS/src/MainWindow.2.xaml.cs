@@ -270,14 +270,14 @@ namespace VMS
             if ((bool)e.Result)
             {
                 System.IO.File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "act", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                ContentBtnActivate = HtLang["MW:activated"].ToString();
+                ContentBtnActivate = HtLang.Count > 0 ? HtLang["MW:activated"].ToString() : "Activated";
                 btnActivateVMS.FontSize = 12;
                 btnActivateVMS.IsEnabled = false;
             }
             else
             {
-                global::VMS.CustomMessageBox.WPFControls.WPFMessageBox.Show("Message", HtLang["MW:msgFailToActivate"].ToString(), CustomMessageBox.WPFControls.WPFMessageBoxButtons.OK, CustomMessageBox.WPFControls.WPFMessageBoxImage.Warning);
-                ContentBtnActivate = HtLang["MW:notActivated"].ToString();
+                global::VMS.CustomMessageBox.WPFControls.WPFMessageBox.Show("Message", HtLang.Count > 0 ? HtLang["MW:msgFailToActivate"].ToString() : "Failed to activate CMS. Please check your internet connection.", CustomMessageBox.WPFControls.WPFMessageBoxButtons.OK, CustomMessageBox.WPFControls.WPFMessageBoxImage.Warning);
+                ContentBtnActivate = HtLang.Count > 0 ? HtLang["MW:notActivated"].ToString() : "Not activated";
             }
         }
 

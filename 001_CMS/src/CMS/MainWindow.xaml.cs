@@ -447,8 +447,11 @@ namespace VMS
             DialogEZDevices.OnEZLoggedIn += DialogEZDevices_OnEZLoggedIn;
             DialogEZDevices.OnEZLoggedOut += DialogEZDevices_OnEZLoggedOut;
             #endregion
-            WorkerCheckNewVersion.RunWorkerAsync();
-            TimerNewVersion.Start();
+            if (!File.Exists(savefilepath) || File.ReadAllText(savefilepath).Trim() != "0")
+            {
+                WorkerCheckNewVersion.RunWorkerAsync();
+                TimerNewVersion.Start();
+            }
 
             if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "syncmode"))
             {
