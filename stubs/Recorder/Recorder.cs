@@ -1,6 +1,7 @@
 // Stand-in for a recorder (NVR/DVR) on the network: a plain HTTP server on 127.0.0.1 that answers
 // the CGI requests that the CMS and the HealthCheck send to a device. It is started by the tests;
 // each kind of request is answered by a handler of the partial files beside this one.
+// HttpStandIn, its small HTTP server, serves the record server's stand-in (stubs/CMSRecord) too.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -13,28 +14,27 @@ using System.Web;
 
 namespace StandIns
 {
-    public partial class Recorder : IDisposable
+    public class HttpStandIn : IDisposable
     {
-        readonly TcpListener Listener;
-        readonly Dictionary<string, Func<NameValueCollection, string>> Handlers =
+        TcpListener Listener;
+        protected readonly Dictionary<string, Func<NameValueCollection, string>> Handlers =
             new Dictionary<string, Func<NameValueCollection, string>>(StringComparer.OrdinalIgnoreCase);
+        // Requests answered by a stream that goes on until the client goes
+        protected readonly Dictionary<string, Action<NameValueCollection, Stream>> StreamHandlers =
+            new Dictionary<string, Action<NameValueCollection, Stream>>(StringComparer.OrdinalIgnoreCase);
 
         public int Port { get { return ((IPEndPoint)Listener.LocalEndpoint).Port; } }
 
-        // Every request that the recorder was asked, path and query
+        // Every request that the server was asked, path and query
         public List<string> ListRequest = new List<string>();
 
-        public Recorder()
+        // Serves on 127.0.0.1:port (0: a free port) once the handlers are registered
+        protected void Start(int port)
         {
-            Listener = new TcpListener(IPAddress.Loopback, 0);
-            RegisterHealthCheckHandlers();
-            RegisterCmsHandlers();
+            Listener = new TcpListener(IPAddress.Loopback, port);
             Listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
-
-        partial void RegisterHealthCheckHandlers();
-        partial void RegisterCmsHandlers();
 
         void Serve()
         {
@@ -63,11 +63,25 @@ namespace StandIns
                 string[] target = requestLine[1].TrimStart('/').Split(new[] { '?' }, 2);
                 lock (ListRequest)
                     ListRequest.Add(requestLine[1]);
+                NameValueCollection query = HttpUtility.ParseQueryString(target.Length > 1 ? target[1] : "");
+
+                Action<NameValueCollection, Stream> streamHandler;
+                if (StreamHandlers.TryGetValue(target[0], out streamHandler))
+                {
+                    byte[] streamHead = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\n\r\n");
+                    try
+                    {
+                        stream.Write(streamHead, 0, streamHead.Length);
+                        streamHandler(query, stream);
+                    }
+                    catch (IOException) { } // the client went
+                    return;
+                }
 
                 Func<NameValueCollection, string> handler;
                 string strStatus = "200 OK", strBody;
                 if (Handlers.TryGetValue(target[0], out handler))
-                    strBody = handler(HttpUtility.ParseQueryString(target.Length > 1 ? target[1] : ""));
+                    strBody = handler(query);
                 else
                 {
                     strStatus = "404 Not Found";
@@ -81,9 +95,27 @@ namespace StandIns
             }
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Listener.Stop();
+        }
+    }
+
+    public partial class Recorder : HttpStandIn
+    {
+        public Recorder()
+        {
+            RegisterHealthCheckHandlers();
+            RegisterCmsHandlers();
+            Start(0);
+        }
+
+        partial void RegisterHealthCheckHandlers();
+        partial void RegisterCmsHandlers();
+
+        public override void Dispose()
+        {
+            base.Dispose();
             SearchListener.Close();
         }
     }

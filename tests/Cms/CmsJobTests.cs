@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Xml;
 using QAvtechDeviceSearch;
 using StandIns;
 using VMS;
@@ -40,6 +42,7 @@ public class CmsJobTests
     public void LoginChecksThePasswordAndKeepsTheAutoLogin()
     {
         Controller controller = NewController();
+        Assert.Equal(("127.0.0.1", "8088"), (controller.StrRemoteRecordIp, controller.StrRemoteRecordPort));   // CMS Record's, from record_remote
         Assert.Equal("", controller.Login("admin", "wrong", true).GetElementsByTagName("login")[0].InnerText);
         Assert.Equal("", controller.GetAutoLogin()[0]);
 
@@ -387,5 +390,63 @@ public class CmsJobTests
             controller.SetDVRLiveMode(gate.DeviceId, true);
             Assert.True(controller.GetDVRLiveMode(gate.DeviceId));
         }
+    }
+
+    // Record: the main window's Record and Stop reach CMS Record (its stand-in on record_remote's port), whose statuses come back
+    [Fact]
+    public void RecordedDevicesAreRecordingUntilStopped()
+    {
+        TestDatabase.Create();
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        TestDatabase.Execute($"UPDATE record_remote SET port = '{((IPEndPoint)free.LocalEndpoint).Port}'");
+        free.Stop();
+        Controller controller = new Controller("SQLite");
+        Func<string, string> record = cgi => controller.RecordCGI(controller.StrRemoteRecordIp, controller.StrRemoteRecordPort, cgi);
+        using (Recorder recorder = new Recorder())
+        using (new CMSRecord(TestDatabase.File))
+        using (StreamReader push = new StreamReader(new WebClient().OpenRead($"http://127.0.0.1:{controller.StrRemoteRecordPort}/push.cgi")))
+        {
+            push.ReadLine();   // skipped by the main window
+            AddDevice(controller, recorder.Port, "Gate");
+            Assert.Equal("OK", record("Reload.cgi"));
+            controller.LoadDeviceList("", Admin);
+            Device gate = controller.ListDevice[0];
+            controller.GetAllRecData();
+            Assert.Equal("Stop", gate.DeviceRecStatus);
+
+            record("StartRecord.cgi?Key=0");
+            record("StartRecord.cgi?Key=" + gate.DeviceId);
+            Assert.Equal("Recording", PushedStatus(push, gate.DeviceId));
+            controller.GetAllRecData();
+            Assert.Equal("Recording", gate.DeviceRecStatus);
+
+            record("StopRecord.cgi?Key=" + gate.DeviceId);
+            Assert.Equal("Stop", PushedStatus(push, gate.DeviceId));
+            controller.GetAllRecData();
+            Assert.Equal("Stop", gate.DeviceRecStatus);
+        }
+    }
+
+    // The device's next status on push.cgi, read as the main window's ListenRecordStatus reads it (the lines of a
+    // <PushMessage> gathered), with the record folder's drive's size
+    static string PushedStatus(StreamReader push, string id)
+    {
+        string xml = "", line;
+        while ((line = push.ReadLine()) != null)
+        {
+            if (line.Trim().StartsWith("<"))
+                xml += line + "\n";
+            if (line.Trim() != "</PushMessage>")
+                continue;
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            xml = "";
+            Assert.True(double.Parse(doc.GetElementsByTagName("HDDInfos")[0].FirstChild.Attributes["Total"].Value) > 0);
+            foreach (XmlNode x in doc.GetElementsByTagName("RecordStatuss")[0].ChildNodes)
+                if (x.Attributes["ID"].Value == id)
+                    return x.FirstChild.FirstChild.Attributes["Status"].Value;
+        }
+        return null;
     }
 }

@@ -112,6 +112,7 @@ namespace VMS
                 "LEFT JOIN privilege_device_group AS PDG2 ON PDG2.device_group_id = PDCD.device_group_id " +
                 "LEFT JOIN record_info AS RI ON RI.device_id = PD.device_id " +
                 "WHERE AVM.FlagEnabled = 1 ";
+            GetRemoteRecordIpPort();   // where CMS Record, the record server, listens
         }
 
         #region Login
