@@ -463,9 +463,12 @@ CREATE TABLE cms_client (
     device_id INTEGER
 );
 
+-- What the CMS shares with the programs it starts: the device chosen, 1 while the record settings are open, and the
+-- playback program's status (0 while it starts up, the CMS waiting for it)
 CREATE TABLE selections (
     deviceid INTEGER,
-    recsettingstat INTEGER NOT NULL DEFAULT 0
+    recsettingstat INTEGER NOT NULL DEFAULT 0,
+    playbackstatus INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE languages (
