@@ -401,7 +401,7 @@ namespace VMS
         public void SetSnapshotDir(string dir)
         {
             StrSnapshotDir = dir;
-            DA.UpdateInfoData(string.Format("UPDATE av_recording_info SET snapshot_path = '{0}'", EscapeSqlText(dir)));
+            DA.UpdateInfoData(string.Format("UPDATE av_recording_info SET snapshot_path = '{0}'", EscapeSqlText(this.StrDBClass.Contains("MySQL") ? dir.Replace("\\", "\\\\") : dir)));
         }
 
         /// <summary>
