@@ -458,7 +458,7 @@ namespace VMS
                 }
             }
             qry = string.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = {1} AND user_id = {2}", strDeviceIds, IActiveLayoutId, StrCurrentUserId);
-            add_trl.Add(qry);
+            if (ICurrentLayoutPage == 1 || IActiveLayoutId == 48 || IActiveLayoutId == 64) add_trl.Add(qry);
 
             DataAccess.UpdateBatchInfoData(add_trl);
             // Reset wnd_number in table so that no other device will use the same wnd_number

@@ -635,7 +635,7 @@ namespace VMS
             ToggleFullScreenLayoutButtons(layoutId);
             DialogFullScreen.layoutimage.Source = new BitmapImage(new Uri(string.Format("pack://application:,,,/CMS;component/Resources/layout-{0}.png", layoutId)));
 
-            if (layoutId != 48 && layoutId != MAX_RECORD) UpdateLayoutPage(layoutId);
+            if (layoutId != 48 && layoutId != MAX_RECORD) UpdateLayoutPage(layoutId); else ICurrentLayoutPage = 1;
             Controller.UpdateSelectedLayout(layoutId, StrCurrentUserId);
 
             IActiveLayoutId = LoadLiveList(layoutId, ICurrentLayoutPage, true);
