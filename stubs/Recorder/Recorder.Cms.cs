@@ -19,6 +19,9 @@ namespace StandIns
         public string Mac = "00:0E:53:00:00:01";
         public int Channels = 1;
         public string Vloss = "0";
+        // Its firmware (Login.cgi tells the version) and the size of the last firmware file it took (Firmware.cgi)
+        public string FirmwareVersion = "1.0.0";
+        public int FirmwareSize;
 
         // It answers the LAN device search (QAvtechDeviceSearch) on this UDP port of 127.0.0.1
         readonly UdpClient SearchListener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
@@ -35,7 +38,8 @@ namespace StandIns
 
             Handlers["Login.cgi"] = query => Lines(
                 "Product-Name=" + ProductName, "Product-ID-Minor=" + ProductId, "OEM-Name=" + OemName, "MAC-Address=" + Mac,
-                "Video-Default=H264", "Video-NbrOfSources=" + Channels, "Multicast=NO", "HTTP-PUSH=YES", "SD-Card=NO", "VLOSS=" + Vloss);
+                "Video-Default=H264", "Video-NbrOfSources=" + Channels, "Multicast=NO", "HTTP-PUSH=YES", "SD-Card=NO", "VLOSS=" + Vloss,
+                "Firmware-Version=" + FirmwareVersion);
             Handlers["cgi-bin/guest/Login.cgi"] = Handlers["Login.cgi"];
 
             // Other actions than "get": -3, not supported
@@ -63,6 +67,17 @@ namespace StandIns
 
             Handlers["cgi-bin/user/PTZ.cgi"] = query => Lines();
             Handlers["cgi-bin/user/Serial.cgi"] = query => Lines();
+
+            // An upgrade takes the posted file: -1 when none came
+            BodyHandlers["cgi-bin/supervisor/Firmware.cgi"] = (query, data) =>
+            {
+                if (query["action"] != "upgrade")
+                    return "-3\n";
+                if (data.Length == 0)
+                    return "-1\n";
+                FirmwareSize = data.Length;
+                return Lines();
+            };
 
             Handlers["cgi-bin/user/IO.cgi"] = query =>
             {

@@ -18,6 +18,9 @@ namespace StandIns
         readonly TcpListener Listener;
         readonly Dictionary<string, Func<NameValueCollection, string>> Handlers =
             new Dictionary<string, Func<NameValueCollection, string>>(StringComparer.OrdinalIgnoreCase);
+        // The requests that post a body (its Content-Length bytes follow the headers)
+        readonly Dictionary<string, Func<NameValueCollection, byte[], string>> BodyHandlers =
+            new Dictionary<string, Func<NameValueCollection, byte[], string>>(StringComparer.OrdinalIgnoreCase);
 
         public int Port { get { return ((IPEndPoint)Listener.LocalEndpoint).Port; } }
 
@@ -54,20 +57,36 @@ namespace StandIns
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
-                StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                string[] requestLine = (reader.ReadLine() ?? "").Split(' ');
-                while (!string.IsNullOrEmpty(reader.ReadLine())) { } // headers
+                string[] requestLine = ReadLine(stream).Split(' ');
+                string strHeader;
+                int iLength = 0;
+                while ((strHeader = ReadLine(stream)) != "")
+                {
+                    if (strHeader.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                        iLength = int.Parse(strHeader.Substring("Content-Length:".Length).Trim());
+                    else if (strHeader.Equals("Expect: 100-continue", StringComparison.OrdinalIgnoreCase))
+                        Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
+                }
                 if (requestLine.Length < 2)
                     return;
+                byte[] posted = new byte[iLength];
+                int iRead = 0, iCount = 1;
+                while (iRead < iLength && iCount > 0)
+                    iRead += iCount = stream.Read(posted, iRead, iLength - iRead);
+                Array.Resize(ref posted, iRead);
 
                 string[] target = requestLine[1].TrimStart('/').Split(new[] { '?' }, 2);
                 lock (ListRequest)
                     ListRequest.Add(requestLine[1]);
 
                 Func<NameValueCollection, string> handler;
+                Func<NameValueCollection, byte[], string> bodyHandler;
+                NameValueCollection query = HttpUtility.ParseQueryString(target.Length > 1 ? target[1] : "");
                 string strStatus = "200 OK", strBody;
                 if (Handlers.TryGetValue(target[0], out handler))
-                    strBody = handler(HttpUtility.ParseQueryString(target.Length > 1 ? target[1] : ""));
+                    strBody = handler(query);
+                else if (BodyHandlers.TryGetValue(target[0], out bodyHandler))
+                    strBody = bodyHandler(query, posted);
                 else
                 {
                     strStatus = "404 Not Found";
@@ -79,6 +98,22 @@ namespace StandIns
                 stream.Write(head, 0, head.Length);
                 stream.Write(body, 0, body.Length);
             }
+        }
+
+        // A line of the request, read byte by byte so that the body after the headers stays in the stream
+        static string ReadLine(Stream stream)
+        {
+            StringBuilder sb = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) >= 0 && b != '\n')
+                sb.Append((char)b);
+            return sb.ToString().TrimEnd('\r');
+        }
+
+        static void Write(Stream stream, string strText)
+        {
+            byte[] data = Encoding.ASCII.GetBytes(strText);
+            stream.Write(data, 0, data.Length);
         }
 
         public void Dispose()

@@ -388,4 +388,27 @@ public class CmsJobTests
             Assert.True(controller.GetDVRLiveMode(gate.DeviceId));
         }
     }
+
+    // The Firmware dialog's calls (FWUpdate) on the device of the device table, as the dialog is opened for it
+    [Fact]
+    public void FirmwareDialogShowsTheVersionAndTheUpgradeReachesTheDevice()
+    {
+        Controller controller = NewController();
+        using (Recorder recorder = new Recorder { FirmwareVersion = "1.2.3" })
+        {
+            AddDevice(controller, recorder.Port, "Gate");
+            controller.LoadDeviceList("", Admin);
+            Device gate = controller.ListDevice[0];
+            QAvtechFWUpdate.FWUpdate fw = new QAvtechFWUpdate.FWUpdate(gate.DeviceIp, gate.DevicePort, gate.DeviceUsername, gate.DevicePassword);
+            Assert.Equal("1.2.3", fw.GetVersion());
+
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[200000]);
+            int percent = 0;
+            Assert.True(fw.Upgrade(file, p => percent = p));
+            Assert.Equal(100, percent);
+            Assert.Equal(200000, recorder.FirmwareSize);
+            File.Delete(file);
+        }
+    }
 }
