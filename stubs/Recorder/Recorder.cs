@@ -22,6 +22,9 @@ namespace StandIns
         // Requests answered by a stream that goes on until the client goes
         protected readonly Dictionary<string, Action<NameValueCollection, Stream>> StreamHandlers =
             new Dictionary<string, Action<NameValueCollection, Stream>>(StringComparer.OrdinalIgnoreCase);
+        // The requests that post a body (its Content-Length bytes follow the headers)
+        protected readonly Dictionary<string, Func<NameValueCollection, byte[], string>> BodyHandlers =
+            new Dictionary<string, Func<NameValueCollection, byte[], string>>(StringComparer.OrdinalIgnoreCase);
 
         public int Port { get { return ((IPEndPoint)Listener.LocalEndpoint).Port; } }
 
@@ -54,11 +57,23 @@ namespace StandIns
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
-                StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                string[] requestLine = (reader.ReadLine() ?? "").Split(' ');
-                while (!string.IsNullOrEmpty(reader.ReadLine())) { } // headers
+                string[] requestLine = ReadLine(stream).Split(' ');
+                string strHeader;
+                int iLength = 0;
+                while ((strHeader = ReadLine(stream)) != "")
+                {
+                    if (strHeader.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                        iLength = int.Parse(strHeader.Substring("Content-Length:".Length).Trim());
+                    else if (strHeader.Equals("Expect: 100-continue", StringComparison.OrdinalIgnoreCase))
+                        Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
+                }
                 if (requestLine.Length < 2)
                     return;
+                byte[] posted = new byte[iLength];
+                int iRead = 0, iCount = 1;
+                while (iRead < iLength && iCount > 0)
+                    iRead += iCount = stream.Read(posted, iRead, iLength - iRead);
+                Array.Resize(ref posted, iRead);
 
                 string[] target = requestLine[1].TrimStart('/').Split(new[] { '?' }, 2);
                 lock (ListRequest)
@@ -68,10 +83,9 @@ namespace StandIns
                 Action<NameValueCollection, Stream> streamHandler;
                 if (StreamHandlers.TryGetValue(target[0], out streamHandler))
                 {
-                    byte[] streamHead = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\n\r\n");
                     try
                     {
-                        stream.Write(streamHead, 0, streamHead.Length);
+                        Write(stream, "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\n\r\n");
                         streamHandler(query, stream);
                     }
                     catch (IOException) { } // the client went
@@ -79,9 +93,12 @@ namespace StandIns
                 }
 
                 Func<NameValueCollection, string> handler;
+                Func<NameValueCollection, byte[], string> bodyHandler;
                 string strStatus = "200 OK", strBody;
                 if (Handlers.TryGetValue(target[0], out handler))
                     strBody = handler(query);
+                else if (BodyHandlers.TryGetValue(target[0], out bodyHandler))
+                    strBody = bodyHandler(query, posted);
                 else
                 {
                     strStatus = "404 Not Found";
@@ -93,6 +110,22 @@ namespace StandIns
                 stream.Write(head, 0, head.Length);
                 stream.Write(body, 0, body.Length);
             }
+        }
+
+        // A line of the request, read byte by byte so that the body after the headers stays in the stream
+        static string ReadLine(Stream stream)
+        {
+            StringBuilder sb = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) >= 0 && b != '\n')
+                sb.Append((char)b);
+            return sb.ToString().TrimEnd('\r');
+        }
+
+        static void Write(Stream stream, string strText)
+        {
+            byte[] data = Encoding.ASCII.GetBytes(strText);
+            stream.Write(data, 0, data.Length);
         }
 
         public virtual void Dispose()
