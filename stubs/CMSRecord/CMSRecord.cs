@@ -1,15 +1,17 @@
 // Stand-in for the maker's record server CMS Record (CMSRecordT.exe, not in these sources), which the CMS starts
-// from its folder as "CMSRecordT.exe 0 1 false <SQLite database file, empty on MySQL>" and commands over HTTP on
-// 127.0.0.1 at record_remote's port. It records no video: it keeps the recording state that it is told per device
-// (StartRecord.cgi, StopRecord.cgi; Key=0: all its devices, those of record_info that have a stream), pushes the
-// changes with the record folder's drive's size and free space (push.cgi), answers RecordStatus.cgi from that state,
-// and answers the rest as a record server that holds no recordings (SearchRecordByDay.cgi finds none, Backup.cgi: 404).
+// from its folder as "CMSRecordT.exe 0 1 false <SQLite database file, empty on MySQL>" and commands over HTTP at
+// record_remote's address (127.0.0.1, or one of this machine's: the CMS sees to it) and port. It records no video:
+// it keeps the recording state that it is told per device (StartRecord.cgi, StopRecord.cgi; Key=0: all its devices,
+// those of record_info that have a stream), pushes the changes with the record folder's drive's size and free space
+// (push.cgi), answers RecordStatus.cgi from that state, and answers the rest as a record server that holds no
+// recordings (SearchRecordByDay.cgi finds none, Backup.cgi: 404).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
 using DataAccessLibrary;
@@ -43,7 +45,8 @@ namespace StandIns
             Handlers["EnableSaveEvent.cgi"] = query => "OK";
             Handlers["SearchRecordByDay.cgi"] = query => "<RecordDatas />";
             StreamHandlers["push.cgi"] = Push;
-            Start(int.Parse(DA.GetInfoData("SELECT port FROM record_remote").Tables[0].Rows[0]["port"].ToString()));
+            DataRow drRemote = DA.GetInfoData("SELECT ip, port FROM record_remote").Tables[0].Rows[0];
+            Start(IPAddress.Parse(drRemote["ip"].ToString()), int.Parse(drRemote["port"].ToString()));
         }
 
         // The record folder and the devices, anew from the database

@@ -31,10 +31,10 @@ namespace StandIns
         // Every request that the server was asked, path and query
         public List<string> ListRequest = new List<string>();
 
-        // Serves on 127.0.0.1:port (0: a free port) once the handlers are registered
-        protected void Start(int port)
+        // Serves on address:port (0: a free port) once the handlers are registered
+        protected void Start(IPAddress address, int port)
         {
-            Listener = new TcpListener(IPAddress.Loopback, port);
+            Listener = new TcpListener(address, port);
             Listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -140,7 +140,7 @@ namespace StandIns
         {
             RegisterHealthCheckHandlers();
             RegisterCmsHandlers();
-            Start(0);
+            Start(IPAddress.Loopback, 0);
         }
 
         partial void RegisterHealthCheckHandlers();
