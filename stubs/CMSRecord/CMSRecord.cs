@@ -24,7 +24,7 @@ namespace StandIns
         string StrRecDir;
 
         // The recording state by device id: "Recording" or "Stop"
-        public Dictionary<string, string> DictRecStatus = new Dictionary<string, string>();
+        readonly Dictionary<string, string> DictRecStatus = new Dictionary<string, string>();
 
         static void Main(string[] args)
         {
