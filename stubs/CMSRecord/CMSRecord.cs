@@ -1,10 +1,11 @@
 // Stand-in for the maker's record server CMS Record (CMSRecordT.exe, not in these sources), which the CMS starts
 // from its folder as "CMSRecordT.exe 0 1 false <SQLite database file, empty on MySQL>" and commands over HTTP at
 // record_remote's address (127.0.0.1, or one of this machine's: the CMS sees to it) and port. It records no video:
-// it keeps the recording state that it is told per device (StartRecord.cgi, StopRecord.cgi; Key=0: all its devices,
-// those of record_info that have a stream), pushes the changes with the record folder's drive's size and free space
-// (push.cgi), answers RecordStatus.cgi from that state, and answers the rest as a record server that holds no
-// recordings (SearchRecordByDay.cgi finds none, Backup.cgi: 404).
+// it keeps the recording state that it is told per device of record_info that has a stream (StartRecord.cgi,
+// StopRecord.cgi: Key is the device's id, so Key=0, which the main window sends first, names none), pushes the
+// changes with the record folder's drive's size and free space (push.cgi), answers RecordStatus.cgi from that
+// state, and answers the rest as a record server that holds no recordings (SearchRecordByDay.cgi finds none,
+// Backup.cgi: 404).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -69,7 +70,7 @@ namespace StandIns
         {
             lock (DictRecStatus)
             {
-                foreach (string id in DictRecStatus.Keys.Where(id => strKey == "0" || id == strKey).ToList())
+                foreach (string id in DictRecStatus.Keys.Where(id => id == strKey).ToList())
                     DictRecStatus[id] = strStatus;
                 Monitor.PulseAll(DictRecStatus);
             }

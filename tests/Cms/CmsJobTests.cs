@@ -406,22 +406,25 @@ public class CmsJobTests
         Controller controller = new Controller("SQLite");
         Func<string, string> record = cgi => controller.RecordCGI(controller.StrRemoteRecordIp, controller.StrRemoteRecordPort, cgi);
         using (Recorder recorder = new Recorder())
+        using (Recorder recorderYard = new Recorder())
         using (new CMSRecord(TestDatabase.File))
         using (StreamReader push = new StreamReader(new WebClient().OpenRead($"http://127.0.0.1:{controller.StrRemoteRecordPort}/push.cgi")))
         {
             push.ReadLine();   // skipped by the main window
             AddDevice(controller, recorder.Port, "Gate");
+            AddDevice(controller, recorderYard.Port, "Yard");
             Assert.Equal("OK", record("Reload.cgi"));
             controller.LoadDeviceList("", Admin);
-            Device gate = controller.ListDevice[0];
+            Device gate = controller.ListDevice[0], yard = controller.ListDevice[1];
             controller.GetAllRecData();
             Assert.Equal("Stop", gate.DeviceRecStatus);
 
+            // Record with only Gate selected, as the main window's SetRecord sends it
             record("StartRecord.cgi?Key=0");
             record("StartRecord.cgi?Key=" + gate.DeviceId);
             Assert.Equal("Recording", PushedStatus(push, gate.DeviceId));
             controller.GetAllRecData();
-            Assert.Equal("Recording", gate.DeviceRecStatus);
+            Assert.Equal(("Recording", "Stop"), (gate.DeviceRecStatus, yard.DeviceRecStatus));
 
             record("StopRecord.cgi?Key=" + gate.DeviceId);
             Assert.Equal("Stop", PushedStatus(push, gate.DeviceId));
