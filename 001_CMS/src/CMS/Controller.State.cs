@@ -403,7 +403,7 @@ namespace VMS
         public void SetSnapshotDir(string dir)
         {
             StrSnapshotDir = dir;
-            DA.UpdateInfoData(string.Format("UPDATE av_recording_info SET snapshot_path = '{0}'", EscapeSqlText(this.StrDBClass.Contains("MySQL") ? dir.Replace("\\", "\\\\") : dir)));
+            DA.UpdateInfoData(string.Format("UPDATE av_recording_info SET snapshot_path = '{0}'", EscapeSqlPath(dir)));
         }
 
         /// <summary>

@@ -162,6 +162,14 @@ namespace VMS
 
         #region Helpers
         /// <summary>
+        /// A Windows path as a SQL text: MySQL reads a backslash as an escape, so there it is doubled (as GetDeviceIDByRecFolder does).
+        /// </summary>
+        string EscapeSqlPath(string path)
+        {
+            return EscapeSqlText(this.StrDBClass.Contains("MySQL") ? path.Replace("\\", "\\\\") : path);
+        }
+
+        /// <summary>
         /// A hex bit mask as '0'/'1', lowest bit (channel 1) first, one per channel.
         /// </summary>
         public string HexToBin(string hex, int count)

@@ -627,7 +627,7 @@ namespace VMS
         public void SetRecDir(string did, string dir)
         {
             StrRecDir = dir;
-            string query = String.Format("UPDATE record_info SET output_dir = '{1}' WHERE device_id = {0}", did, EscapeSqlText(this.StrDBClass.Contains("MySQL") ? dir.Replace("\\", "\\\\") : dir));
+            string query = String.Format("UPDATE record_info SET output_dir = '{1}' WHERE device_id = {0}", did, EscapeSqlPath(dir));
             DA.UpdateInfoData(query);
         }
 
@@ -637,9 +637,9 @@ namespace VMS
             StrRecDir = dir;
 
             //Save recording path to database
-            string query = String.Format("UPDATE record_info SET output_dir = '{0}'", EscapeSqlText(this.StrDBClass.Contains("MySQL") ? dir.Replace("\\", "\\\\") : dir));
+            string query = String.Format("UPDATE record_info SET output_dir = '{0}'", EscapeSqlPath(dir));
             DA.UpdateInfoData(query);
-            query = String.Format("UPDATE av_recording_info SET recording_path = '{0}'", EscapeSqlText(this.StrDBClass.Contains("MySQL") ? dir.Replace("\\", "\\\\") : dir));
+            query = String.Format("UPDATE av_recording_info SET recording_path = '{0}'", EscapeSqlPath(dir));
             DA.UpdateInfoData(query);
 
             //Save recording path to file for backup

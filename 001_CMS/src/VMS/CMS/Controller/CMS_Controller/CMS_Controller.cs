@@ -183,7 +183,7 @@ namespace VMS
             listSQL.Add(strSQL);
 
             strSQL = "INSERT INTO record_info (device_id, output_dir, snapshot, stream_id, scaled_stream_id) " +
-                "VALUES ('" + deviceId + "', '" + EscapeSqlValue(this.StrDBClass.Contains("MySQL") ? this.StrRecDir.Replace("\\", "\\\\") : this.StrRecDir) + "', NULL, '" + streamId + "', '" + scaledStreamId + "')";
+                "VALUES ('" + deviceId + "', '" + EscapeSqlPath(this.StrRecDir) + "', NULL, '" + streamId + "', '" + scaledStreamId + "')";
             listSQL.Add(strSQL);
 
             if (deviceModelName.ToLower().Contains("fish"))
