@@ -70,8 +70,8 @@ namespace StandIns
         {
             lock (DictRecStatus)
             {
-                foreach (string id in DictRecStatus.Keys.Where(id => id == strKey).ToList())
-                    DictRecStatus[id] = strStatus;
+                if (strKey != null && DictRecStatus.ContainsKey(strKey))
+                    DictRecStatus[strKey] = strStatus;
                 Monitor.PulseAll(DictRecStatus);
             }
             return "OK";

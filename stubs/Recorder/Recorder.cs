@@ -1,7 +1,8 @@
 // Stand-in for a recorder (NVR/DVR) on the network: a plain HTTP server on 127.0.0.1 that answers
 // the CGI requests that the CMS and the HealthCheck send to a device. It is started by the tests;
 // each kind of request is answered by a handler of the partial files beside this one.
-// HttpStandIn, its small HTTP server, serves the record server's stand-in (stubs/CMSRecord) too.
+// HttpStandIn, its small HTTP server, serves the record server's (stubs/CMSRecord) and the licence server's
+// (stubs/LicenseServer) stand-ins too.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -106,8 +107,7 @@ namespace StandIns
                 }
 
                 byte[] body = Encoding.UTF8.GetBytes(strBody);
-                byte[] head = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 {0}\r\nContent-Type: text/plain\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", strStatus, body.Length));
-                stream.Write(head, 0, head.Length);
+                Write(stream, string.Format("HTTP/1.1 {0}\r\nContent-Type: text/plain\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", strStatus, body.Length));
                 stream.Write(body, 0, body.Length);
             }
         }
