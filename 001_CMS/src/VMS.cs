@@ -405,12 +405,10 @@ namespace VMS
     private void PopMap_OnNeedCreateMap(object sender, object data)
     {
       Map map = new Map(StrCurrentUserId, data.ToString(), data.ToString(), null, StrDBClass, HtLang);
-      map.OnChangeMapRequest += PopMap_OnChangeMapRequest;
+      SetPopMapEvents(map, true);
       map.OnMaxMapRequest += Map_OnMaxMapRequest;
       map.OnResMapRequest += Map_OnResMapRequest;
-      map.OnCloseMapRequest += PopMap_OnCloseMapRequest;
       map.OnOpenLiveRequest += Map_OnOpenLiveRequest;
-      map.OnCameraRemoved += PopMap_OnCameraRemoved;
       map.OnPop += Map_OnPop;
       map.OnDrop += Map_OnDrop;
       ListUCMap.Add(map);
@@ -715,21 +713,11 @@ namespace VMS
       }
     }
 
+    // The e-map live window closes with its device
     private void CloseEmapPopupLive(string deviceId)
     {
-      if (EmapLiveProcess == null || StrCurrentEmapPopupLiveId != deviceId) return;
-      try
-      {
-        if (!EmapLiveProcess.HasExited)
-        {
-          EmapLiveProcess.Kill();
-          EmapLiveProcess.WaitForExit();
-        }
-      }
-      catch (Exception ex)
-      {
-        System.Diagnostics.Debug.WriteLine(ex.Message);
-      }
+      if (StrCurrentEmapPopupLiveId != deviceId) return;
+      PopMap_OnCameraRemoved(null, deviceId);
       StrCurrentEmapPopupLiveId = "";
     }
 

@@ -758,7 +758,7 @@ namespace VMS
 
             LoadGroupList();
             lbGroup.Items.Refresh();
-            btnGroupBack.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent)); //the groups are loaded anew: none is selected
+            btnGroupBack_Click(btnGroupBack, null); //the groups are loaded anew: none is selected
             popupSelectGroup.IsOpen = false;
             txtGroupName.Text = "";
             dgDeviceTable.UnselectAll();
