@@ -297,6 +297,7 @@ namespace VMS
             }
 
             SyncWindow = new Sync();
+            SyncWindow.Controller = Controller;
             SyncWindow.btnOK.Click += btnSyncOK_Click;
         }
 

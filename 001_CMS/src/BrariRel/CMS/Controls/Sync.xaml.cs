@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.IO;
 using System.Windows;
 
 namespace VMS
@@ -12,6 +11,9 @@ namespace VMS
     public partial class Sync : Window
     {
         public bool IsSuccess { get; private set; }
+
+        // The main window's
+        public Controller Controller { get; set; }
 
         private BackgroundWorker WorkerSync;
 
@@ -35,12 +37,9 @@ namespace VMS
             WorkerSync.RunWorkerAsync();
         }
 
-        // The CMS's database, as the dbclass file in the program's folder says
         private void WorkerSync_DoWork(object sender, DoWorkEventArgs e)
         {
-            string strDBClassFile = AppDomain.CurrentDomain.BaseDirectory + "dbclass";
-            string strDBClass = File.Exists(strDBClassFile) && File.ReadAllText(strDBClassFile).Contains("MySQL") ? "MySQL" : "SQLite";
-            new Controller(strDBClass).SyncWindowsUsers();
+            Controller.SyncWindowsUsers();
         }
 
         private void WorkerSync_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
