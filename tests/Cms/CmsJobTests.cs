@@ -60,6 +60,7 @@ public class CmsJobTests
         Assert.Equal("admin", controller.GetDefaultLogin()[0]);
 
         controller.UpdateUserPassword(Admin, "secret");
+        controller.SetLoginPrompt(Admin, 1);   // as the password dialog does after it
         Assert.Equal("", controller.GetDefaultLogin()[0]);
         Assert.Equal("", controller.Login("admin", "admin", false).GetElementsByTagName("login")[0].InnerText);
         Assert.Equal("admin", controller.Login("admin", "secret", false).GetElementsByTagName("login")[0].InnerText);

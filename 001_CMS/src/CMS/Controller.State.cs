@@ -251,7 +251,7 @@ namespace VMS
 
         public void UpdateUserPassword(string userId, string password)
         {
-            string strSql = string.Format("UPDATE privilege_controller_user SET user_password = '{0}', loginprompt = 1 WHERE user_controller_id = {1}",
+            string strSql = string.Format("UPDATE privilege_controller_user SET user_password = '{0}' WHERE user_controller_id = {1}",
                 EscapeSqlText(password), ToNumericLiteral(userId));
             DA.UpdateInfoData(strSql);
         }
