@@ -178,7 +178,7 @@ namespace VMS
             int count = 0;
             foreach (Device device in ListLive)
             {
-                if (!GetDVRLiveMode(device.DeviceId) && (device.IsParent || !device.IsSingleChannel))
+                if ((device.IsParent || !device.IsSingleChannel) && !GetDVRLiveMode(device.DeviceId))
                     count += Convert.ToInt32(device.DeviceTotalChannels);
                 else
                     count += 1;
