@@ -170,6 +170,14 @@ namespace VMS
         }
 
         /// <summary>
+        /// The update check is on unless the file updateF.txt (the Config window's auto update) says 0.
+        /// </summary>
+        public static bool IsAutoUpdate(string updateFile)
+        {
+            return !File.Exists(updateFile) || File.ReadAllText(updateFile).Trim() != "0";
+        }
+
+        /// <summary>
         /// A hex bit mask as '0'/'1', lowest bit (channel 1) first, one per channel.
         /// </summary>
         public string HexToBin(string hex, int count)

@@ -447,7 +447,7 @@ namespace VMS
             DialogEZDevices.OnEZLoggedIn += DialogEZDevices_OnEZLoggedIn;
             DialogEZDevices.OnEZLoggedOut += DialogEZDevices_OnEZLoggedOut;
             #endregion
-            if (!File.Exists(savefilepath) || File.ReadAllText(savefilepath).Trim() != "0")
+            if (Controller.IsAutoUpdate(savefilepath))
             {
                 WorkerCheckNewVersion.RunWorkerAsync();
                 TimerNewVersion.Start();
