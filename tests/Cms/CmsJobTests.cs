@@ -38,6 +38,16 @@ public class CmsJobTests
             .GetElementsByTagName("status")[0].InnerText;
     }
 
+    // A port of this machine that nothing listens on
+    internal static int FreePort()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        return port;
+    }
+
     [Fact]
     public void LoginChecksThePasswordAndKeepsTheAutoLogin()
     {
@@ -400,10 +410,7 @@ public class CmsJobTests
     public void RecordedDevicesAreRecordingUntilStopped()
     {
         TestDatabase.Create();
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        TestDatabase.Execute($"UPDATE record_remote SET port = '{((IPEndPoint)free.LocalEndpoint).Port}'");
-        free.Stop();
+        TestDatabase.Execute($"UPDATE record_remote SET port = '{FreePort()}'");
         Controller controller = new Controller("SQLite");
         Func<string, string> record = cgi => controller.RecordCGI(controller.StrRemoteRecordIp, controller.StrRemoteRecordPort, cgi);
         using (Recorder recorder = new Recorder())

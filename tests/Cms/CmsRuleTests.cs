@@ -181,10 +181,7 @@ public class CmsRuleTests
     public void UnreachableDeviceIsNotAddedAndNotEdited()
     {
         Controller controller = NewController();
-        int port;
-        using (Recorder recorder = new Recorder())
-            port = recorder.Port;
-
+        int port = FreePort();
         Assert.Equal("-1", AddDevice(controller, port, "Gone"));
         Assert.Equal(0, controller.EditScannedDevice("127.0.0.1", port.ToString(), "127.0.0.1", "81", "", "", "", "", "admin", "admin", false));
         Assert.Equal("0", TestDatabase.Scalar("SELECT COUNT(*) FROM privilege_device"));
