@@ -82,7 +82,7 @@ namespace VMS
                 RecordSettingProcess = new Process();
                 RecordSettingProcess.StartInfo.FileName = StrRootPath + @"\RecordSetting\RecordSetting.exe";
                 RecordSettingProcess.StartInfo.WorkingDirectory = StrRootPath + @"\RecordSetting";
-                RecordSettingProcess.StartInfo.Arguments = string.Format("0 lite {0} {2}", StrDBClass, fileName, StrLang);
+                RecordSettingProcess.StartInfo.Arguments = string.Format("0 lite {0} \"{1}\" {2}", StrDBClass, fileName, StrLang);
 
                 EEPlaybackProcess = new Process();
                 EEPlaybackProcess.StartInfo.FileName = "EEPlayback.exe";
@@ -380,10 +380,11 @@ namespace VMS
                 if (!IsLoaded) WindowStartupLocation = WindowStartupLocation.Manual;
 
                 var workingArea = targetScreen.WorkingArea;
-                Left = workingArea.Left;
-                Top = workingArea.Top;
-                Width = workingArea.Width;
-                Height = workingArea.Height;
+                double dpiScale = SystemParameters.PrimaryScreenHeight / System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+                Left = workingArea.Left * dpiScale;
+                Top = workingArea.Top * dpiScale;
+                Width = workingArea.Width * dpiScale;
+                Height = workingArea.Height * dpiScale;
                 if (IsLoaded) WindowState = WindowState.Maximized;
             }
         }
@@ -396,10 +397,11 @@ namespace VMS
                 if (!window.IsLoaded) window.WindowStartupLocation = WindowStartupLocation.Manual;
 
                 var workingArea = targetScreen.WorkingArea;
-                window.Left = workingArea.Left;
-                window.Top = workingArea.Top;
-                window.Width = workingArea.Width;
-                window.Height = workingArea.Height;
+                double dpiScale = SystemParameters.PrimaryScreenHeight / System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+                window.Left = workingArea.Left * dpiScale;
+                window.Top = workingArea.Top * dpiScale;
+                window.Width = workingArea.Width * dpiScale;
+                window.Height = workingArea.Height * dpiScale;
                 if (window.IsLoaded) window.WindowState = WindowState.Maximized;
             }
         }
