@@ -188,6 +188,7 @@ namespace VMS
             if (cbRes.IsDropDownOpen == true && cbRes.SelectedValue != null)
             {
                 Live lv = GetLiveByDeviceId(CurrentLiveDevice.DeviceId);
+                if (lv == null) return;
                 if (cbRes.SelectedValue.ToString() == "H")
                 {
                     lv.SetHighRes();
