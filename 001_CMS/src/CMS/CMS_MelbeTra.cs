@@ -289,7 +289,7 @@ namespace VMS
                             break;
                         case "ZOOM_OUT":
                             GetResultFromConfigCGI(ip, port, uname, pword, "/cgi-bin/user/Serial.cgi", "write", data + "&data=07 FF 06 00 40 00 00 46 00 23", 2000);
-                            data += "&data=07 FF 06 00 20 00 00 26 00 23"
+                            data += "&data=07 FF 06 00 40 00 00 46 00 23"
                                 + "&data2=07 FF 06 00 00 00 00 06 00 23";
                             break;
                         case "ZOOM_IN_MAX":
@@ -308,8 +308,7 @@ namespace VMS
                             data += "&data=07 D0 01 55 4E 0E 00 81 01 23";
                             break;
                         default:
-                            data += "&data=07 FF 06 00 20 00 00 26 00 23"
-                                + "&data2=07 FF 06 00 00 00 00 06 00 23";
+                            data += "&data=07 FF 06 00 00 00 00 06 00 23";
                             break;
 
                     }
@@ -386,7 +385,7 @@ namespace VMS
                             data += "&data=07 D0 00 55 4B FF EF 5E 00 23";
                             break;
                         case "AUTO_TRACK":
-                            data += "&data=07 FF 06 40 00 30 30 A0 00 23";
+                            data += "&data=07 FF 00 40 00 30 30 A0 00 23";
                             break;
                         case "ZOOM_IN":
                             data += "&data=07 FF 00 00 20 00 00 20 00 23";
@@ -541,7 +540,8 @@ namespace VMS
 
 
                     }
-                    data = data + "&data=" + String.Join(" ", command);
+                    if (!data.Contains("&data="))
+                        data = data + "&data=" + String.Join(" ", command);
                     serial = true;
                 }
                 else
@@ -596,7 +596,8 @@ namespace VMS
                             break;
 
                     }
-                    data = data + "&data=" + String.Join(" ", command);
+                    if (!data.Contains("&data="))
+                        data = data + "&data=" + String.Join(" ", command);
                     serial = true;
                 }
             }
