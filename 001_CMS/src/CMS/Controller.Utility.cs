@@ -226,6 +226,9 @@ namespace VMS
                             break;
                         }
                     }
+                    string[] status = Encoding.ASCII.GetString(bytes, 0, start).Split('\r')[0].Split(' ');
+                    if (start > 0 && (status.Length < 2 || !status[1].StartsWith("2")))
+                        return string.Join(" ", status);
                     using (Stream output = File.Create(strPath))
                         output.Write(bytes, start, bytes.Length - start);
                 }
