@@ -307,7 +307,7 @@ namespace VMS
                             break;
                         case "ZOOM_OUT":
                             GetResultFromConfigCGI(ip, port, username, password, "/cgi-bin/user/Serial.cgi", "write", strSerialArgs + "&data=07 FF 06 00 40 00 00 46 00 23", 2000);
-                            strSerialArgs += "&data=07 FF 06 00 20 00 00 26 00 23&data2=07 FF 06 00 00 00 00 06 00 23";
+                            strSerialArgs += "&data=07 FF 06 00 40 00 00 46 00 23&data2=07 FF 06 00 00 00 00 06 00 23";
                             break;
                         case "ZOOM_IN_MAX":
                             strSerialArgs += "&data=07 FF 06 00 20 00 00 26 00 23";
@@ -325,7 +325,7 @@ namespace VMS
                             strSerialArgs += "&data=07 D0 01 55 4E 0E 00 81 01 23";
                             break;
                         default:
-                            strSerialArgs += "&data=07 FF 06 00 20 00 00 26 00 23&data2=07 FF 06 00 00 00 00 06 00 23";
+                            strSerialArgs += "&data=07 FF 06 00 00 00 00 06 00 23";
                             break;
                     }
                 }
@@ -703,7 +703,7 @@ namespace VMS
                 hwrCGICmd.Credentials = new NetworkCredential(strUserId, strUserPw);
 
                 /* Asynchronous - 응답을 기다리지 않으므로 성릉. */
-                ThreadPool.QueueUserWorkItem(new WaitCallback(o => { hwrCGICmd.GetResponse(); }));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(o => { try { using (WebResponse r = hwrCGICmd.GetResponse()) { } } catch (Exception) { } }));
             }
             catch (Exception)
             {
@@ -730,9 +730,9 @@ namespace VMS
                 DataRow dr = dt.Rows[0];
 
                 xml +=
-                    "<userId>" + dr["user_id"] + "</userId>" +
-                    "<userName>" + dr["user_nickname"] + "</userName>" +
-                    "<info>" + dr["info"] + "</info>";
+                    "<userId>" + System.Security.SecurityElement.Escape(Convert.ToString(dr["user_id"])) + "</userId>" +
+                    "<userName>" + System.Security.SecurityElement.Escape(Convert.ToString(dr["user_nickname"])) + "</userName>" +
+                    "<info>" + System.Security.SecurityElement.Escape(Convert.ToString(dr["info"])) + "</info>";
             }
 
             xml += "</user>";
