@@ -403,7 +403,7 @@ namespace VMS
                             string strDvLive = "";
                             for (int i = 0; i < arrActives.Length; i++)
                             {
-                                if (i < actCh) strDvLive = arrActives[i] + ",";
+                                if (i < actCh) strDvLive += arrActives[i] + ",";
                             }
                             strDvLive = strDvLive.TrimEnd(',');
                             string addStr = "";
@@ -412,7 +412,7 @@ namespace VMS
                                 addStr += ",0";
                             }
                             sql_cmd_1 = String.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = {1} AND user_id = {2}",
-                                    dr["device_id"].ToString() + addStr, layout, StrCurrentUserId);
+                                    (iChNum > 1 ? strDvLive : dr["device_id"].ToString()) + addStr, layout, StrCurrentUserId);
                             listSql.Add(sql_cmd_1);
                         }
                         DataAccess.UpdateBatchInfoData(listSql);
