@@ -533,6 +533,7 @@ namespace VMS
             RotateTransform oldTransform = (RotateTransform)PathSelectedCam.RenderTransform;
             double angle = oldTransform.Angle;
             PathSelectedCam.RenderTransform = new RotateTransform(angle + 45);
+            DA.UpdateInfoData(string.Format("UPDATE privilege_device SET device_angle='{0}' WHERE device_id={1}", angle + 45, ToSqlId(PathSelectedCam.Tag)));
         }
 
         /// <summary>
@@ -543,6 +544,7 @@ namespace VMS
             RotateTransform oldTransform = (RotateTransform)PathSelectedCam.RenderTransform;
             double angle = oldTransform.Angle;
             PathSelectedCam.RenderTransform = new RotateTransform(angle - 45);
+            DA.UpdateInfoData(string.Format("UPDATE privilege_device SET device_angle='{0}' WHERE device_id={1}", angle - 45, ToSqlId(PathSelectedCam.Tag)));
         }
 
         /// <summary>
@@ -698,7 +700,7 @@ namespace VMS
 
         private void SaveCameraPos()
         {
-            string sql = string.Format("UPDATE privilege_device SET device_x={0}, device_y={1}, device_angle='{2}' WHERE device_id={3}", Canvas.GetLeft(PathDraggedCam), Canvas.GetTop(PathDraggedCam), (PathDraggedCam.RenderTransform as RotateTransform).Angle, ToSqlId(PathDraggedCam.Tag));
+            string sql = string.Format("UPDATE privilege_device SET device_x={0}, device_y={1}, device_angle='{2}' WHERE device_id={3}", (int)Canvas.GetLeft(PathDraggedCam), (int)Canvas.GetTop(PathDraggedCam), (PathDraggedCam.RenderTransform as RotateTransform).Angle, ToSqlId(PathDraggedCam.Tag));
             DA.UpdateInfoData(sql);
         }
 
