@@ -7,6 +7,7 @@ using System.Windows.Interop;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Windows.Threading;
 
 namespace VMS
@@ -139,10 +140,10 @@ namespace VMS
             if (StrPos != "")
             {
                 String[] arrPos = StrPos.Split(',');
-                this.Left = double.Parse(arrPos[0]);
-                this.Top = double.Parse(arrPos[1]);
-                this.Width = double.Parse(arrPos[2]);
-                this.Height = double.Parse(arrPos[3]);
+                this.Left = double.Parse(arrPos[0], CultureInfo.InvariantCulture);
+                this.Top = double.Parse(arrPos[1], CultureInfo.InvariantCulture);
+                this.Width = double.Parse(arrPos[2], CultureInfo.InvariantCulture);
+                this.Height = double.Parse(arrPos[3], CultureInfo.InvariantCulture);
             }
 
             InitializeGrid(ListOpenMapID);
@@ -153,7 +154,7 @@ namespace VMS
         {
             if (IsControlLoaded)
             {
-                StrPos = this.Left + "," + this.Top + "," + this.ActualWidth + "," + this.ActualHeight;
+                StrPos = this.Left.ToString(CultureInfo.InvariantCulture) + "," + this.Top.ToString(CultureInfo.InvariantCulture) + "," + this.ActualWidth.ToString(CultureInfo.InvariantCulture) + "," + this.ActualHeight.ToString(CultureInfo.InvariantCulture);
 
                 TimerLocation.Stop();
                 TimerLocation.Start();
