@@ -249,7 +249,7 @@ namespace VMS
                 }
             }
 
-            query = string.Format("UPDATE device_group SET device_ids = (SELECT TRIM(BOTH ',' FROM (SELECT REPLACE(REPLACE((SELECT ids FROM (SELECT device_ids AS ids FROM device_group WHERE device_ids LIKE '%{0}%' LIMIT 1) AS X),'{0}',''),',,',',')))) WHERE device_ids LIKE '%{0}%'", deviceId);
+            query = string.Format("UPDATE device_group SET device_ids = TRIM(BOTH ',' FROM REPLACE(CONCAT(',', device_ids, ','), ',{0},', ',')) WHERE FIND_IN_SET('{0}', device_ids) > 0", deviceId);
             DA.UpdateInfoData(query);
 
             if (idDT.Rows.Count > 0)
