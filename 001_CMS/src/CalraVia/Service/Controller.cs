@@ -65,7 +65,7 @@ namespace VMS
                     {
 
                         String deviceGroup = "";
-                        String sql00 = string.Format("SELECT device_group_id FROM privilege_device_group WHERE device_group_name='{0}'", strGroup);
+                        String sql00 = string.Format("SELECT device_group_id FROM privilege_device_group WHERE device_group_name='{0}'", EscapeSqlText(strGroup));
                         DataTable dt00 = DA.GetInfoData(sql00).Tables[0];
                         if (dt00.Rows.Count > 0)
                         {
@@ -80,11 +80,11 @@ namespace VMS
                             DataRow drAVNVRChannel = dtAVNVRChannel.Rows[i];
                             String strChannelId = drAVNVRChannel["DeviceId"].ToString();
 
-                            sql00 = string.Format("UPDATE privilege_device SET device_info = '{0}', support_push = {1} WHERE device_id = {2}", strOEMIP, intHttp, strChannelId);
+                            sql00 = string.Format("UPDATE privilege_device SET device_info = '{0}', support_push = {1} WHERE device_id = {2}", EscapeSqlText(strOEMIP), intHttp, strChannelId);
                             DA.UpdateInfoData(sql00);
-                            sql00 = string.Format("UPDATE privilege_device_additional SET live_format = '{0}' WHERE device_id = {1}", strVideoFormat, strChannelId);
+                            sql00 = string.Format("UPDATE privilege_device_additional SET live_format = '{0}' WHERE device_id = {1}", EscapeSqlText(strVideoFormat), strChannelId);
                             DA.UpdateInfoData(sql00);
-                            sql00 = string.Format("UPDATE privilege_device_camera_direct SET live_format = '{0}' WHERE DeviceId = {1}", strVideoFormat, strChannelId);
+                            sql00 = string.Format("UPDATE privilege_device_camera_direct SET live_format = '{0}' WHERE DeviceId = {1}", EscapeSqlText(strVideoFormat), strChannelId);
                             DA.UpdateInfoData(sql00);
                             if (deviceGroup != "")
                             {
@@ -134,7 +134,7 @@ namespace VMS
                     {
 
                         String deviceGroup = "";
-                        String sql00 = string.Format("SELECT device_group_id FROM privilege_device_group WHERE device_group_name='{0}'", strGroup);
+                        String sql00 = string.Format("SELECT device_group_id FROM privilege_device_group WHERE device_group_name='{0}'", EscapeSqlText(strGroup));
                         DataTable dt00 = DA.GetInfoData(sql00).Tables[0];
                         if (dt00.Rows.Count > 0)
                         {
@@ -149,9 +149,9 @@ namespace VMS
                             DataRow drAVNVRChannel = dtAVNVRChannel.Rows[i];
                             String strChannelId = drAVNVRChannel["DeviceId"].ToString();
 
-                            sql00 = string.Format("UPDATE privilege_device SET device_info = '{0}', support_push = {1} WHERE device_id = {2}", strOEMIP, intHttp, strChannelId);
+                            sql00 = string.Format("UPDATE privilege_device SET device_info = '{0}', support_push = {1} WHERE device_id = {2}", EscapeSqlText(strOEMIP), intHttp, strChannelId);
                             DA.UpdateInfoData(sql00);
-                            sql00 = string.Format("UPDATE privilege_device_additional SET live_format = '{0}' WHERE device_id = {1}", strVideoFormat, strChannelId);
+                            sql00 = string.Format("UPDATE privilege_device_additional SET live_format = '{0}' WHERE device_id = {1}", EscapeSqlText(strVideoFormat), strChannelId);
                             DA.UpdateInfoData(sql00);
 
                             if (deviceGroup != "")
@@ -267,19 +267,19 @@ namespace VMS
                     {
                         String sql00 = string.Format("UPDATE privilege_device_group SET is_CameraStorage = {0} WHERE device_group_id = {1}", intSdCard, device.DeviceModelId);
                         DA.UpdateInfoData(sql00);
-                        sql00 = string.Format("UPDATE privilege_device SET device_info = '{0}', support_push = {1}, sd_card = {2} WHERE device_id = {3}", strOEMIP, intHttp, intSdCard, device.DeviceId);
+                        sql00 = string.Format("UPDATE privilege_device SET device_info = '{0}', support_push = {1}, sd_card = {2} WHERE device_id = {3}", EscapeSqlText(strOEMIP), intHttp, intSdCard, device.DeviceId);
                         DA.UpdateInfoData(sql00);
-                        sql00 = string.Format("UPDATE privilege_device_additional SET live_format = '{0}', device_mac = '{1}' WHERE device_id = {2}", strVideoFormat, strMac, device.DeviceId);
+                        sql00 = string.Format("UPDATE privilege_device_additional SET live_format = '{0}', device_mac = '{1}' WHERE device_id = {2}", EscapeSqlText(strVideoFormat), EscapeSqlText(strMac), device.DeviceId);
                         DA.UpdateInfoData(sql00);
 
                         //check if device group(model) already exists
-                        sql00 = string.Format("SELECT device_group_id FROM privilege_device_group WHERE device_group_name='{0}'", strGroup);
+                        sql00 = string.Format("SELECT device_group_id FROM privilege_device_group WHERE device_group_name='{0}'", EscapeSqlText(strGroup));
                         DataTable dt00 = DA.GetInfoData(sql00).Tables[0];
                         if (dt00.Rows.Count > 0)
                         {
                             if (device.IsNVR == "1")
                             {
-                                sql00 = string.Format("UPDATE privilege_device_camera_direct SET device_group_id = '{0}', live_format = '{1}' WHERE DeviceId = {2}", dt00.Rows[0]["device_group_id"], strVideoFormat, device.DeviceId);
+                                sql00 = string.Format("UPDATE privilege_device_camera_direct SET device_group_id = '{0}', live_format = '{1}' WHERE DeviceId = {2}", dt00.Rows[0]["device_group_id"], EscapeSqlText(strVideoFormat), device.DeviceId);
                             }
                             else
                             {
@@ -373,7 +373,7 @@ namespace VMS
                                 }
 
                                 // construct metadata for new device group
-                                sql00 = string.Format("INSERT INTO privilege_device_group (device_group_name, device_group_info, device_group_path, best_quality, is_PTZ, is_joystick, is_Zoom, is_DVR, is_NVR, is_CameraStorage, DVR_channels) VALUES ('{0}', '{1}', '{2}', '{3}', {4}, {5}, {6}, {7}, {8}, {9}, {10})", strGroup, strOEMIP, "MDCMSWS/images/IPCamera.swf", strResolution, pPtz, pPtz, pZoom, pDvr, pNvr, intSdCard, pCh);
+                                sql00 = string.Format("INSERT INTO privilege_device_group (device_group_name, device_group_info, device_group_path, best_quality, is_PTZ, is_joystick, is_Zoom, is_DVR, is_NVR, is_CameraStorage, DVR_channels) VALUES ('{0}', '{1}', '{2}', '{3}', {4}, {5}, {6}, {7}, {8}, {9}, {10})", EscapeSqlText(strGroup), EscapeSqlText(strOEMIP), "MDCMSWS/images/IPCamera.swf", EscapeSqlText(strResolution), pPtz, pPtz, pZoom, pDvr, pNvr, intSdCard, pCh);
                                 int intGroupId = DA.AddInfoData(sql00);
 
                                 // query newly inserted device group id
@@ -383,7 +383,7 @@ namespace VMS
                                 // update device with new group id
                                 if (device.IsNVR == "1")
                                 {
-                                    sql00 = string.Format("UPDATE privilege_device_camera_direct SET device_group_id = '{0}', live_format = '{1}' WHERE DeviceId = {2}", intGroupId, strVideoFormat, device.DeviceId);
+                                    sql00 = string.Format("UPDATE privilege_device_camera_direct SET device_group_id = '{0}', live_format = '{1}' WHERE DeviceId = {2}", intGroupId, EscapeSqlText(strVideoFormat), device.DeviceId);
                                 }
                                 else
                                 {
@@ -690,7 +690,7 @@ namespace VMS
                 }
                 else if (devIds.StartsWith(strDeviceId + ","))
                 {
-                    devIds1 = devIds1.Replace(strDeviceId + ",", "0,"); //delete selected device
+                    devIds1 = "0" + devIds1.Substring(strDeviceId.Length); //delete selected device
                 }
                 else if (devIds.Contains("," + strDeviceId + ","))
                 {
@@ -698,7 +698,7 @@ namespace VMS
                 }
                 else if (devIds.EndsWith("," + strDeviceId))
                 {
-                    devIds1 = devIds1.Replace("," + strDeviceId, ",0"); //delete selected device
+                    devIds1 = devIds1.Substring(0, devIds1.Length - strDeviceId.Length) + "0"; //delete selected device
                 }
                 String[] devs = devIds1.Split(',');
                 string nDeviceIds = "";
@@ -734,7 +734,7 @@ namespace VMS
                 }
                 else if (devIds.StartsWith(strDeviceId + ","))
                 {
-                    devIds1 = devIds1.Replace(strDeviceId + ",", "0,"); //delete selected device
+                    devIds1 = "0" + devIds1.Substring(strDeviceId.Length); //delete selected device
                 }
                 else if (devIds.Contains("," + strDeviceId + ","))
                 {
@@ -742,7 +742,7 @@ namespace VMS
                 }
                 else if (devIds.EndsWith("," + strDeviceId))
                 {
-                    devIds1 = devIds1.Replace("," + strDeviceId, ",0"); //delete selected device
+                    devIds1 = devIds1.Substring(0, devIds1.Length - strDeviceId.Length) + "0"; //delete selected device
                 }
 
                 sql00 = string.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = {1} AND user_id = {2}", devIds1, layoutId, userId);
@@ -801,7 +801,7 @@ namespace VMS
                     }
                     else if (devIds.StartsWith(deviceId + ","))
                     {
-                        devIds1 = devIds1.Replace(deviceId + ",", "0,"); //delete selected device
+                        devIds1 = "0" + devIds1.Substring(deviceId.Length); //delete selected device
                     }
                     else if (devIds.Contains("," + deviceId + ","))
                     {
@@ -809,7 +809,7 @@ namespace VMS
                     }
                     else if (devIds.EndsWith("," + deviceId))
                     {
-                        devIds1 = devIds1.Replace("," + deviceId, ",0"); //delete selected device
+                        devIds1 = devIds1.Substring(0, devIds1.Length - deviceId.Length) + "0"; //delete selected device
                     }
 
                     sql = string.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = {1} AND user_id = {2}", devIds1, layoutId, userId);
