@@ -69,7 +69,9 @@ namespace VMS
                     Process pro = DictEZProcess.FirstOrDefault(x => x.Value == (Process)sender).Value;
 
                     pro.Kill();
+                    pro.CancelOutputRead();
                     pro.Start();
+                    pro.BeginOutputReadLine();
                     Debug.WriteLine("[QEZ_Connect] restarted for Device ID " + deviceId + ". Waiting for response...");
                 }
             }
