@@ -230,6 +230,8 @@ namespace VMS
         {
             ResetDragDrop();
             var device = (Device)dgDeviceTable.SelectedItem;
+            if (device == null)
+                return;
 
             if (txtBlockCurrentLive.Text.Contains("[DPTZ]"))
             {
