@@ -1038,7 +1038,7 @@ namespace VMS
 
             if (main == "VR")
             {
-                query += "RECORD&CH=" + Dev.DeviceChannel;
+                query += Dev.IsDVR == "1" ? "RECORD\r\nvideo_ch: " + Dev.DeviceChannel : "RECORD&CH=" + Dev.DeviceChannel;
             }
             else if (main == "pro")
             {
@@ -1110,7 +1110,7 @@ namespace VMS
 
             if (main == "VR")
             {
-                query += "PC&CH=" + Dev.DeviceChannel;
+                query += Dev.IsDVR == "1" ? "PC\r\nvideo_ch: " + Dev.DeviceChannel : "PC&CH=" + Dev.DeviceChannel;
             }
             else if (main == "pro")
             {
@@ -1222,11 +1222,11 @@ namespace VMS
             if (strSnapshotPath != "")
             {
                 string strSnapshotFolder = string.Format("{0}\\CMS\\{1}\\", strSnapshotPath, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"));
-                if (!Directory.Exists(strSnapshotFolder))
                 {
                     try
                     {
-                        Directory.CreateDirectory(strSnapshotFolder);
+                        if (!Directory.Exists(strSnapshotFolder))
+                            Directory.CreateDirectory(strSnapshotFolder);
                         Debug.WriteLine(string.Format("{0}\\{1}_{2}_{3}.jpg", strSnapshotFolder, Dev.DeviceId, Dev.DeviceName, DateTime.Now.ToString("ffff")));
                         int iRet = VD.SaveCurrentImage(0, string.Format("{0}\\{1}_{2}_{3}.jpg",
                             strSnapshotFolder, Dev.DeviceId, Dev.DeviceName, DateTime.Now.ToString("ffff")), SNAPSHOT_FORMAT);
