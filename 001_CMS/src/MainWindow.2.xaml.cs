@@ -489,7 +489,7 @@ namespace VMS
             NVTimerCount++;
             if (checkNewVersionResult != "updated" && checkNewVersionResult != "cannot connect" && checkNewVersionResult != "")
             {
-                txtBlockNewVersion.Text = HtLang["MW:newVer"].ToString();
+                txtBlockNewVersion.Text = HtLang["MW:newVer"] != null ? HtLang["MW:newVer"].ToString() : "New Version Available";
                 if (!hasPopup)
                 {
                     hasPopup = true;
