@@ -287,7 +287,7 @@ namespace VMS {
             string result = e.Result.ToString();
             if (result != "")
             {
-                if (result.Split('|')[1].Contains("ON"))
+                if (result.Split('|').Length > 1 && result.Split('|')[1].Contains("ON"))
                 {
                     btnAlarm.IsChecked = true;
                     alarmimage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/CMS;component/Resources/alarmon.png"));
