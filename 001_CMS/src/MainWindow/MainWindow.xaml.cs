@@ -18,6 +18,7 @@ namespace VMS
         {
             // reload language files
             string langFile = string.Format("{0}\\Language_{1}.csv", Controller.StrRootPath, language);
+            if (!File.Exists(langFile) && HtLang.Count == 0) langFile = string.Format("{0}\\Language_English.csv", Controller.StrRootPath);
             List<string> langLines = new List<string>();
             // check if file exists
             if (File.Exists(langFile))
@@ -47,11 +48,12 @@ namespace VMS
             {
                 strDatabasePath = Directory.GetParent(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).ToString()) + "\\avm600system.db3";
             }
+            if (StrDBClass.Contains("MySQL")) strDatabasePath = "CMS.exe.config";
 
             if (RecordSettingProcess != null)
             {
                 //pass language info to the record process
-                RecordSettingProcess.StartInfo.Arguments = string.Format("0 lite {0} {2}", StrDBClass, strDatabasePath, language);
+                RecordSettingProcess.StartInfo.Arguments = string.Format("0 lite {0} \"{1}\" {2}", StrDBClass, strDatabasePath, language);
             }
 
             #region Toolbar Right
