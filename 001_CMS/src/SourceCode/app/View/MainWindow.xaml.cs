@@ -141,6 +141,14 @@ namespace VMS
             return false;
         }
 
+        private static DateTime ParseBackupTime(string text, string format, IFormatProvider provider)
+        {
+            DateTime dt;
+            if (DateTime.TryParseExact(text, format, provider, DateTimeStyles.None, out dt))
+                return dt;
+            return DateTime.Parse(text);
+        }
+
         private void btnBackup_Click(object sender, RoutedEventArgs e)
         {
             Device devSelected = (Device)dgDeviceTable.SelectedItem;
@@ -182,39 +190,39 @@ namespace VMS
 
                         if (DialogPickDateTime.txtBegin.Text.Contains("."))
                         {
-                            dt1 = DateTime.ParseExact(DialogPickDateTime.txtBegin.Text,
+                            dt1 = ParseBackupTime(DialogPickDateTime.txtBegin.Text,
                                                       "yyyy.MM.dd HH:mm:ss",
                                                       CultureInfo.InvariantCulture);
                         }
                         else if (DialogPickDateTime.txtBegin.Text.Contains("-"))
                         {
-                            dt1 = DateTime.ParseExact(DialogPickDateTime.txtBegin.Text,
+                            dt1 = ParseBackupTime(DialogPickDateTime.txtBegin.Text,
                                                       "yyyy-MM-dd HH:mm:ss",
                                                       CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            dt1 = DateTime.ParseExact(DialogPickDateTime.txtBegin.Text,
+                            dt1 = ParseBackupTime(DialogPickDateTime.txtBegin.Text,
                                                       "yyyy/MM/dd HH:mm:ss",
                                                       CultureInfo.InvariantCulture);
                         }
 
                         DateTime dt2;
-                        if (DialogPickDateTime.txtBegin.Text.Contains("."))
+                        if (DialogPickDateTime.txtEnd.Text.Contains("."))
                         {
-                            dt2 = DateTime.ParseExact(DialogPickDateTime.txtEnd.Text,
+                            dt2 = ParseBackupTime(DialogPickDateTime.txtEnd.Text,
                                                        "yyyy.MM.dd HH:mm:ss",
                                                        CultureInfo.InvariantCulture);
                         }
-                        else if (DialogPickDateTime.txtBegin.Text.Contains("-"))
+                        else if (DialogPickDateTime.txtEnd.Text.Contains("-"))
                         {
-                            dt2 = DateTime.ParseExact(DialogPickDateTime.txtEnd.Text,
+                            dt2 = ParseBackupTime(DialogPickDateTime.txtEnd.Text,
                                                        "yyyy-MM-dd HH:mm:ss",
                                                        CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            dt2 = DateTime.ParseExact(DialogPickDateTime.txtEnd.Text,
+                            dt2 = ParseBackupTime(DialogPickDateTime.txtEnd.Text,
                                                        "yyyy/MM/dd HH:mm:ss",
                                                        CultureInfo.InvariantCulture);
                         }
