@@ -123,7 +123,7 @@ namespace VMS
 
         if (liveBorderIndex != -1)
         {
-          HTLive.Add(liveBorderIndex, UCMap.StrAreaId);
+          HTLive[liveBorderIndex] = UCMap.StrAreaId;
           ListTextBlock[liveBorderIndex].Text = "l" + UCMap.StrAreaId;
         }
         Controller.SetMapPos(StrCurrentUserId, UCMap.StrAreaId, -1, liveBorderIndex);
