@@ -552,6 +552,7 @@ namespace VMS
                 System.Drawing.Image image = System.Drawing.Image.FromStream(response.GetResponseStream());
 
                 snapshotImageBase64 = this.ImageToBase64(image, System.Drawing.Imaging.ImageFormat.Jpeg);
+                response.Close();
 
                 strSQL = String.Format("UPDATE record_info SET snapshot = '{0}' WHERE device_id = {1}", snapshotImageBase64, deviceId);
                 DA.UpdateInfoData(strSQL);
@@ -606,6 +607,9 @@ namespace VMS
                     DataRow row = dt.Rows[0];
                     String strStreamId = row["stream_id"].ToString();
                     String recordData = RecordCGI(StrRemoteRecordIp, StrRemoteRecordPort, String.Format("SearchRecordByDay.cgi?Key={0},SubKey={1},Date={2}", deviceId, "0", strBeginTime.Split(' ')[0]));
+
+                    if (recordData == "false")
+                        return new String[] { "0", "", "" };
 
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
