@@ -32,10 +32,13 @@ namespace VMS
             System.Windows.Forms.Screen[] sc;
             sc = System.Windows.Forms.Screen.AllScreens;
             
-            Left = sc[iScreen].WorkingArea.X;
-            Top = sc[iScreen].WorkingArea.Y;
-            this.Width = sc[iScreen].WorkingArea.Width;
-            this.Height = sc[iScreen].WorkingArea.Height;
+            System.Windows.Media.Matrix m = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
+            Point tl = m.Transform(new Point(sc[iScreen].WorkingArea.Left, sc[iScreen].WorkingArea.Top));
+            Point br = m.Transform(new Point(sc[iScreen].WorkingArea.Right, sc[iScreen].WorkingArea.Bottom));
+            Left = tl.X;
+            Top = tl.Y;
+            this.Width = br.X - tl.X;
+            this.Height = br.Y - tl.Y;
         }
 
         void TimerDisplay_Tick(object sender, EventArgs e)
