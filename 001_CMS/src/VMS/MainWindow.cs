@@ -357,7 +357,7 @@ namespace VMS
                 ListCurrentlyAddedAddr.Remove(strAddedDeviceIp.ToLower() + ":" + strAddedDevicePort);
                 ListCurrentlyAddedName.Remove(deviceName);
                 ListCurrentlyAddedNvrAddr.RemoveAt(ListAddedIndex);
-                ListCurrentlyAddedNvrInfo[ListAddedIndex].Clear();
+                ListCurrentlyAddedNvrInfo.RemoveAt(ListAddedIndex);
                 IAddDeviceCount--;
             }
             else
