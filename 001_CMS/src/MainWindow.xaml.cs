@@ -686,7 +686,7 @@ namespace VMS
                     win = win &
                     ~0x00C00000 // Window Styles - WS_CAPTION
                     & ~0x00040000; // Window Styles - WS_SIZEBOX (Can Resize | Maximize Button)
-                    SetWindowLong(ListProcess[i].MainWindowHandle, GWL_STYLE, win);
+                    SetWindowLong(ListProcess[i].MainWindowHandle, GWL_STYLE, (int)win);
                 }
 
                 TimerProcessResize.Start();

@@ -133,7 +133,7 @@ namespace VMS
                         // remove caption (0x00C00000) and sizing border (0x00040000)
                         long style = GetWindowLong(ProcessLive.MainWindowHandle, GWL_STYLE);
                         style = style & ~0x00C00000L & ~0x00040000L;
-                        SetWindowLong(ProcessLive.MainWindowHandle, GWL_STYLE, style);
+                        SetWindowLong(ProcessLive.MainWindowHandle, GWL_STYLE, (int)style);
 
                         TimerProcessResize.Start();
                         HideLoadingInNewThread(InitDialog);
@@ -458,7 +458,7 @@ namespace VMS
                 // remove caption (0x00C00000) and sizing border (0x00040000)
                 long style = GetWindowLong(ProcessEvent.MainWindowHandle, GWL_STYLE);
                 style = style & ~0x00C00000L & ~0x00040000L;
-                SetWindowLong(ProcessEvent.MainWindowHandle, GWL_STYLE, style);
+                SetWindowLong(ProcessEvent.MainWindowHandle, GWL_STYLE, (int)style);
 
                 TimerEventResize.Start();
             }
