@@ -611,7 +611,9 @@ namespace VMS
                             Controller.ListScannedDevice[i].DeviceChannelIp = scannedDevice.DeviceIp;
                             if (scannedDevice.DeviceType == "NVR")
                             {
-                                Controller.ListScannedDevice[i].DevicePort = (int.Parse(scannedDevice.DevicePort) + Controller.ListScannedDevice[i].DeviceChannel).ToString();
+                                int parentPort;
+                                if (int.TryParse(scannedDevice.DevicePort, out parentPort))
+                                    Controller.ListScannedDevice[i].DevicePort = (parentPort + Controller.ListScannedDevice[i].DeviceChannel).ToString();
                                 Controller.ListScannedDevice[i].DeviceParentPort = scannedDevice.DevicePort;
                             }
                             else if (scannedDevice.DeviceType == "DVR")
