@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Net;
+using System.Security;
 using System.Xml;
 
 namespace VMS
@@ -74,7 +75,7 @@ namespace VMS
                 {
                     System.Diagnostics.Debug.WriteLine("EXEPTION IN AddNewDevice_helper: GetHostAddresses: " + deviceIp);
                     System.Diagnostics.Debug.WriteLine("EXEPTION IN AddNewDevice_helper: " + e.Message);
-                    result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -1, deviceIp, devicePort, deviceModel, deviceName));
+                    result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -1, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                     return result;
                 }
             }
@@ -82,7 +83,7 @@ namespace VMS
             if (deviceModel != "-1")
             {
                 AddNewDevice(deviceModel, deviceName, deviceIp, devicePort, 0, 0, 0, username, password, "", true, 0, maxDevices, false, false, true, isLocal, isDDNS, 1, ezDeviceId, "Unknown", strRTSP);
-                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", 1, deviceIp, devicePort, deviceModel, deviceName));
+                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", 1, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                 return result;
             }
 
@@ -160,12 +161,12 @@ namespace VMS
             {
                 if (info[0].ToLower().Contains("unauthorized")) //add device password incorrect
                 {
-                    result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -4, deviceIp, devicePort, deviceModel, deviceName));
+                    result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -4, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                     return result;
                 }
 
                 System.Diagnostics.Debug.WriteLine("RESPONSE: " + info[0]);
-                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -1, deviceIp, devicePort, deviceModel, deviceName));
+                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -1, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                 return result;
             }
 
@@ -173,12 +174,12 @@ namespace VMS
 
             if (deviceProductName.Contains("IOBOX"))
             {
-                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -3, deviceIp, devicePort, deviceModel, deviceName));
+                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -3, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                 return result;
             }
             else if (deviceProductName.Contains("SMART_BOX"))
             {
-                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -3, deviceIp, devicePort, deviceModel, deviceName));
+                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -3, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                 return result;
             }
 
@@ -187,7 +188,7 @@ namespace VMS
             query = String.Format("SELECT COUNT(*) FROM unsupported_devices WHERE model_name='{0}'", deviceGroupInfo.ToLower().Replace("'", "''"));
             if (Convert.ToInt32(DA.GetInfoData(query).Tables[0].Rows[0][0]) > 0)
             {
-                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -3, deviceIp, devicePort, deviceModel, deviceName));
+                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -3, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                 return result;
             }
 
@@ -238,7 +239,7 @@ namespace VMS
 
                 if (GetTotalDeviceCount() + 1 > maxDevices)
                 {
-                    result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -2, deviceIp, devicePort, deviceModel, deviceName));
+                    result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -2, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                 }
                 else
                 {
@@ -262,7 +263,7 @@ namespace VMS
                             else
                                 resultX = AddNewDdnsDevice(deviceGroupID, deviceName, deviceIp, devicePort, 0, 1, 0, username, password, r_deviceFunction, false, -1, maxDevices, resetFr, resetBr, false, isLocal, isDDNS, deviceChannel, "Unknown");
 
-                            result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 2, deviceIp, devicePort, deviceModel, deviceName, deviceChannel));
+                            result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 2, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName), deviceChannel));
 
                             foreach (XmlNode node in result.DocumentElement.ChildNodes)
                             {
@@ -326,10 +327,10 @@ namespace VMS
                             }
 
                             if (multipleBusy)
-                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", -2, deviceIp, devicePort, deviceModel, deviceName, deviceChannel));
+                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", -2, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName), deviceChannel));
                             else
                             {
-                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 3, deviceIp, devicePort, deviceModel, deviceName, deviceChannel));
+                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 3, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName), deviceChannel));
                             }
                         }
                         else
@@ -338,7 +339,7 @@ namespace VMS
 
                             query = "SELECT device_group_id FROM privilege_device WHERE device_id = (SELECT MAX(device_id) FROM privilege_device)";
                             deviceModel = DA.GetInfoData(query).Tables[0].Rows[0][0].ToString();
-                            result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", 1, deviceIp, devicePort, deviceModel, deviceName));
+                            result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", 1, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                         }
                     }
                     else //new device and we need to create group
@@ -381,7 +382,7 @@ namespace VMS
                             else
                                 resultX = AddNewDdnsDevice(deviceGroupID, deviceName, deviceIp, devicePort, 0, 1, 0, username, password, r_deviceFunction, false, -1, maxDevices, resetFr, resetBr, false, isLocal, isDDNS, deviceChannel, "Unknown");
 
-                            result.LoadXml(string.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 2, deviceIp, devicePort, deviceModel, deviceName, deviceChannel));
+                            result.LoadXml(string.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 2, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName), deviceChannel));
 
                             foreach (XmlNode node in result.DocumentElement.ChildNodes)
                             {
@@ -440,10 +441,10 @@ namespace VMS
                             }
 
                             if (multipleBusy)
-                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", -2, deviceIp, devicePort, deviceModel, deviceName, deviceChannel));
+                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", -2, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName), deviceChannel));
                             else
                             {
-                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 3, deviceIp, devicePort, deviceModel, deviceName, deviceChannel));
+                                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName><totalChannels>{5}</totalChannels></result>", 3, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName), deviceChannel));
                             }
                         }
                         else
@@ -452,14 +453,14 @@ namespace VMS
 
                             query = "SELECT device_group_id FROM privilege_device WHERE device_id = (SELECT MAX(device_id) FROM privilege_device)";
                             deviceModel = DA.GetInfoData(query).Tables[0].Rows[0][0].ToString();
-                            result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", 1, deviceIp, devicePort, deviceModel, deviceName));
+                            result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", 1, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
                         }
                     }
                 }
             }
             else
             {
-                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -1, deviceIp, devicePort, deviceModel, deviceName));
+                result.LoadXml(String.Format("<result><status>{0}</status><deviceIp>{1}</deviceIp><devicePort>{2}</devicePort><deviceModel>{3}</deviceModel><deviceName>{4}</deviceName></result>", -1, deviceIp, devicePort, deviceModel, SecurityElement.Escape(deviceName)));
             }
 
             return result;
