@@ -54,7 +54,7 @@ namespace VMS
                 ListCurrentlyAddedAddr.Remove(retDeviceIp.ToLower() + ":" + retDevicePort);
                 ListCurrentlyAddedName.Remove(deviceName);
                 ListCurrentlyAddedNvrAddr.RemoveAt(foundAt);
-                ListCurrentlyAddedNvrInfo[foundAt].Clear();
+                ListCurrentlyAddedNvrInfo.RemoveAt(foundAt);
                 IAddDeviceCount--;
             }
             else
@@ -117,7 +117,7 @@ namespace VMS
                             for (int b = 0; b < ListCurrentlyAddedNvrInfo[a].Count; b++)
                             {
                                 xmlData += "<device>"
-                                + "<deviceName>" + ListCurrentlyAddedNvrInfo[a][b].DeviceName + "</deviceName>"
+                                + "<deviceName>" + System.Security.SecurityElement.Escape(ListCurrentlyAddedNvrInfo[a][b].DeviceName) + "</deviceName>"
                                 + "<deviceIp>" + ListCurrentlyAddedNvrInfo[a][b].DeviceIp + "</deviceIp>"
                                 + "<devicePort>" + ListCurrentlyAddedNvrInfo[a][b].DevicePort + "</devicePort>"
                                 + "<directPort>" + ListCurrentlyAddedNvrInfo[a][b].DirectPort + "</directPort>"
@@ -125,8 +125,8 @@ namespace VMS
                                 + "<deviceMac>" + ListCurrentlyAddedNvrInfo[a][b].DeviceMac + "</deviceMac>"
                                 + "<modelId>" + ListCurrentlyAddedNvrInfo[a][b].ModelId + "</modelId>"
                                 + "<directModelId>" + ListCurrentlyAddedNvrInfo[a][b].DirectModelId + "</directModelId>"
-                                + "<username>" + ListCurrentlyAddedNvrInfo[a][b].Username + "</username>"
-                                + "<password>" + ListCurrentlyAddedNvrInfo[a][b].Password + "</password>"
+                                + "<username>" + System.Security.SecurityElement.Escape(ListCurrentlyAddedNvrInfo[a][b].Username) + "</username>"
+                                + "<password>" + System.Security.SecurityElement.Escape(ListCurrentlyAddedNvrInfo[a][b].Password) + "</password>"
                                 + "<isNVR>" + ListCurrentlyAddedNvrInfo[a][b].IsNVR + "</isNVR>"
                                 + "<isDVR>" + ListCurrentlyAddedNvrInfo[a][b].IsDVR + "</isDVR>"
                                 + "<streamingPort>" + ListCurrentlyAddedNvrInfo[a][b].StreamingPort + "</streamingPort>"
@@ -514,7 +514,10 @@ namespace VMS
                                                 // if so, when change record time record will stop
                                                 if (node.Value == "Stop")
                                                 {
-                                                    IRecordingChannels--;
+                                                    if (x.DeviceRecStatus != "" && x.DeviceRecStatus != "Stop")
+                                                    {
+                                                        IRecordingChannels--;
+                                                    }
                                                 }
                                                 else
                                                 {
