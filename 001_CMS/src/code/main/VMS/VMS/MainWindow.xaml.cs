@@ -151,7 +151,7 @@ namespace VMS
                     txtSubnetMask.Text != curDev.DeviceMask || txtGateway.Text != curDev.DeviceGateway)
                 {
                     Controller.EditScannedDevice(curDev.DeviceIp, curDev.DevicePort, txtIPAddress.Text, txtPort.Text, curDev.DeviceMac,
-                                                 curDev.DeviceDns, curDev.DeviceMask, curDev.DeviceGateway, StrDeviceUsername, StrDevicePassword, false);
+                                                 curDev.DeviceDns, txtSubnetMask.Text, txtGateway.Text, StrDeviceUsername, StrDevicePassword, false);
 
                     //Update grid elements as well
                     for (int i = 0; i < Controller.ListScannedDevice.Count; i++)
@@ -171,7 +171,9 @@ namespace VMS
 
                                 if (curDev.DeviceType == "NVR")
                                 {
-                                    Controller.ListScannedDevice[i].DevicePort = (int.Parse(txtPort.Text) + Controller.ListScannedDevice[i].DeviceChannel).ToString();
+                                    int parentPort;
+                                    if (int.TryParse(txtPort.Text, out parentPort))
+                                        Controller.ListScannedDevice[i].DevicePort = (parentPort + Controller.ListScannedDevice[i].DeviceChannel).ToString();
                                     Controller.ListScannedDevice[i].DeviceParentPort = txtPort.Text;
                                 }
                                 else if (curDev.DeviceType == "DVR")
