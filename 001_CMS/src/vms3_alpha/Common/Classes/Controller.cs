@@ -793,7 +793,9 @@ namespace VMS
                 Device device = ListDevice[i];
                 if (device.DeviceStatus == "Unknown" && device.DeviceChannel != "0")
                 {
-                    return ListDevice.Find(dev => dev.DeviceId == device.DeviceParentId).DeviceId;
+                    Device parent = ListDevice.Find(dev => dev.DeviceId == device.DeviceParentId);
+                    if (parent != null)
+                        return parent.DeviceId;
                 }
             }
 
