@@ -329,7 +329,7 @@ namespace HealthCheck
             if (Stat != "Offline")
             {
                 if (sender is StackPanel)
-                    (sender as StackPanel).Background = (SolidColorBrush)BrushConvert.ConvertFrom("#FF333333");
+                    (sender as StackPanel).Background = (SolidColorBrush)BrushConvert.ConvertFrom(Stat == "Backup" ? "#FF1934BE" : Stat == "Error" ? "#FFDD0000" : "#FF333333");
             }
         }
 
