@@ -133,8 +133,15 @@ namespace HealthCheck {
       MaximizeToMonitor(IScreenId);
     }
     
+    private class LangTable : System.Collections.Hashtable {
+      public override object this[object key] {
+        get { return base[key] ?? key; }
+        set { base[key] = value; }
+      }
+    }
+
     private void SetLanguage(string strLang) {
-      HtLang = new System.Collections.Hashtable();
+      HtLang = new LangTable();
       string strFileLang = string.Format("{0}\\Language_{1}.csv", AppDomain.CurrentDomain.BaseDirectory, strLang);
       List<string> listLang = new List<string>();
       if (File.Exists(strFileLang)) {
@@ -206,12 +213,13 @@ namespace HealthCheck {
       if (screen != null) {
         if (!IsControlLoaded) WindowStartupLocation = WindowStartupLocation.Manual;
         System.Drawing.Rectangle r = screen.WorkingArea;
+        double dpiScale = SystemParameters.PrimaryScreenHeight / System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
 
         // Maximize window to target monitor (Screen ID)
-        this.Left = r.Left;
-        this.Top = r.Top;
-        this.Width = r.Width;
-        this.Height = r.Height;
+        this.Left = r.Left * dpiScale;
+        this.Top = r.Top * dpiScale;
+        this.Width = r.Width * dpiScale;
+        this.Height = r.Height * dpiScale;
 
         if (IsControlLoaded) this.WindowState = WindowState.Maximized;
       }
