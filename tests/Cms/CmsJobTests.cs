@@ -114,6 +114,10 @@ public class CmsJobTests
             controller.LoadDeviceList("", Admin);
             Assert.Equal("Yard", Assert.Single(controller.ListDevice).DeviceName);
             Assert.Equal("0", TestDatabase.Scalar("SELECT COUNT(*) FROM record_info WHERE device_id = " + gate.DeviceId));
+
+            Assert.Equal("1", AddDevice(controller, recorder.Port, "Gate & Door"));
+            controller.LoadDeviceList("", Admin);
+            Assert.Contains(controller.ListDevice, d => d.DeviceName.EndsWith(" Gate & Door"));
         }
     }
 
@@ -192,6 +196,16 @@ public class CmsJobTests
         controller.DeleteDeviceGroup(controller.ListGroup[0]);
         controller.LoadGroupList();
         Assert.Empty(controller.ListGroup);
+
+        // A deleted device leaves the groups and layouts, and the ids that hold its digits stay
+        InsertCamera(11, "K");
+        InsertCamera(21, "L");
+        TestDatabase.Execute("INSERT INTO device_group (group_name, device_ids) VALUES ('Yard', '1,11,21');" +
+            "UPDATE device_live SET device_ids = '1,11,21,0' WHERE layout_id = 4 AND user_id = " + Admin);
+        controller.LoadDeviceList("", Admin);
+        controller.DA.UpdateBatchInfoData(controller.DeleteDevice(controller.ListDevice.Find(d => d.DeviceId == "1")));
+        Assert.Equal("11,21", TestDatabase.Scalar("SELECT device_ids FROM device_group WHERE group_name = 'Yard'"));
+        Assert.Equal("0,11,21,0", TestDatabase.Scalar("SELECT device_ids FROM device_live WHERE layout_id = 4 AND user_id = " + Admin));
     }
 
     [Fact]
