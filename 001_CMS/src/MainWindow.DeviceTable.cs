@@ -628,15 +628,15 @@ namespace VMS
                 ShowPanelCommand.Execute(null);
                 Taskbar.SetProgressState(TaskbarProgressBarState.Indeterminate);
 
-                WorkerJones.RunWorkerAsync(selected);
+                WorkerEditDevice.RunWorkerAsync(selected);
             }
         }
-        private void WorkerJones_DoWork(object sender, DoWorkEventArgs e)
+        private void WorkerEditDevice_DoWork(object sender, DoWorkEventArgs e)
         {
             Device dev = (Device)e.Argument;
             e.Result = Controller.EditDevice(dev, StrNewIp, StrNewPort, StrNewUsername, StrNewPassword);
         }
-        private void WorkerJones_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void WorkerEditDevice_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (Convert.ToInt32(e.Result) == 1)
                 LoadDeviceTable("");

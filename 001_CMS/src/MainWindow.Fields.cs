@@ -199,7 +199,7 @@ namespace VMS
         private BackgroundWorker Worker80X;
         private BackgroundWorker WorkerCheckNewVersion;
         private BackgroundWorker WorkerRefreshStatus;
-        private BackgroundWorker WorkerJones;
+        private BackgroundWorker WorkerEditDevice;
         private BackgroundWorker WorkerRecData;
         private BackgroundWorker WorkerAlarm;
         private BackgroundWorker WorkerInit;
@@ -225,7 +225,7 @@ namespace VMS
         private DispatcherTimer TimerEventList;
         private DispatcherTimer TimerEventLive;
         private DispatcherTimer TimerDrag;
-        private DispatcherTimer Timer4864;
+        private DispatcherTimer TimerSelectClickedLive;
         private DispatcherTimer TimerRecData;
         private DispatcherTimer TimerRecStream;
         private System.Timers.Timer OnlineTimer;
@@ -391,7 +391,7 @@ namespace VMS
         private Device SelectedDevicePB;
         private Device ContextDevice;
 
-        private Device Device4864;
+        private Device ClickedLiveDevice;
         private Device orlSelectDev;
 
         private Group CurrentLiveGroup;

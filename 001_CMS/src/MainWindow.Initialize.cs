@@ -182,9 +182,9 @@ namespace VMS
             WorkerRefreshStatus.DoWork += WorkerRefreshStatus_DoWork;
             WorkerRefreshStatus.RunWorkerCompleted += WorkerRefreshStatus_RunWorkerCompleted;
 
-            WorkerJones = new BackgroundWorker();
-            WorkerJones.DoWork += WorkerJones_DoWork;
-            WorkerJones.RunWorkerCompleted += WorkerJones_RunWorkerCompleted;
+            WorkerEditDevice = new BackgroundWorker();
+            WorkerEditDevice.DoWork += WorkerEditDevice_DoWork;
+            WorkerEditDevice.RunWorkerCompleted += WorkerEditDevice_RunWorkerCompleted;
 
             WorkerInit = new BackgroundWorker();
             WorkerInit.DoWork += WorkerInit_DoWork;
@@ -238,8 +238,8 @@ namespace VMS
             TimerEventResize.Tick += TimerEventResize_Tick;
             TimerDrag = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
             TimerDrag.Tick += TimerDrag_Tick;
-            Timer4864 = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
-            Timer4864.Tick += Timer4864_Tick;
+            TimerSelectClickedLive = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+            TimerSelectClickedLive.Tick += TimerSelectClickedLive_Tick;
             TimerRecData = new DispatcherTimer { Interval = TimeSpan.FromHours(1) };
             TimerRecData.Tick += TimerRecData_Tick;
             TimerRecStream = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
@@ -336,13 +336,13 @@ namespace VMS
             TimerDrag.Stop();
         }
 
-        private void Timer4864_Tick(object sender, EventArgs e)
+        private void TimerSelectClickedLive_Tick(object sender, EventArgs e)
         {
-            if (ScaledDevice == null && Device4864 != null)
+            if (ScaledDevice == null && ClickedLiveDevice != null)
             {
-                lbLive.SelectedItem = Device4864;
+                lbLive.SelectedItem = ClickedLiveDevice;
             }
-            Timer4864.Stop();
+            TimerSelectClickedLive.Stop();
         }
 
         private void TimerEventList_Tick(object sender, EventArgs e)

@@ -212,7 +212,7 @@ namespace VMS
                 {
                     return;
                 }
-                Device4864 = Controller.ListLive.Find(delegate (Device dev)
+                ClickedLiveDevice = Controller.ListLive.Find(delegate (Device dev)
                 {
                     return dev.DeviceId == values[0];
                 });
@@ -225,7 +225,7 @@ namespace VMS
                     dgDeviceTable.SelectedItem = dvdata;
                     dgDeviceTable.ScrollIntoView(dvdata);
                 }
-                Timer4864.Start();
+                TimerSelectClickedLive.Start();
                 ResetDragDrop();
             }
             else if (callbackMethod == "OnRMouseButtonUp")
