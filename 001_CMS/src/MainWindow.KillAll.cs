@@ -112,7 +112,7 @@ namespace VMS
             this.Show();
 
             glTitle = rowTitle.Height;
-            glLeft = Leftt.Width;
+            glLeft = LeftColumn.Width;
             glSpace1 = Space1.Width;
             glMiddle = Middle.Width;
             dGrMiddle = grMiddle.Width;
@@ -120,7 +120,7 @@ namespace VMS
             glRight = Right.Width;
 
             rowTitle.Height = new GridLength(0, GridUnitType.Star);
-            Leftt.Width = new GridLength(0, GridUnitType.Star);
+            LeftColumn.Width = new GridLength(0, GridUnitType.Star);
             Space1.Width = new GridLength(0, GridUnitType.Star);
             Middle.Width = new GridLength(99, GridUnitType.Star);
             grMiddle.Width = Extension.GetScreen(this).WorkingArea.Width * getScalingFactor();
@@ -141,7 +141,7 @@ namespace VMS
         private void RestoreFullScreen()
         {
             rowTitle.Height = glTitle;
-            Leftt.Width = glLeft;
+            LeftColumn.Width = glLeft;
             Space1.Width = glSpace1;
             Middle.Width = glMiddle;
             grMiddle.Width = dGrMiddle;

@@ -345,7 +345,7 @@ namespace VMS
 
         private void grMiddle_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            grLeft.Width = Leftt.ActualWidth;
+            grLeft.Width = LeftColumn.ActualWidth;
             grRight.Width = Right.ActualWidth;
         }
 

@@ -174,7 +174,7 @@ namespace VMS
                         Middle.Width = new GridLength(99, GridUnitType.Star);
                         grMiddle.Width = (DMiddleColumnWidth + DLeftColumnWidth + DRightColumnWidth) * DWidthRatio;
                     }
-                    Leftt.Width = new GridLength(0, GridUnitType.Star);
+                    LeftColumn.Width = new GridLength(0, GridUnitType.Star);
                     IsLeftPanelVisible = false;
                 }
                 else
@@ -207,7 +207,7 @@ namespace VMS
                         Middle.Width = new GridLength(86, GridUnitType.Star);
                         grMiddle.Width = (DMiddleColumnWidth + DRightColumnWidth) * DWidthRatio;
                     }
-                    Leftt.Width = new GridLength(13, GridUnitType.Star);
+                    LeftColumn.Width = new GridLength(13, GridUnitType.Star);
                     IsLeftPanelVisible = true;
                 }
                 else

@@ -513,7 +513,7 @@ namespace VMS {
         void StartOCXPlayer(string strMappName, string strIp, int iPort, string strUserId, string strUserPw, string strDeviceName,
                 string strRes, string strStreamFormat, bool bIsDPTZ, int iCh, string strRtsp)
         {
-            int iGridLeft = (int)(Left + Leftt.ActualWidth);
+            int iGridLeft = (int)(Left + LeftColumn.ActualWidth);
             int iGridTop = (int)(Top + rowTitle.ActualHeight) + 12;
 
             System.Diagnostics.Debug.WriteLine(strIp + " , " + iPort.ToString() + " , " + strUserId + " , " + strDeviceName + " , " + strRes + " , " + strStreamFormat + " , " + bIsDPTZ.ToString() + " , " + iCh.ToString());

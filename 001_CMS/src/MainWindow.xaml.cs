@@ -479,7 +479,7 @@ namespace VMS
 
             DWidthRatio = VMS.ActualWidth / DFullWindowWidth;
             grMiddle.Width = Middle.ActualWidth;
-            grLeft.Width = Leftt.ActualWidth;
+            grLeft.Width = LeftColumn.ActualWidth;
             grRight.Width = Right.ActualWidth;
         }
 
