@@ -143,7 +143,7 @@ namespace VMS
                 }
             }
 
-            int ezboOn = 0;
+            int retries = 0;
             if (isNVR == 1 && channel > 0)
             {
                 deviceName += "_" + channel;
@@ -209,10 +209,10 @@ namespace VMS
                         if (isDdns)
                         {
                             _login = GetResultFromConfigCGIET(deviceIp, devicePort, username, password, "/cgi-bin/guest/Login.cgi", "", "").Split('\n');
-                            while (_login[0] != "0" && ezboOn < 2)
+                            while (_login[0] != "0" && retries < 2)
                             {
                                 _login = GetResultFromConfigCGIET(deviceIp, devicePort, username, password, "/cgi-bin/guest/Login.cgi", "", "").Split('\n');
-                                ezboOn++;
+                                retries++;
                             }
                         }
                         else
@@ -229,10 +229,10 @@ namespace VMS
                         if (isDdns)
                         {
                             _login = GetResultFromConfigCGI(deviceIp, _streamingPort, username, password, "/cgi-bin/guest/Login.cgi", "", "", 2000).Split('\n');
-                            while (_login[0] != "0" && ezboOn < 2)
+                            while (_login[0] != "0" && retries < 2)
                             {
                                 _login = GetResultFromConfigCGIET(deviceIp, _streamingPort, username, password, "/cgi-bin/guest/Login.cgi", "", "").Split('\n');
-                                ezboOn++;
+                                retries++;
                             }
                         }
                         else
@@ -433,7 +433,7 @@ namespace VMS
             string strENCD = "MPEG4";
             if (!isCustomModel)
             {
-                int ezboOn = 0;
+                int retries = 0;
                 string[] _capa;
 
                 if (isDVR == 1)
@@ -441,10 +441,10 @@ namespace VMS
                     if (isDdns)
                     {
                         _capa = GetResultFromConfigCGIET(deviceIp, devicePort, username, password, "/cgi-bin/guest/Login.cgi", "", "").Split('\n');
-                        while (_capa[0] != "0" && ezboOn < 2)
+                        while (_capa[0] != "0" && retries < 2)
                         {
                             _capa = GetResultFromConfigCGIET(deviceIp, devicePort, username, password, "/cgi-bin/guest/Login.cgi", "", "").Split('\n');
-                            ezboOn++;
+                            retries++;
                         }
                     }
                     else
@@ -455,10 +455,10 @@ namespace VMS
                     if (isDdns)
                     {
                         _capa = GetResultFromConfigCGIET(deviceIp, _streamingPort, username, password, "/cgi-bin/guest/Login.cgi", "", "").Split('\n');
-                        while (_capa[0] != "0" && ezboOn < 2)
+                        while (_capa[0] != "0" && retries < 2)
                         {
                             _capa = GetResultFromConfigCGIET(deviceIp, _streamingPort, username, password, "/cgi-bin/guest/Login.cgi", "", "").Split('\n');
-                            ezboOn++;
+                            retries++;
                         }
                     }
                     else
