@@ -488,31 +488,31 @@ namespace HealthCheck
 
                             foreach (var _iDay in _dict)
                             {
-                                var iili = t;
+                                var runStart = t;
                                 var prev = t;
                                 var iRecordList = new List<Record>();
                                 foreach (XmlNode _iRecord in _iDay.Value)
                                 {
                                     var begin_r = _iRecord.Attributes["Begin"].Value;
                                     var end_r = _iRecord.Attributes["End"].Value;
-                                    DateTime dt_brf = DateTime.Parse(begin_r);
+                                    DateTime dtBegin = DateTime.Parse(begin_r);
                                     DateTime dt_end = DateTime.Parse(end_r);
 
-                                    if ((dt_brf - prev).TotalMinutes > 2)
+                                    if ((dtBegin - prev).TotalMinutes > 2)
                                     {
                                         // Off time is more then two minutes
-                                        if (iili != t)
+                                        if (runStart != t)
                                         {
-                                            iRecordList.Add(new Record(true, iili, prev));
-                                            iRecordList.Add(new Record(false, prev.AddMinutes(1), dt_brf.AddMinutes(-1)));
+                                            iRecordList.Add(new Record(true, runStart, prev));
+                                            iRecordList.Add(new Record(false, prev.AddMinutes(1), dtBegin.AddMinutes(-1)));
                                         }
-                                        iili = dt_brf;
+                                        runStart = dtBegin;
                                     }
                                     prev = dt_end;
                                 }
-                                if (iili != t)
+                                if (runStart != t)
                                 {
-                                    iRecordList.Add(new Record(true, iili, prev));
+                                    iRecordList.Add(new Record(true, runStart, prev));
                                 }
 
                                 if (iRecordList.Count > 0)
@@ -533,14 +533,14 @@ namespace HealthCheck
                                 dictDaily[_iDay.Key] = new DailyRecords(iRecordList.Count, _iDay.Key, iRecordList);
                             }
 
-                            var iliDay = dtSt.AddDays(1);
-                            while (iliDay < dtEnd)
+                            var day = dtSt.AddDays(1);
+                            while (day < dtEnd)
                             {
-                                if (!dictDaily.ContainsKey(iliDay))
+                                if (!dictDaily.ContainsKey(day))
                                 {
-                                    dictDaily[iliDay] = new DailyRecords(0, iliDay, new List<Record>());
+                                    dictDaily[day] = new DailyRecords(0, day, new List<Record>());
                                 }
-                                iliDay = iliDay.AddDays(1);
+                                day = day.AddDays(1);
                             }
 
 
