@@ -17,9 +17,9 @@ namespace VMS
         {
             userId = ToNumericLiteral(userId);
             areaId = ToNumericLiteral(areaId);
-            String query = string.Format("SELECT COUNT(*) AS cunt FROM emap_live WHERE user_id = {0} AND map_id = {1}", userId, areaId);
-            string strInsert = DA.GetInfoData(query).Tables[0].Rows[0]["cunt"].ToString();
-            if (strInsert == "0")
+            String query = string.Format("SELECT COUNT(*) AS cnt FROM emap_live WHERE user_id = {0} AND map_id = {1}", userId, areaId);
+            string strCount = DA.GetInfoData(query).Tables[0].Rows[0]["cnt"].ToString();
+            if (strCount == "0")
             {
                 query = string.Format("INSERT INTO emap_live (user_id, map_id, map_pos, live_pos) VALUES ({0}, {1}, {2}, {3})", userId, areaId, mapIndex, liveIndex);
                 DA.AddInfoData(query);
@@ -45,9 +45,9 @@ namespace VMS
 
         public bool IsNoEventMonitor(String userId)
         {
-            String query = string.Format("SELECT COUNT(*) AS cunt FROM event_live WHERE user_id = {0}", ToNumericLiteral(userId));
-            string strInsert = DA.GetInfoData(query).Tables[0].Rows[0]["cunt"].ToString();
-            if (strInsert == "0")
+            String query = string.Format("SELECT COUNT(*) AS cnt FROM event_live WHERE user_id = {0}", ToNumericLiteral(userId));
+            string strCount = DA.GetInfoData(query).Tables[0].Rows[0]["cnt"].ToString();
+            if (strCount == "0")
                 return true;
             else
                 return false;
@@ -73,9 +73,9 @@ namespace VMS
         public void SetEventPos(String userId, int liveIndex)
         {
             userId = ToNumericLiteral(userId);
-            String query = string.Format("SELECT COUNT(*) AS cunt FROM event_live WHERE user_id = {0}", userId);
-            string strInsert = DA.GetInfoData(query).Tables[0].Rows[0]["cunt"].ToString();
-            if (strInsert == "0")
+            String query = string.Format("SELECT COUNT(*) AS cnt FROM event_live WHERE user_id = {0}", userId);
+            string strCount = DA.GetInfoData(query).Tables[0].Rows[0]["cnt"].ToString();
+            if (strCount == "0")
             {
                 query = string.Format("INSERT INTO event_live (user_id, live_pos) VALUES ({0}, {1})", userId, liveIndex);
                 DA.AddInfoData(query);

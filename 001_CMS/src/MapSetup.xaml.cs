@@ -113,9 +113,9 @@ namespace VMS
 
         private bool IsMapNameExist(String name)
         {
-            string strQuery = String.Format("SELECT COUNT(floor_name) AS cunt FROM privilege_floor WHERE floor_name = '{0}'", name.Replace("'", "''"));
+            string strQuery = String.Format("SELECT COUNT(floor_name) AS cnt FROM privilege_floor WHERE floor_name = '{0}'", name.Replace("'", "''"));
 
-            if (DA.GetInfoData(strQuery).Tables[0].Rows[0]["cunt"].ToString() != "0")
+            if (DA.GetInfoData(strQuery).Tables[0].Rows[0]["cnt"].ToString() != "0")
                 return true;
             else
                 return false;
