@@ -114,8 +114,8 @@ namespace VMS
 
             if (VD != null)
             {
-                VD.Release(SNAPSHOT_FORMAT);
-                VD.LiveClose(SNAPSHOT_FORMAT);
+                VD.Release(0);
+                VD.LiveClose(0);
                 VD.Dispose();
                 VD = null;
             }
@@ -130,21 +130,21 @@ namespace VMS
             VD.CreateControl();
 
 
-            VD.SetTransferMethod(SNAPSHOT_FORMAT, Dev.Path == "0" ? Dev.StreamProtocol : UDP);
+            VD.SetTransferMethod(0, Dev.Path == "0" ? Dev.StreamProtocol : UDP);
             Debug.WriteLine("TransferMethod: " + (Dev.Path == "0" ? Dev.StreamProtocol : UDP));
             
-            VD.SetReceiveBufferSize(SNAPSHOT_FORMAT, SNAPSHOT_FORMAT, RECEIVE_BUFFER_SIZE);
-            VD.SetTimeout(SNAPSHOT_FORMAT, 1, TIMEOUT);
+            VD.SetReceiveBufferSize(0, 0, RECEIVE_BUFFER_SIZE);
+            VD.SetTimeout(0, 1, TIMEOUT);
 
             Debug.WriteLine("Format: " + Dev.Format);
             if (Dev.Format != STREAM_FORMAT)
             {
-                VD.SetStreamFormat(SNAPSHOT_FORMAT, STREAM_FORMAT);
+                VD.SetStreamFormat(0, STREAM_FORMAT);
                 Debug.WriteLine("LiveFormat: H264");
             }
-            VD.SetMobilePath(SNAPSHOT_FORMAT, MOBILE_PATH);
+            VD.SetMobilePath(0, MOBILE_PATH);
             if (Dev.IsPTZ == "1")
-                VD.SetCacheTime(SNAPSHOT_FORMAT, CACHE_TIME);
+                VD.SetCacheTime(0, CACHE_TIME);
 
             VD.OnLButtonDblClk += new _IVideoDecoderObjEvents_OnLButtonDblClkEventHandler(VD_OnLButtonDblClk);
             VD.OnLButtonDown += new _IVideoDecoderObjEvents_OnLButtonDownEventHandler(VD_OnLButtonDown);
@@ -181,21 +181,21 @@ namespace VMS
             }
 
 
-            VD.SetAutoRelogin(SNAPSHOT_FORMAT, AUTO_RELOGIN_COUNT, AUTO_RELOGIN_MS);
-            VD.ShowErrorMsg(SNAPSHOT_FORMAT, MESSAGE_KIND, MESSAGE_FLAG);
+            VD.SetAutoRelogin(0, AUTO_RELOGIN_COUNT, AUTO_RELOGIN_MS);
+            VD.ShowErrorMsg(0, MESSAGE_KIND, MESSAGE_FLAG);
 
 
 
             if (Dev.DeviceModelId != "78")
             {
-                VD.SetResolution(SNAPSHOT_FORMAT, RESOLUTION);
+                VD.SetResolution(0, RESOLUTION);
                 if (IsStreamMediaServer && Pxy != null && !(Dev.DeviceChannel == "0" && (Dev.IsNVR == "1" || Dev.IsDVR == "1")))
                 {
-                    VD.SetRtspPath(SNAPSHOT_FORMAT, DeviceRTSPProxy(1));
+                    VD.SetRtspPath(0, DeviceRTSPProxy(1));
                 }
                 else
                 {
-                    VD.SetRtspPath(SNAPSHOT_FORMAT, DeviceRTSP());
+                    VD.SetRtspPath(0, DeviceRTSP());
                 }
             }
             Debug.WriteLine("RTSP: " + DeviceRTSP());
@@ -211,32 +211,32 @@ namespace VMS
             if (Dev.IsNVR == "1" && Dev.DeviceChannel == "0")
             {
                 SetNormalVideoCut();
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 10, Dev.ParentLivePerms, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 10, Dev.ParentLivePerms, 0, 0);
             }
             else if (Dev.IsDVR == "1" && Dev.DeviceChannel == "0")
             {
                 if (Dev.IsAllInOne == "1")
-                    VD.SetSingleChannel(SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                    VD.SetSingleChannel(0, 0);
                 else
                     SetNormalVideoCut();
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 10, Dev.ParentLivePerms, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 10, Dev.ParentLivePerms, 0, 0);
             }
             else
             {
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, int.Parse(Dev.DeviceChannel));
+                VD.SetSingleChannel(0, int.Parse(Dev.DeviceChannel));
             }
 
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 0, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 2, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+            VD.SetLiveConfig(0, 0, 1, 0, 0);
+            VD.SetLiveConfig(0, 2, 1, 0, 0);
             if (IsSoftwareDecoding)
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 11, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 12, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 11, 1, 0, 0);
+            VD.SetLiveConfig(0, 12, 1, 0, 0);
 
             if (IsStreamMediaServer && Pxy != null && !(Dev.DeviceChannel == "0" && (Dev.IsNVR == "1" || Dev.IsDVR == "1")))
             {
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-                VD.LiveOpen(SNAPSHOT_FORMAT, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
+                VD.SetLiveConfig(0, 8, 0, 1, 1);
+                VD.SetLiveConfig(0, 9, 1, 0, 0);
+                VD.LiveOpen(0, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
             }
             else
             {
@@ -247,11 +247,11 @@ namespace VMS
 
                 if (Dev.Path != "0")
                 {
-                    VD.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                    VD.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                    VD.SetLiveConfig(0, 8, 0, 1, 1);
+                    VD.SetLiveConfig(0, 9, 1, 0, 0);
                 }
 
-                VD.LiveOpen(SNAPSHOT_FORMAT, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
+                VD.LiveOpen(0, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
             }
         }
 
@@ -295,37 +295,37 @@ namespace VMS
 
             if (Dev.DeviceModelId != "78")
             {
-                VD.SetRtspPath(SNAPSHOT_FORMAT, DeviceRTSP());
+                VD.SetRtspPath(0, DeviceRTSP());
             }
 
             if (Dev.IsAllInOne == "1")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetSingleChannel(0, 0);
             else if(Dev.DeviceTotalChannels == "16")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, -7);
+                VD.SetSingleChannel(0, -7);
             else if (Dev.DeviceTotalChannels == "8" || Dev.DeviceTotalChannels == "9")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, -5);
+                VD.SetSingleChannel(0, -5);
             else if (Dev.DeviceTotalChannels == "4")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, -1);
+                VD.SetSingleChannel(0, -1);
             else
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetSingleChannel(0, 0);
 
 
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 10, Dev.ParentLivePerms, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+            VD.SetLiveConfig(0, 10, Dev.ParentLivePerms, 0, 0);
 
 
 
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 0, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 2, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+            VD.SetLiveConfig(0, 0, 1, 0, 0);
+            VD.SetLiveConfig(0, 2, 1, 0, 0);
             if (IsSoftwareDecoding)
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 11, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 12, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 11, 1, 0, 0);
+            VD.SetLiveConfig(0, 12, 1, 0, 0);
 
             int devicePort = int.Parse(Dev.DevicePort);
 
             if (Dev.IsNVR == "1")
                 devicePort -= int.Parse(Dev.DeviceChannel);
 
-            VD.LiveOpen(SNAPSHOT_FORMAT, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
+            VD.LiveOpen(0, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
             
         }
 
@@ -334,15 +334,15 @@ namespace VMS
         private void SetNormalVideoCut()
         {
             if (Dev.DeviceTotalChannels == "36")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, -29);
+                VD.SetSingleChannel(0, -29);
             else if (Dev.DeviceTotalChannels == "16")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, -23);
+                VD.SetSingleChannel(0, -23);
             else if (Dev.DeviceTotalChannels == "8" || Dev.DeviceTotalChannels == "9")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, -16);
+                VD.SetSingleChannel(0, -16);
             else if (Dev.DeviceTotalChannels == "4")
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, -1);
+                VD.SetSingleChannel(0, -1);
             else
-                VD.SetSingleChannel(SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetSingleChannel(0, 0);
         }
 
 
@@ -360,14 +360,14 @@ namespace VMS
             ((System.ComponentModel.ISupportInitialize)(VDHigh)).EndInit();
             VDHigh.CreateControl();
 
-            VDHigh.SetTransferMethod(SNAPSHOT_FORMAT, Dev.Path == "0" ? Dev.StreamProtocol : UDP);
-            VDHigh.SetReceiveBufferSize(SNAPSHOT_FORMAT, SNAPSHOT_FORMAT, RECEIVE_BUFFER_SIZE);
-            VDHigh.SetTimeout(SNAPSHOT_FORMAT, 1, TIMEOUT);
+            VDHigh.SetTransferMethod(0, Dev.Path == "0" ? Dev.StreamProtocol : UDP);
+            VDHigh.SetReceiveBufferSize(0, 0, RECEIVE_BUFFER_SIZE);
+            VDHigh.SetTimeout(0, 1, TIMEOUT);
             if (Dev.Format != STREAM_FORMAT)
-                VDHigh.SetStreamFormat(SNAPSHOT_FORMAT, STREAM_FORMAT);
-            VDHigh.SetMobilePath(SNAPSHOT_FORMAT, MOBILE_PATH);
+                VDHigh.SetStreamFormat(0, STREAM_FORMAT);
+            VDHigh.SetMobilePath(0, MOBILE_PATH);
             if (Dev.IsPTZ == "1")
-                VDHigh.SetCacheTime(SNAPSHOT_FORMAT, CACHE_TIME);
+                VDHigh.SetCacheTime(0, CACHE_TIME);
 
 
             VDHigh.OnLButtonDblClk += new _IVideoDecoderObjEvents_OnLButtonDblClkEventHandler(VD_OnLButtonDblClk);
@@ -397,20 +397,20 @@ namespace VMS
             }
 
 
-            VDHigh.SetAutoRelogin(SNAPSHOT_FORMAT, AUTO_RELOGIN_COUNT, AUTO_RELOGIN_MS);
-            VDHigh.ShowErrorMsg(SNAPSHOT_FORMAT, MESSAGE_KIND, MESSAGE_FLAG);
+            VDHigh.SetAutoRelogin(0, AUTO_RELOGIN_COUNT, AUTO_RELOGIN_MS);
+            VDHigh.ShowErrorMsg(0, MESSAGE_KIND, MESSAGE_FLAG);
 
 
             if (Dev.DeviceModelId != "78")
             {
-                VDHigh.SetResolution(SNAPSHOT_FORMAT, RESOLUTION);
+                VDHigh.SetResolution(0, RESOLUTION);
                 if (IsStreamMediaServer && Pxy != null && !(Dev.DeviceChannel == "0" && (Dev.IsNVR == "1" || Dev.IsDVR == "1")))
                 {
-                    VDHigh.SetRtspPath(SNAPSHOT_FORMAT, DeviceRTSPProxy(SNAPSHOT_FORMAT));
+                    VDHigh.SetRtspPath(0, DeviceRTSPProxy(0));
                 }
                 else
                 {
-                    VDHigh.SetRtspPath(SNAPSHOT_FORMAT, DeviceRTSP());
+                    VDHigh.SetRtspPath(0, DeviceRTSP());
                 }
             }
 
@@ -418,31 +418,31 @@ namespace VMS
             {
                 SetNormalVideoCut();
 
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 10, Dev.ParentLivePerms, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 10, Dev.ParentLivePerms, 0, 0);
             }
             else if (Dev.IsDVR == "1" && Dev.DeviceChannel == "0")
             {
                 SetNormalVideoCut();
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 10, Dev.ParentLivePerms, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 10, Dev.ParentLivePerms, 0, 0);
             }
             else
             {
-                VDHigh.SetSingleChannel(SNAPSHOT_FORMAT, int.Parse(Dev.DeviceChannel));
+                VDHigh.SetSingleChannel(0, int.Parse(Dev.DeviceChannel));
             }
 
-            VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 0, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 2, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+            VDHigh.SetLiveConfig(0, 0, 1, 0, 0);
+            VDHigh.SetLiveConfig(0, 2, 1, 0, 0);
             if (IsSoftwareDecoding)
-                VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 11, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 12, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VDHigh.SetLiveConfig(0, 11, 1, 0, 0);
+            VDHigh.SetLiveConfig(0, 12, 1, 0, 0);
 
 
 
             if (IsStreamMediaServer && Pxy != null && !(Dev.DeviceChannel == "0" && (Dev.IsNVR == "1" || Dev.IsDVR == "1")))
             {
-                VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-                VDHigh.LiveOpen(SNAPSHOT_FORMAT, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
+                VDHigh.SetLiveConfig(0, 8, 0, 1, 1);
+                VDHigh.SetLiveConfig(0, 9, 1, 0, 0);
+                VDHigh.LiveOpen(0, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
             }
             else
             {
@@ -455,11 +455,11 @@ namespace VMS
 
                 if (Dev.Path != "0")
                 {
-                    VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                    VDHigh.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                    VDHigh.SetLiveConfig(0, 8, 0, 1, 1);
+                    VDHigh.SetLiveConfig(0, 9, 1, 0, 0);
                 }
 
-                VDHigh.LiveOpen(SNAPSHOT_FORMAT, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
+                VDHigh.LiveOpen(0, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
             }
 
         }
@@ -478,14 +478,14 @@ namespace VMS
             ((System.ComponentModel.ISupportInitialize)(VDLow)).EndInit();
             VDLow.CreateControl();
 
-            VDLow.SetTransferMethod(SNAPSHOT_FORMAT, Dev.Path == "0" ? Dev.StreamProtocol : UDP);
-            VDLow.SetReceiveBufferSize(SNAPSHOT_FORMAT, SNAPSHOT_FORMAT, RECEIVE_BUFFER_SIZE);
-            VDLow.SetTimeout(SNAPSHOT_FORMAT, 1, TIMEOUT);
+            VDLow.SetTransferMethod(0, Dev.Path == "0" ? Dev.StreamProtocol : UDP);
+            VDLow.SetReceiveBufferSize(0, 0, RECEIVE_BUFFER_SIZE);
+            VDLow.SetTimeout(0, 1, TIMEOUT);
             if (Dev.Format != STREAM_FORMAT)
-                VDLow.SetStreamFormat(SNAPSHOT_FORMAT, STREAM_FORMAT);
-            VDLow.SetMobilePath(SNAPSHOT_FORMAT, MOBILE_PATH);
+                VDLow.SetStreamFormat(0, STREAM_FORMAT);
+            VDLow.SetMobilePath(0, MOBILE_PATH);
             if (Dev.IsPTZ == "1")
-                VDLow.SetCacheTime(SNAPSHOT_FORMAT, CACHE_TIME);
+                VDLow.SetCacheTime(0, CACHE_TIME);
 
 
             VDLow.OnLButtonDblClk += new _IVideoDecoderObjEvents_OnLButtonDblClkEventHandler(VD_OnLButtonDblClk);
@@ -515,20 +515,20 @@ namespace VMS
             }
 
 
-            VDLow.SetAutoRelogin(SNAPSHOT_FORMAT, AUTO_RELOGIN_COUNT, AUTO_RELOGIN_MS);
-            VDLow.ShowErrorMsg(SNAPSHOT_FORMAT, MESSAGE_KIND, MESSAGE_FLAG);
+            VDLow.SetAutoRelogin(0, AUTO_RELOGIN_COUNT, AUTO_RELOGIN_MS);
+            VDLow.ShowErrorMsg(0, MESSAGE_KIND, MESSAGE_FLAG);
 
 
             if (Dev.DeviceModelId != "78")
             {
-                VDLow.SetResolution(SNAPSHOT_FORMAT, RESOLUTION);
+                VDLow.SetResolution(0, RESOLUTION);
                 if (IsStreamMediaServer && Pxy != null && !(Dev.DeviceChannel == "0" && (Dev.IsNVR == "1" || Dev.IsDVR == "1")))
                {
-                    VDLow.SetRtspPath(SNAPSHOT_FORMAT, DeviceRTSPProxy(2));
+                    VDLow.SetRtspPath(0, DeviceRTSPProxy(2));
                 }
                 else
                 {
-                    VDLow.SetRtspPath(SNAPSHOT_FORMAT, DeviceRTSP());
+                    VDLow.SetRtspPath(0, DeviceRTSP());
                 }
             }
 
@@ -538,31 +538,31 @@ namespace VMS
             if (Dev.IsNVR == "1" && Dev.DeviceChannel == "0")
             {
                 SetNormalVideoCut();
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 10, Dev.ParentLivePerms, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 10, Dev.ParentLivePerms, 0, 0);
             }
             else if (Dev.IsDVR == "1" && Dev.DeviceChannel == "0")
             {
                 SetNormalVideoCut();
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 10, Dev.ParentLivePerms, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VD.SetLiveConfig(0, 10, Dev.ParentLivePerms, 0, 0);
             }
             else
             {
-                VDLow.SetSingleChannel(SNAPSHOT_FORMAT, int.Parse(Dev.DeviceChannel));
+                VDLow.SetSingleChannel(0, int.Parse(Dev.DeviceChannel));
             }
 
 
-            VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 0, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 2, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+            VDLow.SetLiveConfig(0, 0, 1, 0, 0);
+            VDLow.SetLiveConfig(0, 2, 1, 0, 0);
             if (IsSoftwareDecoding)
-                VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 11, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-            VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 12, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                VDLow.SetLiveConfig(0, 11, 1, 0, 0);
+            VDLow.SetLiveConfig(0, 12, 1, 0, 0);
 
 
             if (IsStreamMediaServer && Pxy != null && !(Dev.DeviceChannel == "0" && (Dev.IsNVR == "1" || Dev.IsDVR == "1")))
             {
-                VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-                VDLow.LiveOpen(SNAPSHOT_FORMAT, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
+                VDLow.SetLiveConfig(0, 8, 0, 1, 1);
+                VDLow.SetLiveConfig(0, 9, 1, 0, 0);
+                VDLow.LiveOpen(0, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
             }
             else
             {
@@ -574,11 +574,11 @@ namespace VMS
 
                 if (Dev.Path != "0")
                 {
-                    VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                    VDLow.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                    VDLow.SetLiveConfig(0, 8, 0, 1, 1);
+                    VDLow.SetLiveConfig(0, 9, 1, 0, 0);
                 }
 
-                VDLow.LiveOpen(SNAPSHOT_FORMAT, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
+                VDLow.LiveOpen(0, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
             }
 
         }
@@ -824,9 +824,9 @@ namespace VMS
 
             if (IsStreamMediaServer && Pxy != null && !(Dev.DeviceChannel == "0" && (Dev.IsNVR == "1" || Dev.IsDVR == "1")))
             {
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
-                VD.LiveOpen(SNAPSHOT_FORMAT, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
+                VD.SetLiveConfig(0, 8, 0, 1, 1);
+                VD.SetLiveConfig(0, 9, 1, 0, 0);
+                VD.LiveOpen(0, Pxy.Ip, int.Parse(Pxy.Port), Pxy.Account, Pxy.Password);
             }
             else
             {
@@ -839,11 +839,11 @@ namespace VMS
 
                 if (Dev.Path != "0")
                 {
-                    VD.SetLiveConfig(SNAPSHOT_FORMAT, 8, SNAPSHOT_FORMAT, 1, 1);
-                    VD.SetLiveConfig(SNAPSHOT_FORMAT, 9, 1, SNAPSHOT_FORMAT, SNAPSHOT_FORMAT);
+                    VD.SetLiveConfig(0, 8, 0, 1, 1);
+                    VD.SetLiveConfig(0, 9, 1, 0, 0);
                 }
 
-                VD.LiveOpen(SNAPSHOT_FORMAT, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
+                VD.LiveOpen(0, Dev.DeviceIp, devicePort, Dev.DeviceUsername, Dev.DevicePassword);
             }
 
         }
@@ -944,7 +944,7 @@ namespace VMS
                     if (!(Dev.DeviceChannel == "0" && Dev.IsDVR == "1") &&
                         Dev.Path == "0")
                     {
-                        VD.SetParameter(SNAPSHOT_FORMAT, user, password, param);
+                        VD.SetParameter(0, user, password, param);
                     }
                 }
             }
@@ -977,7 +977,7 @@ namespace VMS
 
                     if (!(Dev.DeviceChannel == "0" && Dev.IsDVR == "1"))
                     {
-                        VD.SetParameter(SNAPSHOT_FORMAT, user, password, param);
+                        VD.SetParameter(0, user, password, param);
                     }
                 }
             }
@@ -1059,7 +1059,7 @@ namespace VMS
 
                 if (!(Dev.DeviceChannel == "0" && Dev.IsDVR == "1"))
                 {
-                    VD.SetParameter(SNAPSHOT_FORMAT, user, password, param);
+                    VD.SetParameter(0, user, password, param);
                 }
             }
 
@@ -1131,7 +1131,7 @@ namespace VMS
 
                 if (!(Dev.DeviceChannel == "0" && Dev.IsDVR == "1"))
                 {
-                    VD.SetParameter(SNAPSHOT_FORMAT, user, password, param);
+                    VD.SetParameter(0, user, password, param);
                 }
             }
         }
@@ -1212,7 +1212,7 @@ namespace VMS
 
                 if (!(Dev.DeviceChannel == "0" && Dev.IsDVR == "1"))
                 {
-                    VD.SetParameter(SNAPSHOT_FORMAT, user, password, param);
+                    VD.SetParameter(0, user, password, param);
                 }
             }
         }
@@ -1257,7 +1257,7 @@ namespace VMS
             }
 
             if (VD != null)
-                VD.SetLiveConfig(SNAPSHOT_FORMAT, 5, iHotPointOn, machineType, machineChannel);
+                VD.SetLiveConfig(0, 5, iHotPointOn, machineType, machineChannel);
 
             if (iHotPointOn == 1)
             {
@@ -1271,7 +1271,7 @@ namespace VMS
 
         public void SetHotPoint(int iHotPointOn, int iMachineType, int iChannel)
         {
-            VD.SetLiveConfig(SNAPSHOT_FORMAT, 5, iHotPointOn, iMachineType, iChannel);
+            VD.SetLiveConfig(0, 5, iHotPointOn, iMachineType, iChannel);
 
             if (iHotPointOn == 1)
             {
@@ -1338,24 +1338,24 @@ namespace VMS
         {
             if (VD != null)
             {
-                VD.Release(SNAPSHOT_FORMAT);
-                VD.LiveClose(SNAPSHOT_FORMAT);
+                VD.Release(0);
+                VD.LiveClose(0);
                 VD.Dispose();
                 VD = null;
             }
 
             if (VDHigh != null)
             {
-                VDHigh.Release(SNAPSHOT_FORMAT);
-                VDHigh.LiveClose(SNAPSHOT_FORMAT);
+                VDHigh.Release(0);
+                VDHigh.LiveClose(0);
                 VDHigh.Dispose();
                 VDHigh = null;
             }
 
             if (VDLow != null)
             {
-                VDLow.Release(SNAPSHOT_FORMAT);
-                VDLow.LiveClose(SNAPSHOT_FORMAT);
+                VDLow.Release(0);
+                VDLow.LiveClose(0);
                 VDLow.Dispose();
                 VDLow = null;
             }
