@@ -368,7 +368,7 @@ namespace VMS
                 {
                     return;
                 }
-                if (StrCurrentLiveType == "0" && (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD))
+                if (StrCurrentLiveType == "0" && (IActiveLayoutId == 48 || IActiveLayoutId == 64))
                 {
                     return;
                 }

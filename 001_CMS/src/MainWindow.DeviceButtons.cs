@@ -363,7 +363,7 @@ namespace VMS
                                             MessageBoxImage.Asterisk);
                             if (result == MessageBoxResult.OK)
                             {
-                                if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                                if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                                     AddToBigLive();
                                 else
                                     AddToLive();
@@ -371,7 +371,7 @@ namespace VMS
                         }
                         else
                         {
-                            if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                            if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                                 AddToBigLive();
                             else
                                 AddToLive();
@@ -470,7 +470,7 @@ namespace VMS
                                     curr_row -= 3;
                                 }
                             }
-                            else if (IActiveLayoutId == MAX_RECORD)
+                            else if (IActiveLayoutId == 64)
                             {
                                 if (col > 3 && row < 4)
                                 {

@@ -425,7 +425,7 @@ namespace VMS
 
                 if (StrCurrentLiveType == "0")
                 {
-                    if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                    if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                     {
                         for (int p = 1; p < 5; p++)
                         {

@@ -41,7 +41,7 @@ namespace VMS
             }
 
             if ((!IsDraggingDevice && !IsDraggingLive && !IsDraggingEvent)) return;
-            if ((e.LeftButton != MouseButtonState.Pressed) && (IActiveLayoutId != 48 && IActiveLayoutId != MAX_RECORD)) return;
+            if ((e.LeftButton != MouseButtonState.Pressed) && (IActiveLayoutId != 48 && IActiveLayoutId != 64)) return;
 
             if (StrMaxMapID == "0" && !IsElementFullyOnScreen(liveBorder)) return;
             if (DPTZPlayer != null && DPTZPlayer.IsVisible) return;
@@ -195,14 +195,14 @@ namespace VMS
                     return;
                 }
 
-                if (IActiveLayoutId != 48 && IActiveLayoutId != MAX_RECORD && Controller.IsDeviceInAnyLayout(DraggedItem.DeviceId, StrCurrentUserId))
+                if (IActiveLayoutId != 48 && IActiveLayoutId != 64 && Controller.IsDeviceInAnyLayout(DraggedItem.DeviceId, StrCurrentUserId))
                 {
                     ResetDragDrop();
                     WPFMessageBox.Show("Message", HtLang["MW:msgAlreadyInLive"].ToString(), WPFMessageBoxButtons.Ok, WPFMessageBoxImage.Information);
                     return;
                 }
 
-                if ((IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD) && Controller.IsDeviceInLayout(DraggedItem.DeviceId, IActiveLayoutId, StrCurrentUserId))
+                if ((IActiveLayoutId == 48 || IActiveLayoutId == 64) && Controller.IsDeviceInLayout(DraggedItem.DeviceId, IActiveLayoutId, StrCurrentUserId))
                 {
                     ResetDragDrop();
                     WPFMessageBox.Show("Message", HtLang["MW:msgAlreadyInLive"].ToString(), WPFMessageBoxButtons.Ok, WPFMessageBoxImage.Information);
@@ -468,7 +468,7 @@ namespace VMS
 
             if (isNew)
             {
-                if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                 {
                     if (grLive.IsVisible)
                     {
@@ -496,7 +496,7 @@ namespace VMS
                                 newRow -= 3;
                             }
                         }
-                        else if (IActiveLayoutId == MAX_RECORD)
+                        else if (IActiveLayoutId == 64)
                         {
                             if (colIdx > 3 && rowIdx < 4)
                             {
@@ -539,7 +539,7 @@ namespace VMS
             }
             else
             {
-                if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                 {
                     int blockId = 1, newCol = colIdx, newRow = rowIdx;
                     if (IActiveLayoutId == 48)
@@ -561,7 +561,7 @@ namespace VMS
                             newRow -= 3;
                         }
                     }
-                    else if (IActiveLayoutId == MAX_RECORD)
+                    else if (IActiveLayoutId == 64)
                     {
                         if (colIdx > 3 && rowIdx < 4)
                         {

@@ -137,7 +137,6 @@ namespace VMS
 
         private const int MAX_DEVICE_NAME = 32;
         private const int MAX_DEVICES = 256;
-        private const int MAX_RECORD = 64;
         private const int INT_PAGE_LIMIT = 100;
         private const string DEFAULT_USERNAME = "admin";
         private const string DEFAULT_PASSWORD = "admin";

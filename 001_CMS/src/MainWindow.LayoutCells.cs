@@ -38,7 +38,7 @@ namespace VMS
 
                 b.Background = (Brush)BrushConvert.ConvertFrom("#FF1A1A1A");
 
-                if (layoutId != 48 && layoutId != MAX_RECORD)
+                if (layoutId != 48 && layoutId != 64)
                 {
                     if (HTMap[i] != null)
                     {

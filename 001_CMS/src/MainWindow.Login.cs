@@ -637,7 +637,7 @@ namespace VMS
             ToggleFullScreenLayoutButtons(layoutId);
             DialogFullScreen.layoutimage.Source = new BitmapImage(new Uri(string.Format("pack://application:,,,/CMS;component/Resources/layout-{0}.png", layoutId)));
 
-            if (layoutId != 48 && layoutId != MAX_RECORD) UpdateLayoutPage(layoutId); else ICurrentLayoutPage = 1;
+            if (layoutId != 48 && layoutId != 64) UpdateLayoutPage(layoutId); else ICurrentLayoutPage = 1;
             Controller.UpdateSelectedLayout(layoutId, StrCurrentUserId);
 
             IActiveLayoutId = LoadLiveList(layoutId, ICurrentLayoutPage, true);
@@ -648,7 +648,7 @@ namespace VMS
             LoadMapIndices();
             if (Controller.ListLive.Count > 0)
             {
-                if (layoutId == 48 || layoutId == MAX_RECORD)
+                if (layoutId == 48 || layoutId == 64)
                 {
                     OpenBigLayout();
                 }
@@ -668,7 +668,7 @@ namespace VMS
             }
             else
             {
-                if (layoutId == 48 || layoutId == MAX_RECORD)
+                if (layoutId == 48 || layoutId == 64)
                 {
                     DetachMaps();
                 }
@@ -705,7 +705,7 @@ namespace VMS
             int index = 0;
             foreach (string id in deviceIds)
             {
-                if (IActiveLayoutId != 48 && IActiveLayoutId != MAX_RECORD)
+                if (IActiveLayoutId != 48 && IActiveLayoutId != 64)
                 {
                     if (HTMap[index] != null)
                     {

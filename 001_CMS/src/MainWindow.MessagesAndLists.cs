@@ -589,7 +589,7 @@ namespace VMS
                 for (int i = 0; i < Controller.ListLiveId.Count; i++)
                 {
                     ListTextBlock.Add(new TextBlock());
-                    if (layoutId != 48 && layoutId != MAX_RECORD)
+                    if (layoutId != 48 && layoutId != 64)
                     {
                         if (HTMap[i] != null)
                         {

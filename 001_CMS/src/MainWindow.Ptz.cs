@@ -620,7 +620,7 @@ namespace VMS {
                 SetMedResByDeviceId(ScaledDevice.DeviceId);
             }
 
-            if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+            if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                 liveBorder.Child = GridBigLayout;
             else
                 liveBorder.Child = grLive;

@@ -47,7 +47,7 @@ namespace VMS
                 DialogFullScreen.lbLiveChannel.ItemsSource = Controller.ListLive;
                 DialogFullScreen.lbLiveChannel.Items.Refresh();
 
-                if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                 {
                     if (page == 0)
                     {
@@ -106,7 +106,7 @@ namespace VMS
                 {
                     ListTextBlock.Add(new TextBlock());
 
-                    if (IActiveLayoutId != 48 && IActiveLayoutId != MAX_RECORD)
+                    if (IActiveLayoutId != 48 && IActiveLayoutId != 64)
                     {
                             if (HTMap[i] != null)
                                 ListTextBlock[i].Text = "m" + HTMap[i];

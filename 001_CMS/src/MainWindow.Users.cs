@@ -409,7 +409,7 @@ namespace VMS
                 //scaled dev is not same as the selected dev
                 if (StrCurrentLiveType == "0")
                 {
-                    if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                    if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                     {
                         for (int i = 1; i < 5; i++)
                         {
@@ -444,7 +444,7 @@ namespace VMS
                 //scaled dev is same as the selected dev
                 if (StrCurrentLiveType == "0")
                 {
-                    if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                    if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                     {
                         for (int i = 1; i < 5; i++)
                         {
@@ -465,7 +465,7 @@ namespace VMS
                 //scaled dev is null
                 if (StrCurrentLiveType == "0")
                 {
-                    if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                    if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                     {
                         for (int i = 1; i < 5; i++)
                         {
@@ -590,7 +590,7 @@ namespace VMS
             popupCloseLive.IsOpen = false;
 
             string removeMsg = HtLang["MW:msgRemoveAll"].ToString();
-            if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+            if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                 removeMsg = HtLang["MW:msgRemoveAllBig"].ToString(); ;
 
             WPFMessageBoxResult Result = WPFMessageBox.Show("Message", removeMsg, WPFMessageBoxButtons.YesNo, WPFMessageBoxImage.Question);
@@ -614,7 +614,7 @@ namespace VMS
                 {
                     ListTextBlock.Add(new TextBlock());
 
-                    if (IActiveLayoutId != 48 && IActiveLayoutId != MAX_RECORD)
+                    if (IActiveLayoutId != 48 && IActiveLayoutId != 64)
                     {
                         if (HTMap[i] != null)
                             ListTextBlock[i].Text = "m" + HTMap[i];
@@ -640,7 +640,7 @@ namespace VMS
 
                 btnRemoveAllFromLive.Visibility = Visibility.Hidden;
                 EnableLayoutButttons(true);
-                if (IActiveLayoutId == 48 || IActiveLayoutId == MAX_RECORD)
+                if (IActiveLayoutId == 48 || IActiveLayoutId == 64)
                 {
                     KillEmbeddedApps();
                     txtBlockCurrentLive.Foreground = Brushes.White;
