@@ -169,7 +169,7 @@ namespace VMS
                     }
                 }
             }
-            else if (layoutId == MAX_DEVICE_NAME)
+            else if (layoutId == 32)
             {
                 int count32 = 0;
                 for (int iClose = 0; iClose < 4; iClose++)

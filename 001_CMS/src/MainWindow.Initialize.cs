@@ -224,7 +224,7 @@ namespace VMS
             TimerDataSync.Tick += TimerDataSync_Tick;
             TimerEventList = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
             TimerEventList.Tick += TimerEventList_Tick;
-            TimerEventLive = new DispatcherTimer { Interval = new TimeSpan(0, 0, RESIZE_PROCESS_WAIT_TIME) };
+            TimerEventLive = new DispatcherTimer { Interval = new TimeSpan(0, 0, 10) };
             TimerEventLive.Tick += TimerEventLive_Tick;
 
             OnlineTimer = new System.Timers.Timer(10000);
@@ -232,9 +232,9 @@ namespace VMS
             OnlineTimer.Interval = 10000;
             OnlineTimer.Start();
 
-            TimerProcessResize = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(10) };
+            TimerProcessResize = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(RESIZE_PROCESS_WAIT_TIME) };
             TimerProcessResize.Tick += TimerProcessResize_Tick;
-            TimerEventResize = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(10) };
+            TimerEventResize = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(RESIZE_PROCESS_WAIT_TIME) };
             TimerEventResize.Tick += TimerEventResize_Tick;
             TimerDrag = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
             TimerDrag.Tick += TimerDrag_Tick;

@@ -22,7 +22,7 @@ namespace VMS
         {
             int t = layoutId;
             if (layoutId == 40 || layoutId == 60 || layoutId == 90 || layoutId == 160 || layoutId == 240)
-                t = layoutId / RESIZE_PROCESS_WAIT_TIME;
+                t = layoutId / 10;
 
             if (ScaledMap != null)
                 Map_OnResMapRequest(ScaledMap, null);
@@ -228,7 +228,7 @@ namespace VMS
                     }
                 }
             }
-            else if (layoutId == MAX_DEVICE_NAME)
+            else if (layoutId == 32)
             {
                 for (int j = 0, k = 0; k < 4; k++)
                 {
@@ -517,7 +517,7 @@ namespace VMS
 
         private bool AllowEventPlayback()
         {
-            if (IActiveLayoutId == 24 || IActiveLayoutId == 25 || IActiveLayoutId == MAX_DEVICE_NAME)
+            if (IActiveLayoutId == 24 || IActiveLayoutId == 25 || IActiveLayoutId == 32)
                 return false;
             if (IActiveLayoutId == 160 && IEventMonitor > 3)
                 return false;

@@ -322,7 +322,7 @@ namespace VMS
                         foreach (int layout in ArrLayouts)
                         {
                             int actCh = layout;
-                            if (layout == 40 || layout == 60 || layout == 90 || layout == 160 || layout == 240) actCh = layout / RESIZE_PROCESS_WAIT_TIME;
+                            if (layout == 40 || layout == 60 || layout == 90 || layout == 160 || layout == 240) actCh = layout / 10;
                             string addStr = "";
                             for (int i = 1; i < actCh; i++)
                             {
@@ -336,7 +336,7 @@ namespace VMS
                         IActiveLayoutId = LoadLiveList(0, 1, true);
                         IActiveLayoutCh = IActiveLayoutId;
                         if (IActiveLayoutId == 40 || IActiveLayoutId == 60 || IActiveLayoutId == 90 || IActiveLayoutId == 160 || IActiveLayoutId == 240) 
-                            IActiveLayoutCh = IActiveLayoutId / RESIZE_PROCESS_WAIT_TIME;
+                            IActiveLayoutCh = IActiveLayoutId / 10;
                         foreach (Device dv in Controller.ListLive)
                         {
                             dv.TooltipBtnRemoveLive = HtLang["MW:btnRemoveLive"].ToString();
@@ -399,7 +399,7 @@ namespace VMS
                         foreach (int layout in ArrLayouts)
                         {
                             int actCh = layout;
-                            if (layout == 40 || layout == 60 || layout == 90 || layout == 160 || layout == 240) actCh = layout / RESIZE_PROCESS_WAIT_TIME;
+                            if (layout == 40 || layout == 60 || layout == 90 || layout == 160 || layout == 240) actCh = layout / 10;
                             string strDvLive = "";
                             for (int i = 0; i < arrActives.Length; i++)
                             {
@@ -419,7 +419,7 @@ namespace VMS
                         IActiveLayoutId = LoadLiveList(0, 1, true);
                         IActiveLayoutCh = IActiveLayoutId;
                         if (IActiveLayoutId == 40 || IActiveLayoutId == 60 || IActiveLayoutId == 90 || IActiveLayoutId == 160 || IActiveLayoutId == 240)
-                            IActiveLayoutCh = IActiveLayoutId / RESIZE_PROCESS_WAIT_TIME;
+                            IActiveLayoutCh = IActiveLayoutId / 10;
                         foreach (Device dv in Controller.ListLive)
                         {
                             dv.TooltipBtnRemoveLive = HtLang["MW:btnRemoveLive"].ToString();
@@ -597,7 +597,7 @@ namespace VMS
         private void ClearLiveGrid(int layoutId)
         {
             int actCh = layoutId;
-            if (layoutId == 40 || layoutId == 60 || layoutId == 90 || layoutId == 160 || layoutId == 240) actCh = layoutId / RESIZE_PROCESS_WAIT_TIME;
+            if (layoutId == 40 || layoutId == 60 || layoutId == 90 || layoutId == 160 || layoutId == 240) actCh = layoutId / 10;
             StrMaxMapID = "0"; LiveSingle = null; LiveGroup = null;
             liveBorder.Child = null; liveBorder.Child = grLive;
             grLive.Children.Clear(); grLive.RowDefinitions.Clear(); grLive.ColumnDefinitions.Clear();

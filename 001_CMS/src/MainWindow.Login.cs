@@ -241,7 +241,7 @@ namespace VMS
 
                 IActiveLayoutId = LoadLiveList(0, 1, true);
                 IActiveLayoutCh = IActiveLayoutId;
-                if (IActiveLayoutId == 40 || IActiveLayoutId == 60 || IActiveLayoutId == 90 || IActiveLayoutId == 160 || IActiveLayoutId == 240) IActiveLayoutCh = IActiveLayoutId / RESIZE_PROCESS_WAIT_TIME;
+                if (IActiveLayoutId == 40 || IActiveLayoutId == 60 || IActiveLayoutId == 90 || IActiveLayoutId == 160 || IActiveLayoutId == 240) IActiveLayoutCh = IActiveLayoutId / 10;
 
                 foreach (Device d in Controller.ListLive)
                 {
@@ -501,7 +501,7 @@ namespace VMS
 
         private void WorkerStatus_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (IWaitRecordStatus >= RESIZE_PROCESS_WAIT_TIME)
+            if (IWaitRecordStatus >= 10)
             {
                 popupInitPB.IsOpen = false;
                 acVMS.IsAdornerVisible = false;
@@ -621,7 +621,7 @@ namespace VMS
             ToggleButton tb = (ToggleButton)sender;
             int layoutId = Convert.ToInt32(tb.Tag);
             int layoutChannels = layoutId;
-            if (layoutId == 40 || layoutId == 60 || layoutId == 90 || layoutId == 160 || layoutId == 240) layoutChannels = layoutId / RESIZE_PROCESS_WAIT_TIME;
+            if (layoutId == 40 || layoutId == 60 || layoutId == 90 || layoutId == 160 || layoutId == 240) layoutChannels = layoutId / 10;
 
             KillEmbeddedApps();
             txtBlockCurrentLive.Foreground = Brushes.White;
@@ -642,7 +642,7 @@ namespace VMS
 
             IActiveLayoutId = LoadLiveList(layoutId, ICurrentLayoutPage, true);
             IActiveLayoutCh = IActiveLayoutId;
-            if (IActiveLayoutId == 40 || IActiveLayoutId == 60 || IActiveLayoutId == 90 || IActiveLayoutId == 160 || IActiveLayoutId == 240) IActiveLayoutCh = IActiveLayoutId / RESIZE_PROCESS_WAIT_TIME;
+            if (IActiveLayoutId == 40 || IActiveLayoutId == 60 || IActiveLayoutId == 90 || IActiveLayoutId == 160 || IActiveLayoutId == 240) IActiveLayoutCh = IActiveLayoutId / 10;
 
             ClearLiveGrid(layoutId);
             LoadMapIndices();
@@ -678,7 +678,7 @@ namespace VMS
         private void UpdateLayoutPage(int layoutId)
         {
             int layoutChannels = layoutId;
-            if (layoutId == 40 || layoutId == 60 || layoutId == 90 || layoutId == 160 || layoutId == 240) layoutChannels = layoutId / RESIZE_PROCESS_WAIT_TIME;
+            if (layoutId == 40 || layoutId == 60 || layoutId == 90 || layoutId == 160 || layoutId == 240) layoutChannels = layoutId / 10;
             // if user clicked the same layout as current one, then go to next page
             if (IActiveLayoutId == layoutId && Controller.ListLive.Count == layoutChannels && ICurrentLayoutPage * layoutChannels < Controller.ListLayoutMembers.Count)
             {
