@@ -416,19 +416,19 @@ namespace VMS
         void ChangeTutorImage(object sender, MouseButtonEventArgs e)
         {
             IndexTutorImage++;
-            int tutorImageIndex;
+            int tutorImageCount;
             string strPath;
             if (IsPlus)
             {
-                tutorImageIndex = SWP_NOACTIVATE;
+                tutorImageCount = 16;
                 strPath = string.Format("{0}\\tutorial_plus\\{1}.jpg", StrRootPath, IndexTutorImage);
             }
             else
             {
-                tutorImageIndex = 17;
+                tutorImageCount = 17;
                 strPath = string.Format("{0}\\tutorial\\tutor{1}.jpg", StrRootPath, IndexTutorImage);
             }
-            if (IndexTutorImage < tutorImageIndex)
+            if (IndexTutorImage < tutorImageCount)
             {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
@@ -437,7 +437,7 @@ namespace VMS
                 bmp.UriSource = new Uri(strPath);
                 bmp.EndInit();
                 tutorImage.Source = bmp;
-                if (IndexTutorImage == tutorImageIndex-1)
+                if (IndexTutorImage == tutorImageCount-1)
                 {
                     btnSkipTutor.Visibility = System.Windows.Visibility.Hidden;
                 }
