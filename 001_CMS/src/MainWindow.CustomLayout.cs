@@ -131,9 +131,9 @@ namespace VMS
                         ProcessLive.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
 
                         // remove caption (0x00C00000) and sizing border (0x00040000)
-                        long style = GetWindowLong(ProcessLive.MainWindowHandle, GWL_STYLE);
-                        style = style & ~0x00C00000L & ~0x00040000L;
-                        SetWindowLong(ProcessLive.MainWindowHandle, GWL_STYLE, (int)style);
+                        int style = GetWindowLong(ProcessLive.MainWindowHandle, GWL_STYLE);
+                        style = style & ~WS_CAPTION & ~WS_THICKFRAME;
+                        SetWindowLong(ProcessLive.MainWindowHandle, GWL_STYLE, style);
 
                         TimerProcessResize.Start();
                         HideLoadingInNewThread(InitDialog);
@@ -306,7 +306,7 @@ namespace VMS
         {
             if (ProcessLive != null)
             {
-                SetWindowPos(ProcessLive.MainWindowHandle, IntPtr.Zero, 0, 0, PanelHost.ClientSize.Width, PanelHost.ClientSize.Height, 0x0014);
+                SetWindowPos(ProcessLive.MainWindowHandle, IntPtr.Zero, 0, 0, PanelHost.ClientSize.Width, PanelHost.ClientSize.Height, SWP_NOZORDER | SWP_NOACTIVATE);
             }
         }
 
@@ -317,14 +317,14 @@ namespace VMS
                 for (int i = 0; i < ListProcess.Count; i++)
                 {
                     if (ListProcess[i] != null && !ListProcess[i].HasExited)
-                        SetWindowPos(ListProcess[i].MainWindowHandle, IntPtr.Zero, 0, 0, ListPanel[i].ClientSize.Width, ListPanel[i].ClientSize.Height, 0x0014);
+                        SetWindowPos(ListProcess[i].MainWindowHandle, IntPtr.Zero, 0, 0, ListPanel[i].ClientSize.Width, ListPanel[i].ClientSize.Height, SWP_NOZORDER | SWP_NOACTIVATE);
                 }
             }
         }
 
         private void TimerEventResize_Tick(object sender, EventArgs e)
         {
-            SetWindowPos(ProcessEvent.MainWindowHandle, IntPtr.Zero, 0, 0, PanelEvent.ClientSize.Width, PanelEvent.ClientSize.Height, 0x0014);
+            SetWindowPos(ProcessEvent.MainWindowHandle, IntPtr.Zero, 0, 0, PanelEvent.ClientSize.Width, PanelEvent.ClientSize.Height, SWP_NOZORDER | SWP_NOACTIVATE);
             TimerEventResize.Stop();
         }
 
@@ -456,9 +456,9 @@ namespace VMS
                 ProcessEvent.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
 
                 // remove caption (0x00C00000) and sizing border (0x00040000)
-                long style = GetWindowLong(ProcessEvent.MainWindowHandle, GWL_STYLE);
-                style = style & ~0x00C00000L & ~0x00040000L;
-                SetWindowLong(ProcessEvent.MainWindowHandle, GWL_STYLE, (int)style);
+                int style = GetWindowLong(ProcessEvent.MainWindowHandle, GWL_STYLE);
+                style = style & ~WS_CAPTION & ~WS_THICKFRAME;
+                SetWindowLong(ProcessEvent.MainWindowHandle, GWL_STYLE, style);
 
                 TimerEventResize.Start();
             }

@@ -682,11 +682,11 @@ namespace VMS
                     SetParent(ListProcess[i].MainWindowHandle, ListPanel[i].Handle);
                     ListProcess[i].StartInfo.WindowStyle = ProcessWindowStyle.Normal;
 
-                    long win = GetWindowLong(ListProcess[i].MainWindowHandle, GWL_STYLE);
+                    int win = GetWindowLong(ListProcess[i].MainWindowHandle, GWL_STYLE);
                     win = win &
-                    ~0x00C00000 // Window Styles - WS_CAPTION
-                    & ~0x00040000; // Window Styles - WS_SIZEBOX (Can Resize | Maximize Button)
-                    SetWindowLong(ListProcess[i].MainWindowHandle, GWL_STYLE, (int)win);
+                    ~WS_CAPTION // Window Styles - WS_CAPTION
+                    & ~WS_THICKFRAME; // Window Styles - WS_SIZEBOX (Can Resize | Maximize Button)
+                    SetWindowLong(ListProcess[i].MainWindowHandle, GWL_STYLE, win);
                 }
 
                 TimerProcessResize.Start();
