@@ -703,7 +703,7 @@ namespace VMS
                         ListCurrentlyAddedAddr.Contains(curDevice.DeviceIp.ToLower() + ":" + curDevice.DevicePort) == true)
                     {
                         CloseInitPopupFromWorker();
-                        Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                        Taskbar.SetProgressValue(99, 100);
                         Taskbar.SetProgressState(TaskbarProgressBarState.Paused);
                         MessageBox.Show(HtLang["MW:msgDeviceAt"].ToString() + " " + curDevice.DeviceIp + ":" + curDevice.DevicePort + " " + HtLang["MW:msgInUse"].ToString(), "Message"
                                         , MessageBoxButton.OK, MessageBoxImage.Warning);

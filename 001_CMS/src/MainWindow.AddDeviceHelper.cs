@@ -87,7 +87,7 @@ namespace VMS
             ListCurrentlyAddedName.Add(deviceName);
             IAddDeviceCount++;
 
-            XmlDocument xdoc = Controller.AddNewDevice_helper(deviceName, deviceIp, devicePort, username, password, isResetFramerate, isResetBitrate, 256, isInit, deviceModel, isLocal, ezDeviceId, strRTSP);
+            XmlDocument xdoc = Controller.AddNewDevice_helper(deviceName, deviceIp, devicePort, username, password, isResetFramerate, isResetBitrate, MAX_DEVICES, isInit, deviceModel, isLocal, ezDeviceId, strRTSP);
             
 #region get values from xml document
             int status = int.Parse(xdoc.GetElementsByTagName("status")[0].InnerText);
@@ -101,7 +101,7 @@ namespace VMS
             {
                 case -4:
                     CloseInitPopupFromWorker();
-                    Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                    Taskbar.SetProgressValue(99, 100);
                     Taskbar.SetProgressState(TaskbarProgressBarState.Error);
                     System.Windows.MessageBox.Show(HtLang["MW:msgInvalidLogin"].ToString() + " (" + strDeviceIp + ":" + strDevicePort + ")", "Message", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
@@ -114,7 +114,7 @@ namespace VMS
                     break;
                 case -3:
                     CloseInitPopupFromWorker();
-                    Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                    Taskbar.SetProgressValue(99, 100);
                     Taskbar.SetProgressState(TaskbarProgressBarState.Error);
                     System.Windows.MessageBox.Show(HtLang["MW:msgDeviceAt"].ToString() + " " + strDeviceIp + ":" + strDevicePort + " " + HtLang["MW:msgNotSupported"].ToString(), "Message", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
@@ -127,7 +127,7 @@ namespace VMS
                     break;
                 case -2:   // dont add triplet -- port not in use
                     CloseInitPopupFromWorker();
-                    Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                    Taskbar.SetProgressValue(99, 100);
                     Taskbar.SetProgressState(TaskbarProgressBarState.Error);
                     System.Windows.MessageBox.Show(strDeviceIp + ":" + strDevicePort + " " + HtLang["MW:msgNotAdded"].ToString(), "Message", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
@@ -140,7 +140,7 @@ namespace VMS
                     break;
                 case -1:  // dont add triplet -- http timeout
                     CloseInitPopupFromWorker();
-                    Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                    Taskbar.SetProgressValue(99, 100);
                     Taskbar.SetProgressState(TaskbarProgressBarState.Error);
                     System.Windows.MessageBox.Show(HtLang["MW:msgNoResponseAt"].ToString() + " " + strDeviceIp + ":" + strDevicePort + ".", "Message", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     ListCurrentlyAddedAddr.Remove(strDeviceIp.ToLower() + ":" + strDevicePort);
@@ -152,7 +152,7 @@ namespace VMS
                     break;
                 case 0:  // dont add triplet -- http response ok, not melbetra device
                     CloseInitPopupFromWorker();
-                    Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                    Taskbar.SetProgressValue(99, 100);
                     Taskbar.SetProgressState(TaskbarProgressBarState.Error);
                     System.Windows.MessageBox.Show(HtLang["MW:msgUnknownAt"].ToString() + " " + strDeviceIp + ":" + strDevicePort + ".", "Message", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
@@ -261,7 +261,7 @@ namespace VMS
                     break;
                 case 4:
                     CloseInitPopupFromWorker();
-                    Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                    Taskbar.SetProgressValue(99, 100);
                     Taskbar.SetProgressState(TaskbarProgressBarState.Error);
                     System.Windows.MessageBox.Show(HtLang["MW:msgDeviceAt"].ToString() + " " + strDeviceIp + ":" + strDevicePort + " " + HtLang["MW:msgNotSupported"].ToString(), "Message", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
@@ -273,7 +273,7 @@ namespace VMS
                     StrAddedNvrIp = "";
                     break;
                 case 5:  // not supported
-                    Taskbar.SetProgressValue(99, INT_PAGE_LIMIT);
+                    Taskbar.SetProgressValue(99, 100);
                     Taskbar.SetProgressState(TaskbarProgressBarState.Error);
                     CloseInitPopupFromWorker();
                     System.Windows.MessageBox.Show(HtLang["MW:msgDeviceAt"].ToString() + " " + strDeviceIp + ":" + strDevicePort + " " + HtLang["MW:msgNotSupported"].ToString(), "Message", MessageBoxButton.OK, MessageBoxImage.Exclamation);

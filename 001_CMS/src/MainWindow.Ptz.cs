@@ -720,7 +720,7 @@ namespace VMS {
 
                 txtPage.Text = IPage.ToString();
                 txtPagePerm.Text = IPage.ToString();
-                int iTotalPages = (int)Math.Ceiling(this.Controller.ListDevicePerms.Count / 100.0);
+                int iTotalPages = (int)Math.Ceiling((double)this.Controller.ListDevicePerms.Count / INT_PAGE_LIMIT);
                 txtTotalPagesPerm.Text = iTotalPages.ToString();
 
                 if (iTotalPages > 1)
@@ -797,7 +797,7 @@ namespace VMS {
 
         private void btnLastPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            IPage = (int)Math.Ceiling(this.Controller.ListDevicePerms.Count / 100.0);
+            IPage = (int)Math.Ceiling((double)this.Controller.ListDevicePerms.Count / INT_PAGE_LIMIT);
             LoadDevicePermsTable(StrCurrentUserId, "0");
         }
 
@@ -808,7 +808,7 @@ namespace VMS {
                 int result;
                 if (int.TryParse(txtPagePerm.Text, out result))
                 {
-                    if (result > 0 && result <= (int)Math.Ceiling(this.Controller.ListDevicePerms.Count / 100.0))
+                    if (result > 0 && result <= (int)Math.Ceiling((double)this.Controller.ListDevicePerms.Count / INT_PAGE_LIMIT))
                     {
                         IPage = result;
                         LoadDevicePermsTable(StrCurrentUserId, "0");
