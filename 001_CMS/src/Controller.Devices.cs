@@ -926,8 +926,7 @@ namespace VMS
             if (dtGroup.Rows.Count > 0)
             {
                 DataRow drGroup = dtGroup.Rows[0];
-                String strDeviceIds = drGroup["device_ids"].ToString();
-                return strDeviceIds;
+                return drGroup["device_ids"].ToString();
             }
             return "";
         }

@@ -183,26 +183,25 @@ namespace VMS
         public String[] Get80XStatus(string strIp, string strPort, string strUserId, string strUserPw, string strCGICategory, string strCGIAction, string strCGIArgs)
         {
             String strRecv = GetResultFromConfigCGI(strIp, strPort, strUserId, strUserPw, strCGICategory, strCGIAction, strCGIArgs, 2000);
-            String[] strResults = strRecv.Split(Convert.ToChar("\n"));
-            return strResults;
+            return strRecv.Split('\n');
         }
 
         public void LoadPresets(string strIp, string strPort, string strUserId, string strUserPw, string strCGICategory, string strCGIAction, string strCGIArgs, string isNVR)
         {
             String[] strResults;
             if (isNVR == "1")
-                strResults = GetResultFromConfigCGILongTimeoutWithoutPort(strIp, strPort, strUserId, strUserPw, strCGICategory, strCGIAction, strCGIArgs).Split(Convert.ToChar("\n"));
+                strResults = GetResultFromConfigCGILongTimeoutWithoutPort(strIp, strPort, strUserId, strUserPw, strCGICategory, strCGIAction, strCGIArgs).Split('\n');
             else
-                strResults = GetResultFromConfigCGILongTimeout(strIp, strPort, strUserId, strUserPw, strCGICategory, strCGIAction, strCGIArgs).Split(Convert.ToChar("\n"));
+                strResults = GetResultFromConfigCGILongTimeout(strIp, strPort, strUserId, strUserPw, strCGICategory, strCGIAction, strCGIArgs).Split('\n');
 
             ListPresets.Clear();
             if (strResults[0] != "false")
             {
                 for (int i = 0; i < strResults.Length; i++)
                 {
-                    if (strResults[i].Split(Convert.ToChar("="))[0].Contains("Name"))
+                    if (strResults[i].Split('=')[0].Contains("Name"))
                     {
-                        ListPresets.Add(strResults[i].Split(Convert.ToChar("="))[1]);
+                        ListPresets.Add(strResults[i].Split('=')[1]);
                     }
                 }
             }
@@ -738,7 +737,7 @@ namespace VMS
 
                 if (dvr)
                 {
-                    string[] strResult = GetResultFromConfigCGI(ip, port, uname, pword, "/cgi-bin/user/PTZ.cgi", action, data, 2000).Split(Convert.ToChar("\n"));
+                    string[] strResult = GetResultFromConfigCGI(ip, port, uname, pword, "/cgi-bin/user/PTZ.cgi", action, data, 2000).Split('\n');
                     if (strResult[0] == "0")
                     {
                         SendCGI(ip, port, uname, pword, "/cgi-bin/user/PTZ.cgi", "stop", string.Format("channel={0}", ch), reqTimeout);

@@ -570,8 +570,7 @@ namespace VMS
                 byte[] imageBytes = ms.ToArray();
 
                 // Convert byte[] to Base64 String
-                String base64String = Convert.ToBase64String(imageBytes);
-                return base64String;
+                return Convert.ToBase64String(imageBytes);
             }
         }
         public void ToggleRecord(Device device, int iRecording)
