@@ -1222,20 +1222,18 @@ namespace VMS
             if (strSnapshotPath != "")
             {
                 string strSnapshotFolder = string.Format("{0}\\CMS\\{1}\\", strSnapshotPath, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"));
+                try
                 {
-                    try
-                    {
-                        if (!Directory.Exists(strSnapshotFolder))
-                            Directory.CreateDirectory(strSnapshotFolder);
-                        Debug.WriteLine(string.Format("{0}\\{1}_{2}_{3}.jpg", strSnapshotFolder, Dev.DeviceId, Dev.DeviceName, DateTime.Now.ToString("ffff")));
-                        int iRet = VD.SaveCurrentImage(0, string.Format("{0}\\{1}_{2}_{3}.jpg",
-                            strSnapshotFolder, Dev.DeviceId, Dev.DeviceName, DateTime.Now.ToString("ffff")), SNAPSHOT_FORMAT);
-                        Debug.WriteLine("RETURN: " + iRet);
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.WriteLine("EXCEPTION IN SaveSnapshot: " + e.Message);
-                    }
+                    if (!Directory.Exists(strSnapshotFolder))
+                        Directory.CreateDirectory(strSnapshotFolder);
+                    Debug.WriteLine(string.Format("{0}\\{1}_{2}_{3}.jpg", strSnapshotFolder, Dev.DeviceId, Dev.DeviceName, DateTime.Now.ToString("ffff")));
+                    int iRet = VD.SaveCurrentImage(0, string.Format("{0}\\{1}_{2}_{3}.jpg",
+                        strSnapshotFolder, Dev.DeviceId, Dev.DeviceName, DateTime.Now.ToString("ffff")), SNAPSHOT_FORMAT);
+                    Debug.WriteLine("RETURN: " + iRet);
+                }
+                catch (Exception e)
+                {
+                    Debug.WriteLine("EXCEPTION IN SaveSnapshot: " + e.Message);
                 }
             }
         }  
