@@ -12,7 +12,7 @@ namespace VMS
         {
             string directPort = (System.Convert.ToInt32(devicePort) + channel).ToString();
 
-            // New in Phase 7: Setup multicast info
+            // Setup multicast info
             string multicastRecordIp = "0", multicastRecordPort = "0", multicastPcIp = "0", multicastPcPort = "0", multicastMobileIp = "0", multicastMobilePort = "0";
             String clientIp = "", clientPort = "";
             String ezDeviceId = "0";
@@ -165,7 +165,7 @@ namespace VMS
                                                             deviceName, oemName, modelID, 1, 0, 0, 0, streamType, isMulticast, channels, newDeviceId, deviceStatus);
                     DA.UpdateInfoData(strSql);
 
-                    // Phase 4: Additional information needed for the web player. Displaying the DVR group id and the is_osdmenu flag
+                    // Additional information needed for the web player. Displaying the DVR group id and the is_osdmenu flag
                     try
                     {
                         if (isDVR == "1" && channel != "0")
@@ -207,7 +207,7 @@ namespace VMS
 
                     string highMaxBr, middleMaxBr, remoteMaxBr, highFr, middleFr, remoteFr;
 
-                    // New in Phase 4: Differentiating setting the frame rate depending on whether the device is local or remote
+                    // Differentiating setting the frame rate depending on whether the device is local or remote
                     if (isLocal == true)
                     {
                         strSql = FormatSql("SELECT high_maxbr, middle_maxbr, remote_maxbr, high_fr, middle_fr, remote_fr FROM privilege_device_group WHERE device_group_id='{0}'", modelID);
@@ -418,7 +418,7 @@ namespace VMS
 
                     queryList.Clear();
 
-                    // New in Phase 4: - Need extra functionality for device info page
+                    // Need extra functionality for device info page
                     try
                     {
                         if (isDVR == "1" && channel != "0")
@@ -433,7 +433,7 @@ namespace VMS
                             DA.UpdateInfoData(strSql);
                         }
 
-                        // Newer in Phase 6: Add EZVIZ connection
+                        // Add EZVIZ connection
                         if (ezDeviceId != "0" && channel == "0")
                         {
                             EZConnect ezConnect = new EZConnect();

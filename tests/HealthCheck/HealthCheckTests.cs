@@ -66,7 +66,7 @@ public class HealthCheckTests
 
     #region Jobs
 
-    // 1. Start: on a fresh install the board and the two logs load, the user's name is read, and every text that the
+    // Start: on a fresh install the board and the two logs load, the user's name is read, and every text that the
     // windows read is in the English language file (a missing or doubled key stops the start)
     [Fact]
     public void StartsOnFreshInstall()
@@ -90,7 +90,7 @@ public class HealthCheckTests
         TestDatabase.AssertLanguageFileHoldsTheKeysOf("002_HealthCheck");
     }
 
-    // 2. Status board: a block for each NVR with its HDD, power and fan status and a light a channel
+    // Status board: a block for each NVR with its HDD, power and fan status and a light a channel
     [Fact]
     public void BoardShowsEveryNvr()
     {
@@ -115,7 +115,7 @@ public class HealthCheckTests
         Assert.Equal(("Backup", 8080), (con.DictBlockData[20].Stat, con.DictBlockData[20].Port));
     }
 
-    // 3. Record data: a device's recordings by channel and day, fetched from the device on refresh only
+    // Record data: a device's recordings by channel and day, fetched from the device on refresh only
     [Fact]
     public void RecordDataByChannelAndDay()
     {
@@ -148,7 +148,7 @@ public class HealthCheckTests
         }
     }
 
-    // 4. Event log: the trigger events of a date, newest first, of all NVRs or one; new ones join at the top
+    // Event log: the trigger events of a date, newest first, of all NVRs or one; new ones join at the top
     [Fact]
     public void EventLogOfDate()
     {
@@ -176,7 +176,7 @@ public class HealthCheckTests
         Assert.Equal(total + 1, con.IEventTotalRecords);
     }
 
-    // 5. Health status log: the status changes of a date, of the NVR itself or a channel; new ones join at the top
+    // Health status log: the status changes of a date, of the NVR itself or a channel; new ones join at the top
     [Fact]
     public void HealthStatusLogOfDate()
     {
@@ -196,7 +196,7 @@ public class HealthCheckTests
         Assert.Equal(3, con.IStatusTotalRecords);
     }
 
-    // 6. Date navigation: a day's logs hold that day's rows only
+    // Date navigation: a day's logs hold that day's rows only
     [Fact]
     public void LogsFollowTheDate()
     {
@@ -218,7 +218,7 @@ public class HealthCheckTests
         Assert.Single(con.ListStatus);
     }
 
-    // 7. Company name from the database (the OEM's, without a custom logo; GetCompanyInfo makes the logo, a WPF
+    // Company name from the database (the OEM's, without a custom logo; GetCompanyInfo makes the logo, a WPF
     // image, so it can't run here)
     [Fact]
     public void CompanyNameFromDatabase()
