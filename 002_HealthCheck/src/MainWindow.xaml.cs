@@ -836,7 +836,7 @@ namespace HealthCheck {
 
     private void imgLogo_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
       try {
-        if (e.ClickCount > 1 && "MELBETRA".ToLower().Contains("melbetra")) {
+        if (e.ClickCount > 1) {
           System.Diagnostics.Process.Start("http://www.melbetra.com.tw");
         }
       } catch { }
