@@ -1038,7 +1038,7 @@ namespace VMS
 
             if (main == "VR")
             {
-                query += Dev.IsDVR == "1" ? "RECORD\r\nvideo_ch: " + Dev.DeviceChannel : "RECORD&CH=" + Dev.DeviceChannel;
+                query += Dev.IsDVR == "1" ? " RECORD\r\nvideo_ch: " + Dev.DeviceChannel : "RECORD&CH=" + Dev.DeviceChannel;
             }
             else if (main == "pro")
             {
@@ -1110,7 +1110,7 @@ namespace VMS
 
             if (main == "VR")
             {
-                query += Dev.IsDVR == "1" ? "PC\r\nvideo_ch: " + Dev.DeviceChannel : "PC&CH=" + Dev.DeviceChannel;
+                query += Dev.IsDVR == "1" ? " PC\r\nvideo_ch: " + Dev.DeviceChannel : "PC&CH=" + Dev.DeviceChannel;
             }
             else if (main == "pro")
             {
@@ -1191,7 +1191,7 @@ namespace VMS
 
             if (main == "VR")
             {
-                query += "MOBILE&CH=" + Dev.DeviceChannel;
+                query += Dev.IsDVR == "1" ? " MOBILE\r\nvideo_ch: " + Dev.DeviceChannel : "MOBILE&CH=" + Dev.DeviceChannel;
             }
             else if (main == "pro")
             {
