@@ -117,7 +117,7 @@ namespace VMS
                             for (int b = 0; b < ListCurrentlyAddedNvrInfo[a].Count; b++)
                             {
                                 xmlData += "<device>"
-                                + "<deviceName>" + System.Security.SecurityElement.Escape(ListCurrentlyAddedNvrInfo[a][b].DeviceName) + "</deviceName>"
+                                + "<deviceName>" + EscapeXmlText(ListCurrentlyAddedNvrInfo[a][b].DeviceName) + "</deviceName>"
                                 + "<deviceIp>" + ListCurrentlyAddedNvrInfo[a][b].DeviceIp + "</deviceIp>"
                                 + "<devicePort>" + ListCurrentlyAddedNvrInfo[a][b].DevicePort + "</devicePort>"
                                 + "<directPort>" + ListCurrentlyAddedNvrInfo[a][b].DirectPort + "</directPort>"
@@ -125,8 +125,8 @@ namespace VMS
                                 + "<deviceMac>" + ListCurrentlyAddedNvrInfo[a][b].DeviceMac + "</deviceMac>"
                                 + "<modelId>" + ListCurrentlyAddedNvrInfo[a][b].ModelId + "</modelId>"
                                 + "<directModelId>" + ListCurrentlyAddedNvrInfo[a][b].DirectModelId + "</directModelId>"
-                                + "<username>" + System.Security.SecurityElement.Escape(ListCurrentlyAddedNvrInfo[a][b].Username) + "</username>"
-                                + "<password>" + System.Security.SecurityElement.Escape(ListCurrentlyAddedNvrInfo[a][b].Password) + "</password>"
+                                + "<username>" + EscapeXmlText(ListCurrentlyAddedNvrInfo[a][b].Username) + "</username>"
+                                + "<password>" + EscapeXmlText(ListCurrentlyAddedNvrInfo[a][b].Password) + "</password>"
                                 + "<isNVR>" + ListCurrentlyAddedNvrInfo[a][b].IsNVR + "</isNVR>"
                                 + "<isDVR>" + ListCurrentlyAddedNvrInfo[a][b].IsDVR + "</isDVR>"
                                 + "<streamingPort>" + ListCurrentlyAddedNvrInfo[a][b].StreamingPort + "</streamingPort>"
