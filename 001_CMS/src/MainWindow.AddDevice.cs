@@ -555,7 +555,7 @@ namespace VMS
             IsAddNewChannel = false;
        
             string vloss = "0";
-            string[] nvrRes = Controller.GetResultFromConfigCGI(AddChannelDevice.DeviceIp, AddChannelDevice.DevicePort, AddChannelDevice.DeviceUsername, AddChannelDevice.DevicePassword, "Login.cgi", "", "", EMBED_PROCESS_SHORT_WAIT_TIME).Split('\n');
+            string[] nvrRes = Controller.GetResultFromConfigCGI(AddChannelDevice.DeviceIp, AddChannelDevice.DevicePort, AddChannelDevice.DeviceUsername, AddChannelDevice.DevicePassword, "Login.cgi", "", "", 2000).Split('\n');
 
             if (nvrRes[0] != "false")
             {

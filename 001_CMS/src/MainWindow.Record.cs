@@ -283,7 +283,7 @@ namespace VMS
                 Device d = node.Value;
 
                 int userCount = 0;
-                string[] setting = Controller.GetResultFromConfigCGI(d.DeviceIp, d.DevicePort, d.DeviceUsername, d.DevicePassword, "cgi-bin/guest/UserInfo.cgi", "get", "", EMBED_PROCESS_SHORT_WAIT_TIME).Split(new char[] { '\n' });
+                string[] setting = Controller.GetResultFromConfigCGI(d.DeviceIp, d.DevicePort, d.DeviceUsername, d.DevicePassword, "cgi-bin/guest/UserInfo.cgi", "get", "", 2000).Split(new char[] { '\n' });
 
                 if (setting[0] != "false")
                 {
