@@ -42,7 +42,7 @@ namespace VMS
                 ListBorderDrop[i].BorderThickness = new Thickness(0.5);
                 ListBorderDrop[i].HorizontalAlignment = HorizontalAlignment.Stretch;
                 ListBorderDrop[i].VerticalAlignment = VerticalAlignment.Stretch;
-                ListBorderDrop[i].Child = (UIElement)ListTextBlock[i];
+                ListBorderDrop[i].Child = ListTextBlock[i];
             }
 
             int iDropIndex = 0;
@@ -51,46 +51,46 @@ namespace VMS
             {
                 while (iDropIndex < iItemCount)
                 {
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 1);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 1);
-                    Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                    Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 1);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 1);
+                    Grid.SetRowSpan(ListBorderDrop[iDropIndex], 2);
+                    Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 2);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
                     for (int i = 0; i < 4; i++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 0);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], i);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], 0);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], i);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
 
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 1);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 0);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 1);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 0);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 2);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 0);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 2);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 0);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 1);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 3);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 1);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 3);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 2);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 3);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 2);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 3);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
                     for (int i = 0; i < 4; i++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 3);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], i);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], 3);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], i);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
                 }
@@ -99,26 +99,26 @@ namespace VMS
             {
                 while (iDropIndex < iItemCount)
                 {
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 0);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 0);
-                    Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 3);
-                    Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 3);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 0);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 0);
+                    Grid.SetRowSpan(ListBorderDrop[iDropIndex], 3);
+                    Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 3);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
                     for (int i = 0; i < 3; i++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 3);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], 3);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 3);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], i);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], 3);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], i);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
                 }
@@ -130,9 +130,9 @@ namespace VMS
                 {
                     for (int j = 0; j < 3; j++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[idrop], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[idrop], j);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[idrop]);
+                        Grid.SetRow(ListBorderDrop[idrop], i);
+                        Grid.SetColumn(ListBorderDrop[idrop], j);
+                        this.grDrop.Children.Add(ListBorderDrop[idrop]);
                         ++idrop;
                     }
                 }
@@ -144,9 +144,9 @@ namespace VMS
                 {
                     for (int j = 0; j < 4; j++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[idrop], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[idrop], j);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[idrop]);
+                        Grid.SetRow(ListBorderDrop[idrop], i);
+                        Grid.SetColumn(ListBorderDrop[idrop], j);
+                        this.grDrop.Children.Add(ListBorderDrop[idrop]);
                         ++idrop;
                     }
                 }
@@ -158,9 +158,9 @@ namespace VMS
                 {
                     for (int j = 0; j < 5; j++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[idrop], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[idrop], j);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[idrop]);
+                        Grid.SetRow(ListBorderDrop[idrop], i);
+                        Grid.SetColumn(ListBorderDrop[idrop], j);
+                        this.grDrop.Children.Add(ListBorderDrop[idrop]);
                         ++idrop;
                     }
                 }
@@ -172,9 +172,9 @@ namespace VMS
                 {
                     for (int j = 0; j < 6; j++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[idrop], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[idrop], j);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[idrop]);
+                        Grid.SetRow(ListBorderDrop[idrop], i);
+                        Grid.SetColumn(ListBorderDrop[idrop], j);
+                        this.grDrop.Children.Add(ListBorderDrop[idrop]);
                         ++idrop;
                     }
                 }
@@ -186,9 +186,9 @@ namespace VMS
                 {
                     for (int j = 0; j < 8; j++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[idrop], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[idrop], j);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[idrop]);
+                        Grid.SetRow(ListBorderDrop[idrop], i);
+                        Grid.SetColumn(ListBorderDrop[idrop], j);
+                        this.grDrop.Children.Add(ListBorderDrop[idrop]);
                         ++idrop;
                     }
                 }
@@ -197,18 +197,18 @@ namespace VMS
             {
                 while (iDropIndex < iItemCount)
                 {
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 0);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 0);
-                    Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 3);
-                    Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 0);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 0);
+                    Grid.SetRowSpan(ListBorderDrop[iDropIndex], 3);
+                    Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 2);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
                     for (int i = 0; i < 3; i++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 2);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], 2);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
                 }
@@ -219,19 +219,19 @@ namespace VMS
                 {
                     for (int i = 0; i < 4; i += 2)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 0);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], i);
-                        Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                        Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], 0);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], i);
+                        Grid.SetRowSpan(ListBorderDrop[iDropIndex], 2);
+                        Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 2);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 2);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], i);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], 2);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], i);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
                 }
@@ -240,29 +240,29 @@ namespace VMS
             {
                 while (iDropIndex < iItemCount)
                 {
-                    Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 0);
-                    Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], 0);
-                    Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                    Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                    this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                    Grid.SetRow(ListBorderDrop[iDropIndex], 0);
+                    Grid.SetColumn(ListBorderDrop[iDropIndex], 0);
+                    Grid.SetRowSpan(ListBorderDrop[iDropIndex], 2);
+                    Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 2);
+                    this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                     ++iDropIndex;
 
                     for (int i = 0; i < 2; i++)
                     {
                         for (int j = 2; j < 4; j++)
                         {
-                            Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                            Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], j);
-                            this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                            Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                            Grid.SetColumn(ListBorderDrop[iDropIndex], j);
+                            this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                             ++iDropIndex;
                         }
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 2);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], i);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], 2);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], i);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
                 }
@@ -275,11 +275,11 @@ namespace VMS
                     {
                         for (int j = 0; j < 4; j += 2)
                         {
-                            Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                            Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], j);
-                            Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 3);
-                            Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                            this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                            Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                            Grid.SetColumn(ListBorderDrop[iDropIndex], j);
+                            Grid.SetRowSpan(ListBorderDrop[iDropIndex], 3);
+                            Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 2);
+                            this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                             ++iDropIndex;
                         }
                     }
@@ -288,9 +288,9 @@ namespace VMS
                     {
                         for (int j = 4; j < 6; j++)
                         {
-                            Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                            Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], j);
-                            this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                            Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                            Grid.SetColumn(ListBorderDrop[iDropIndex], j);
+                            this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                             ++iDropIndex;
                         }
                     }
@@ -304,11 +304,11 @@ namespace VMS
                     {
                         for (int j = 0; j < 8; j += 2)
                         {
-                            Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                            Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], j);
-                            Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                            Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                            this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                            Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                            Grid.SetColumn(ListBorderDrop[iDropIndex], j);
+                            Grid.SetRowSpan(ListBorderDrop[iDropIndex], 2);
+                            Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 2);
+                            this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                             ++iDropIndex;
                         }
                     }
@@ -317,9 +317,9 @@ namespace VMS
                     {
                         for (int j = 0; j < 8; j++)
                         {
-                            Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                            Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], j);
-                            this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                            Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                            Grid.SetColumn(ListBorderDrop[iDropIndex], j);
+                            this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                             ++iDropIndex;
                         }
                     }
@@ -331,11 +331,11 @@ namespace VMS
                 {
                     for (int i = 0; i < 8; i += 2)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], 0);
-                        Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], i);
-                        Grid.SetRowSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                        Grid.SetColumnSpan((UIElement)ListBorderDrop[iDropIndex], 2);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                        Grid.SetRow(ListBorderDrop[iDropIndex], 0);
+                        Grid.SetColumn(ListBorderDrop[iDropIndex], i);
+                        Grid.SetRowSpan(ListBorderDrop[iDropIndex], 2);
+                        Grid.SetColumnSpan(ListBorderDrop[iDropIndex], 2);
+                        this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                         ++iDropIndex;
                     }
 
@@ -343,9 +343,9 @@ namespace VMS
                     {
                         for (int j = 0; j < 8; j++)
                         {
-                            Grid.SetRow((UIElement)ListBorderDrop[iDropIndex], i);
-                            Grid.SetColumn((UIElement)ListBorderDrop[iDropIndex], j);
-                            this.grDrop.Children.Add((UIElement)ListBorderDrop[iDropIndex]);
+                            Grid.SetRow(ListBorderDrop[iDropIndex], i);
+                            Grid.SetColumn(ListBorderDrop[iDropIndex], j);
+                            this.grDrop.Children.Add(ListBorderDrop[iDropIndex]);
                             ++iDropIndex;
                         }
                     }
@@ -358,9 +358,9 @@ namespace VMS
                 {
                     for (int j = 0; j < 8; j++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[idrop], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[idrop], j);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[idrop]);
+                        Grid.SetRow(ListBorderDrop[idrop], i);
+                        Grid.SetColumn(ListBorderDrop[idrop], j);
+                        this.grDrop.Children.Add(ListBorderDrop[idrop]);
                         ++idrop;
                     }
                 }
@@ -373,9 +373,9 @@ namespace VMS
                 {
                     for (int j = 0; j < iColumns; j++)
                     {
-                        Grid.SetRow((UIElement)ListBorderDrop[idrop], i);
-                        Grid.SetColumn((UIElement)ListBorderDrop[idrop], j);
-                        this.grDrop.Children.Add((UIElement)ListBorderDrop[idrop]);
+                        Grid.SetRow(ListBorderDrop[idrop], i);
+                        Grid.SetColumn(ListBorderDrop[idrop], j);
+                        this.grDrop.Children.Add(ListBorderDrop[idrop]);
                         ++idrop;
                     }
                 }
@@ -428,8 +428,8 @@ namespace VMS
                 ListClosePanel[i].Orientation = System.Windows.Controls.Orientation.Horizontal;
                 ListClosePanel[i].HorizontalAlignment = HorizontalAlignment.Right;
                 ListClosePanel[i].VerticalAlignment = VerticalAlignment.Top;
-                ListClosePanel[i].Children.Add((UIElement)ListMaximImage[i]);  // maxim video in play window
-                ListClosePanel[i].Children.Add((UIElement)ListCloseImage[i]);
+                ListClosePanel[i].Children.Add(ListMaximImage[i]);  // maxim video in play window
+                ListClosePanel[i].Children.Add(ListCloseImage[i]);
 
                 //当有设备通道的时候
                 if (i < ListTextBlock.Count && ListTextBlock[i].Text != "0" && ListTextBlock[i].Text != "-1")

@@ -488,7 +488,7 @@ namespace VMS
             {
                 if (lbLive.SelectedItem != null)
                 {
-                    orlSelectDev = (Device)CurrentLiveDevice;
+                    orlSelectDev = CurrentLiveDevice;
 
                     Device selectedDevice = (Device)lbLive.SelectedItem;
                     SetSelectedToLive(selectedDevice);
