@@ -39,7 +39,6 @@ namespace VMS
             string oemModel = "";
             string oemName = "";
             string oemNameMic = "";
-            string vloss_m = "";
 
             int input = 0, output = 0;
             if (isNVR == 1) deviceType = "NVR"; else if (isDVR == 1) deviceType = "DVR";

@@ -670,7 +670,7 @@ namespace VMS
             {
                 //assume device is recording in this server
                 //reload record
-                String strRr = ReloadCGI(StrRemoteRecordIp, StrRemoteRecordPort, "Reload.cgi");
+                ReloadCGI(StrRemoteRecordIp, StrRemoteRecordPort, "Reload.cgi");
             }
 
             //delete all device group entries that have this device Id

@@ -703,8 +703,7 @@ namespace VMS
                             {
                                 if (ary[i].Split('=')[0] == "HTTP-PUSH" && ary[i].Split('=')[1] == "YES")
                                 {
-                                    string str9 = $"UPDATE privilege_device SET support_push = {1} WHERE device_id = {device.DeviceId}";
-                                    listBatch.Add(str9);
+                                    listBatch.Add($"UPDATE privilege_device SET support_push = 1 WHERE device_id = {device.DeviceId}");
                                 }
                                 else if (ary[i].Split('=')[0] == "VLOSS")
                                 {
@@ -752,8 +751,7 @@ namespace VMS
                             string hs = "Normal";
                             if (h[i] != null)
                                 hs = h[i].ToString();
-                            string str9 = $"UPDATE privilege_device SET status='{hs}' WHERE device_id = {parentId + i}";
-                            listBatch.Add(str9);
+                            listBatch.Add($"UPDATE privilege_device SET status='{hs}' WHERE device_id = {parentId + i}");
                         }
                     }
                     else
@@ -770,14 +768,12 @@ namespace VMS
                                 {
                                     if (ary[i].Split('=')[0] == "HTTP-PUSH" && ary[i].Split('=')[1] == "YES")
                                     {
-                                        string str9 = $"UPDATE privilege_device SET support_push = {1} WHERE device_id = {device.DeviceId}";
-                                        listBatch.Add(str9);
+                                        listBatch.Add($"UPDATE privilege_device SET support_push = 1 WHERE device_id = {device.DeviceId}");
                                         break;
                                     }
                                 }
                             }
-                            string str99 = $"UPDATE privilege_device SET status='{hstatus}' WHERE device_id = {device.DeviceId}";
-                            listBatch.Add(str99);
+                            listBatch.Add($"UPDATE privilege_device SET status='{hstatus}' WHERE device_id = {device.DeviceId}");
                         }
                     }
                 }

@@ -84,7 +84,7 @@ namespace VMS
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     if (HtLang["MW:msgFileInUse"] == null || HtLang["MW:msgFileInUse"].ToString() == "")
                     {
