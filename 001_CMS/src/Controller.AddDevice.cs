@@ -466,7 +466,7 @@ namespace VMS
 
                 if (_capa[0] != "false")
                 {
-                    string _mutic = "";
+                    string multicast = "";
                     for (int i = 0; i < _capa.Length; i++)
                     {
                         if (_capa[i].Split('=')[0] == "MAC-Address")
@@ -483,8 +483,8 @@ namespace VMS
                         }
                         else if (_capa[i].Split('=')[0] == "Multicast" && isMulticast == -1)
                         {
-                            _mutic = _capa[i].Split('=')[1];
-                            if (_mutic.Contains("YES"))
+                            multicast = _capa[i].Split('=')[1];
+                            if (multicast.Contains("YES"))
                                 isMulticast = 1;
                             else
                                 isMulticast = 0;

@@ -230,18 +230,18 @@ namespace VMS
                 if (etFlag == true & dvrFlag == true)
                 {
                     streamPort = 0;
-                    string[] tmpArrayA7 = GetResultFromConfigCGI(deviceIp, directPort, username, password, "/cgi-bin/user/IO.cgi", "query", "command=status", 2000).Split('\n');
-                    if (tmpArrayA7[0] != "false")
+                    string[] ioStatus = GetResultFromConfigCGI(deviceIp, directPort, username, password, "/cgi-bin/user/IO.cgi", "query", "command=status", 2000).Split('\n');
+                    if (ioStatus[0] != "false")
                     {
-                        for (int count13 = 0; count13 < tmpArrayA7.Length; count13++)
+                        for (int count13 = 0; count13 < ioStatus.Length; count13++)
                         {
-                            if (tmpArrayA7[count13].Split('=')[0] == "Input")
+                            if (ioStatus[count13].Split('=')[0] == "Input")
                             {
-                                mic = Convert.ToInt32(tmpArrayA7[count13].Split('=')[1]);
+                                mic = Convert.ToInt32(ioStatus[count13].Split('=')[1]);
                             }
-                            if (tmpArrayA7[count13].Split('=')[0] == "Output")
+                            if (ioStatus[count13].Split('=')[0] == "Output")
                             {
-                                spk = Convert.ToInt32(tmpArrayA7[count13].Split('=')[1]);
+                                spk = Convert.ToInt32(ioStatus[count13].Split('=')[1]);
                             }
                         }
                     }
