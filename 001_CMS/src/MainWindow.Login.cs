@@ -374,19 +374,7 @@ namespace VMS
 
         private void MaximizeToMonitor(int iScreenID)
         {
-            Screen targetScreen = iScreenID >= 0 && iScreenID < System.Windows.Forms.Screen.AllScreens.Length ? System.Windows.Forms.Screen.AllScreens[iScreenID] : null;
-            if (targetScreen != null)
-            {
-                if (!IsLoaded) WindowStartupLocation = WindowStartupLocation.Manual;
-
-                var workingArea = targetScreen.WorkingArea;
-                double dpiScale = SystemParameters.PrimaryScreenHeight / System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
-                Left = workingArea.Left * dpiScale;
-                Top = workingArea.Top * dpiScale;
-                Width = workingArea.Width * dpiScale;
-                Height = workingArea.Height * dpiScale;
-                if (IsLoaded) WindowState = WindowState.Maximized;
-            }
+            MaximizeToMonitor(this, iScreenID);
         }
 
         private void MaximizeToMonitor(Window window, int iScreenID)
