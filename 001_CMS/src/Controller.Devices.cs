@@ -761,7 +761,8 @@ namespace VMS
                 }
                 nDeviceIds = nDeviceIds.TrimEnd(',');
                 sql00 = string.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = 0 AND user_id = {1}", nDeviceIds, userId);
-                sqlListLiveLayout.Add(sql00);
+                if (layoutId == "0")
+                    sqlListLiveLayout.Add(sql00);
             }
 
             sql00 = string.Format("UPDATE nvr_camera_mapping SET device_id='0' WHERE device_id='{0}'", strDeviceId);
@@ -827,7 +828,8 @@ namespace VMS
                     }
                     nDeviceIds = nDeviceIds.TrimEnd(',');
                     sql = string.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = 0 AND user_id = {1}", nDeviceIds, userId);
-                    sqlList.Add(sql);
+                    if (layoutId == "0")
+                        sqlList.Add(sql);
                 }
             }
             if (sqlList.Count > 0)

@@ -201,11 +201,13 @@ public class CmsJobTests
         InsertCamera(11, "K");
         InsertCamera(21, "L");
         TestDatabase.Execute("INSERT INTO device_group (group_name, device_ids) VALUES ('Yard', '1,11,21');" +
-            "UPDATE device_live SET device_ids = '1,11,21,0' WHERE layout_id = 4 AND user_id = " + Admin);
+            "UPDATE device_live SET device_ids = '1,11,21,0' WHERE layout_id = 4 AND user_id = " + Admin + ";" +
+            "UPDATE device_live SET device_ids = '21,1,11' WHERE layout_id = 0 AND user_id = " + Admin);
         controller.LoadDeviceList("", Admin);
         controller.DA.UpdateBatchInfoData(controller.DeleteDevice(controller.ListDevice.Find(d => d.DeviceId == "1")));
         Assert.Equal("11,21", TestDatabase.Scalar("SELECT device_ids FROM device_group WHERE group_name = 'Yard'"));
         Assert.Equal("0,11,21,0", TestDatabase.Scalar("SELECT device_ids FROM device_live WHERE layout_id = 4 AND user_id = " + Admin));
+        Assert.Equal("21,11", TestDatabase.Scalar("SELECT device_ids FROM device_live WHERE layout_id = 0 AND user_id = " + Admin));   // not another layout's ids
     }
 
     [Fact]
