@@ -539,12 +539,12 @@ namespace VMS
                         case "Professional":
                             if (parseVersion[2] == "Windows7")
                             {
-                                downloadUrl = "http://www.vendor.example/DLCMSPRO.aspx";
+                                downloadUrl = "https://www.vendor.example/DLCMSPRO.aspx";
                                 fileName = string.Format("{0}\\MELBETRA Trident CMS {1} {2} Installer.exe", downloadPath, parseVersion[0], parseVersion[1]);
                             }
                             else
                             {
-                                downloadUrl = "http://www.vendor.example/DLCMSPRO8.aspx";
+                                downloadUrl = "https://www.vendor.example/DLCMSPRO8.aspx";
                                 fileName = string.Format("{0}\\MELBETRA Trident CMS {1} {2} for Windows 8 and above Installer.exe", downloadPath, parseVersion[0], parseVersion[1]);
                             }
                             break;
@@ -553,11 +553,11 @@ namespace VMS
                             {
                                 if (Convert.ToInt32(parseVersion[1].Split('.')[2]) == 3)
                                 {
-                                    downloadUrl = "http://www.vendor.example/DLCMSTRIAL.aspx";
+                                    downloadUrl = "https://www.vendor.example/DLCMSTRIAL.aspx";
                                 }
                                 else
                                 {
-                                    downloadUrl = "http://www.vendor.example/DLCMSSTAND.aspx";
+                                    downloadUrl = "https://www.vendor.example/DLCMSSTAND.aspx";
                                 }
                                 fileName = string.Format("{0}\\MELBETRA Trident CMS {1} {2} Installer.exe", downloadPath, parseVersion[0], parseVersion[1]);
                             }
@@ -565,11 +565,11 @@ namespace VMS
                             {
                                 if (Convert.ToInt32(parseVersion[1].Split('.')[2]) == 3)
                                 {
-                                    downloadUrl = "http://www.vendor.example/DLCMSTRIAL8.aspx";
+                                    downloadUrl = "https://www.vendor.example/DLCMSTRIAL8.aspx";
                                 }
                                 else
                                 {
-                                    downloadUrl = "http://www.vendor.example/DLCMSSTAND8.aspx";
+                                    downloadUrl = "https://www.vendor.example/DLCMSSTAND8.aspx";
                                 }
                                 fileName = string.Format("{0}\\MELBETRA Trident CMS {1} {2} for Windows 8 and above Installer.exe", downloadPath, parseVersion[0], parseVersion[1]);
                             }
@@ -577,12 +577,12 @@ namespace VMS
                         case "Lite":
                             if (parseVersion[2] == "Windows7")
                             {
-                                downloadUrl = "http://www.vendor.example/DLCMSLITE.aspx";
+                                downloadUrl = "https://www.vendor.example/DLCMSLITE.aspx";
                                 fileName = string.Format("{0}\\MELBETRA Trident CMS {1} {2} Installer.exe", downloadPath, parseVersion[0], parseVersion[1]);
                             }
                             else
                             {
-                                downloadUrl = "http://www.vendor.example/DLCMSLITEXP.aspx";
+                                downloadUrl = "https://www.vendor.example/DLCMSLITEXP.aspx";
                                 fileName = string.Format("{0}\\MELBETRA Trident CMS {1} {2} with DirectX Installer.exe", downloadPath, parseVersion[0], parseVersion[1]);
                             }
                             break;
