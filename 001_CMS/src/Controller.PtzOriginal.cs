@@ -542,6 +542,13 @@ namespace VMS
                     }
                     if (!data.Contains("&data="))
                         data = data + "&data=" + String.Join(" ", command);
+                    else
+                    {
+                        // the frames' checksums (byte 7) are written for address 00: the address adds to them
+                        int at = data.IndexOf("&data=") + 27;
+                        int sum = (Convert.ToInt32(data.Substring(at, 2), 16) + Convert.ToInt32(s_id, 16)) & 0xFF;
+                        data = data.Substring(0, at) + sum.ToString("X2") + data.Substring(at + 2);
+                    }
                     serial = true;
                 }
                 else

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Xml;
 using QAvtechDeviceSearch;
 using StandIns;
@@ -406,6 +407,12 @@ public class CmsJobTests
             Assert.Equal(new[] { "Door", "Window" }, controller.ListPresets);
             controller.ExecNumPreset(gate, "2");
             Assert.Contains(recorder.ListRequest, r => r.Contains("PTZ.cgi?action=goto_preset&num=2"));
+
+            // A PTZ camera on a DVR at PTZ address 1: its frame's checksum follows the address
+            TestDatabase.Execute("UPDATE privilege_device SET ptz_id = 1 WHERE device_id = " + gate.DeviceId);
+            controller.ExecPtzCommand_original(gate.DeviceId, gate.DeviceIp, gate.DevicePort, "1", "admin", "admin", "ZOOM_IN", "PTZ", "", 10, 10, true, false);
+            Assert.True(SpinWait.SpinUntil(() => { lock (recorder.ListRequest) return recorder.ListRequest.Exists(r => r.Contains("Serial.cgi")); }, 5000));
+            Assert.Contains("data=07 D0 01 55 4B FE FF 6E 00 23", Uri.UnescapeDataString(recorder.ListRequest.Find(r => r.Contains("Serial.cgi"))));
 
             controller.SetAlarmOut(gate, 1);
             Assert.Equal(1, recorder.AlarmOut);
