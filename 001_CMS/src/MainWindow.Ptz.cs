@@ -613,6 +613,8 @@ namespace VMS {
         {
             if (DPTZPlayer != null)
             {
+                DPTZPlayer.CloseLive();
+                DPTZPlayer = null;
             }
 
             if (StrCurrentLiveType == "0" && ScaledDevice != null)

@@ -1,5 +1,5 @@
 // Stand-in for the maker's live player control QDCCSLive_Interop (not served): a plain WPF control
-// that the MainWindow shows for digital PTZ. It connects to no stream and draws nothing.
+// that the MainWindow shows for digital PTZ, and closes when it stops. It connects to no stream and draws nothing.
 using System.Windows.Controls;
 using System.Windows.Media;
 
@@ -10,6 +10,10 @@ namespace QDCCSLive_Interop
         public bool IsEnableDPTZ { get; set; }
 
         public void OpenLive(string strRtsp, Stretch stretch)
+        {
+        }
+
+        public void CloseLive()
         {
         }
     }
