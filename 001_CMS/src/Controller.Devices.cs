@@ -713,7 +713,7 @@ namespace VMS
                 }
                 nDeviceIds = nDeviceIds.TrimEnd(',');
                 sql00 = string.Format("UPDATE device_group SET device_ids = '{0}' WHERE group_id = {1}", nDeviceIds, groupId);
-                sqlList.Add(sql00);
+                DA.UpdateInfoData(sql00);
             }
 
             //delete all live layout entries that have this device id
@@ -814,7 +814,7 @@ namespace VMS
                     }
 
                     sql = string.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = {1} AND user_id = {2}", devIds1, layoutId, userId);
-                    sqlList.Add(sql);
+                    DA.UpdateInfoData(sql);
 
                     string[] devs = devIds1.Split(',');
                     string nDeviceIds = "";
@@ -829,7 +829,7 @@ namespace VMS
                     nDeviceIds = nDeviceIds.TrimEnd(',');
                     sql = string.Format("UPDATE device_live SET device_ids = '{0}' WHERE layout_id = 0 AND user_id = {1}", nDeviceIds, userId);
                     if (layoutId == "0")
-                        sqlList.Add(sql);
+                        DA.UpdateInfoData(sql);
                 }
             }
             if (sqlList.Count > 0)

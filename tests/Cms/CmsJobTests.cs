@@ -209,6 +209,12 @@ public class CmsJobTests
         Assert.Equal("11,21", TestDatabase.Scalar("SELECT device_ids FROM device_group WHERE group_name = 'Yard'"));
         Assert.Equal("0,11,21,0", TestDatabase.Scalar("SELECT device_ids FROM device_live WHERE layout_id = 4 AND user_id = " + Admin));
         Assert.Equal("21,11", TestDatabase.Scalar("SELECT device_ids FROM device_live WHERE layout_id = 0 AND user_id = " + Admin));   // not another layout's ids
+
+        // Devices deleted together (as the device table's delete sends them) all leave the group
+        List<string> sqlUpdate = controller.DeleteDevice(controller.ListDevice.Find(d => d.DeviceId == "11"));
+        sqlUpdate.AddRange(controller.DeleteDevice(controller.ListDevice.Find(d => d.DeviceId == "21")));
+        controller.DA.UpdateBatchInfoData(sqlUpdate);
+        Assert.Equal("", TestDatabase.Scalar("SELECT device_ids FROM device_group WHERE group_name = 'Yard'"));
     }
 
     [Fact]
