@@ -72,7 +72,7 @@ namespace VMS
                             deviceGroup = dt00.Rows[0]["device_group_id"].ToString();
                         }
 
-                        sql00 = string.Format("SELECT DeviceId FROM avmediaserver WHERE SourceIp = '{0}'", device.DeviceIp);
+                        sql00 = string.Format("SELECT DeviceId FROM avmediaserver WHERE SourceIp = '{0}' and SourcePort = '{1}'", device.DeviceIp, device.DevicePort);
                         DataTable dtAVNVRChannel = DA.GetInfoData(sql00).Tables[0];
 
                         for (int i = 0; i < dtAVNVRChannel.Rows.Count; i++)
@@ -141,7 +141,7 @@ namespace VMS
                             deviceGroup = dt00.Rows[0]["device_group_id"].ToString();
                         }
 
-                        sql00 = string.Format("SELECT DeviceId FROM avmediaserver WHERE SourceIp = '{0}'", device.DeviceIp);
+                        sql00 = string.Format("SELECT DeviceId FROM avmediaserver WHERE SourceIp = '{0}' and SourcePort = '{1}'", device.DeviceIp, device.DevicePort);
                         DataTable dtAVNVRChannel = DA.GetInfoData(sql00).Tables[0];
 
                         for (int i = 0; i < dtAVNVRChannel.Rows.Count; i++)

@@ -431,6 +431,16 @@ public class CmsJobTests
 
             controller.SetDVRLiveMode(gate.DeviceId, true);
             Assert.True(controller.GetDVRLiveMode(gate.DeviceId));
+
+            // An NVR's update reaches its own channels, not another device at the same address on another port
+            InsertCamera(90, "Other");
+            TestDatabase.Execute("UPDATE avmediaserver SET SourceIp = '127.0.0.1' WHERE DeviceId = 90");
+            gate.IsNVR = "1";
+            gate.DeviceParentId = gate.DeviceId;
+            recorder.OemName = "AVM300";
+            controller.UpdateDevice(gate, false);
+            Assert.Equal("AVM300", TestDatabase.Scalar("SELECT device_info FROM privilege_device WHERE device_id = " + gate.DeviceId));
+            Assert.NotEqual("AVM300", TestDatabase.Scalar("SELECT device_info FROM privilege_device WHERE device_id = 90"));
         }
     }
 
