@@ -197,6 +197,7 @@ namespace VMS
                 }
             }
             DataAccess.UpdateBatchInfoData(sqlUpdate);
+            Controller.RecordCGI(Controller.StrRemoteRecordIp, Controller.StrRemoteRecordPort, "Reload.cgi");   // the record server drops the deleted devices
 
             this.LoadDeviceTable("");
             this.LoadDevicePermsTable(StrCurrentUserId, "0");
