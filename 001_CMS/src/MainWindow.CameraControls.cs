@@ -258,12 +258,12 @@ namespace VMS
         {
             if (btnAlarm.IsChecked == true)
             {
-                this.Controller.SetAlarmOut(CurrentLiveDevice, 1);
+                this.Controller.SetAlarmOut(CurrentPTZDevice, 1);
                 alarmimage.Source = new BitmapImage(new Uri("pack://application:,,,/CMS;component/Resources/alarmon.png"));
             }
             else
             {
-                this.Controller.SetAlarmOut(CurrentLiveDevice, 0);
+                this.Controller.SetAlarmOut(CurrentPTZDevice, 0);
                 alarmimage.Source = new BitmapImage(new Uri("pack://application:,,,/CMS;component/Resources/alarmoff.png"));
             }
         }
@@ -376,7 +376,7 @@ namespace VMS
             string strLightIntensity = ((int)sliderLed.Value).ToString("X");
             string strTravelDistance = 0x47.ToString("X");
             string cmd = "07 D0 01 55 4C CF " + strLightIntensity + " " + strTravelDistance + " 00 23";
-            this.Controller.SetLedLight(CurrentLiveDevice, cmd);
+            this.Controller.SetLedLight(CurrentPTZDevice, cmd);
         }
 
         private void btnLedMin_Click(object sender, RoutedEventArgs e)
