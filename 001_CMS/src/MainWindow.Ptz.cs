@@ -782,25 +782,25 @@ namespace VMS {
         private void btnFirstPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage = 1;
-            LoadDevicePermsTable(StrCurrentUserId, "0");
+            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
         }
 
         private void btnPrevPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage--;
-            LoadDevicePermsTable(StrCurrentUserId, "0");
+            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
         }
 
         private void btnNextPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage++;
-            LoadDevicePermsTable(StrCurrentUserId, "0");
+            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
         }
 
         private void btnLastPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage = (int)Math.Ceiling((double)this.Controller.ListDevicePerms.Count / INT_PAGE_LIMIT);
-            LoadDevicePermsTable(StrCurrentUserId, "0");
+            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
         }
 
         private void txtPagePerm_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
@@ -813,7 +813,7 @@ namespace VMS {
                     if (result > 0 && result <= (int)Math.Ceiling((double)this.Controller.ListDevicePerms.Count / INT_PAGE_LIMIT))
                     {
                         IPage = result;
-                        LoadDevicePermsTable(StrCurrentUserId, "0");
+                        LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
                     }
                     else
                         txtPagePerm.Text = IPage.ToString();
