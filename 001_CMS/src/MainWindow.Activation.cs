@@ -63,7 +63,7 @@ namespace VMS
                         string rootPath = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
                         string outputFilePath = string.Format("{0}\\Language_{1}.csv", rootPath, newLanguage);
                         //Copy to csv ouput
-                        File.WriteAllLines(outputFilePath, File.ReadAllLines(filePath));
+                        File.WriteAllBytes(outputFilePath, File.ReadAllBytes(filePath));
                         bool saveLanguage = Controller.SaveLanguage(newLanguage);
                         if (saveLanguage)
                         {
