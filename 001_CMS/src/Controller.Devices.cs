@@ -779,8 +779,6 @@ namespace VMS
 
         public void RemoveUnpermittedDevices()
         {
-            List<String> sqlList = new List<String>();
-
             String sql = "SELECT userId, deviceId FROM privilege_user_device_permission WHERE live = 0";
             DataTable dt = DA.GetInfoData(sql).Tables[0];
             foreach (DataRow dr in dt.Rows)
@@ -832,8 +830,6 @@ namespace VMS
                         DA.UpdateInfoData(sql);
                 }
             }
-            if (sqlList.Count > 0)
-                DA.UpdateBatchInfoData(sqlList);
         }
         #endregion
 
