@@ -779,28 +779,34 @@ namespace VMS {
 
         }
 
+        // The user whose permissions the table shows: the one selected in the users table, else the one logged in
+        string PermsUserId
+        {
+            get { return (dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId; }
+        }
+
         private void btnFirstPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage = 1;
-            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
+            LoadDevicePermsTable(PermsUserId, "0");
         }
 
         private void btnPrevPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage--;
-            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
+            LoadDevicePermsTable(PermsUserId, "0");
         }
 
         private void btnNextPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage++;
-            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
+            LoadDevicePermsTable(PermsUserId, "0");
         }
 
         private void btnLastPagePerm_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             IPage = (int)Math.Ceiling((double)this.Controller.ListDevicePerms.Count / INT_PAGE_LIMIT);
-            LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
+            LoadDevicePermsTable(PermsUserId, "0");
         }
 
         private void txtPagePerm_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
@@ -813,7 +819,7 @@ namespace VMS {
                     if (result > 0 && result <= (int)Math.Ceiling((double)this.Controller.ListDevicePerms.Count / INT_PAGE_LIMIT))
                     {
                         IPage = result;
-                        LoadDevicePermsTable((dgUser.SelectedItem as User)?.UserId ?? StrCurrentUserId, "0");
+                        LoadDevicePermsTable(PermsUserId, "0");
                     }
                     else
                         txtPagePerm.Text = IPage.ToString();
